@@ -1,0 +1,117 @@
+namespace BraroRia.ProjectTracking.TaskControl.Reports
+{
+    using System;
+    using System.Web;
+    using System.Web.UI.WebControls;
+    using System.Web.UI.HtmlControls;
+    using BraroRia.ProjectTracking.TaskControl.Templates;
+    using BraroRia.ProjectTrackingState;
+    using System.Data.SqlClient;
+
+    /// <summary>
+    /// Page that runs the time sheets report through ReportTasks for the selected projects and a
+    /// day range.
+    /// </summary>
+    public class TimeSheets : BraroRia.ProjectTracking.TaskControl.PageBase
+    {
+        protected System.Web.UI.WebControls.Label Label3;
+        protected System.Web.UI.WebControls.Label Label1;
+        protected System.Web.UI.WebControls.Button btnGenerate;
+        protected System.Web.UI.WebControls.Button btnCancel;
+        protected System.Web.UI.WebControls.Label lblError;
+        protected System.Web.UI.WebControls.Button btnSelectProjects;
+        protected System.Web.UI.HtmlControls.HtmlTableRow trProject;
+        protected BraroRia.ProjectTracking.TaskControl.Reports.ReportTasks ReportTasks1;
+        protected BraroRia.ProjectTracking.TaskControl.Templates.DateTimeSelector FinishFrom;
+        protected BraroRia.ProjectTracking.TaskControl.Templates.DateTimeSelector FinishTo;
+        protected BraroRia.ProjectTracking.TaskControl.ProjectList ProjectList1;
+
+
+        private void Page_Load(object sender, System.EventArgs e)
+        {
+            if (!IsPostBack)
+            {
+                // The default range is yesterday through today.
+                FinishFrom.Date = System.DateTime.Today.AddDays(-1);
+                FinishTo.Date   = System.DateTime.Today;
+                // Only projects the user holds this right on are offered for selection.
+                ProjectList1.RightName = GetUserRightForAccess();
+            }
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            //
+            // CODEGEN: This call is required by the ASP.NET Web Form Designer.
+            //
+            InitializeComponent();
+            base.OnInit(e);
+        }
+
+        /// <summary>
+        ///		Required method for Designer support - do not modify
+        ///		the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.btnSelectProjects.Click += new System.EventHandler(this.btnSelectProjects_Click);
+            this.btnGenerate.Click += new System.EventHandler(this.btnGenerate_Click);
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+            this.Load += new System.EventHandler(this.Page_Load);
+
+        }
+
+        protected override string GetUserRightForAccess()
+        {
+            return "GenerateTaskReport";
+        }
+
+        protected override string GetPageName()
+        {
+            return "Time Sheets Report";
+        }
+
+        private void CheckUserRights()
+        {
+        }
+
+        private void btnGenerate_Click(object sender, System.EventArgs e)
+        {
+            // With no project selected, the report is not run and an error message is shown.
+            if (ProjectList1.SelectedProjects.Length>0)
+            {
+                // Hides the project picker and shows the button that reopens it.
+                ShowProjects(false);
+                ReportTasks1.Type=ReportType.TimeSheets; 
+                ReportTasks1.ProjectList=ProjectList1.SelectedProjects;
+                ReportTasks1.DateFrom=FinishFrom.Date;
+                // Extends the end date to 23:59:59 so that entries made during the last selected
+                // day are included.
+                ReportTasks1.DateTo=FinishTo.Date.Add(new TimeSpan(0, 23, 59, 59, 0));
+
+                ReportTasks1.Generate();
+            }
+            else
+            {
+                lblError.Text = "At least one project must be selected.";
+                lblError.Visible = true;
+            }
+        }
+
+        private void btnCancel_Click(object sender, System.EventArgs e)
+        {
+            NavigateBack();
+        }
+
+        private void btnSelectProjects_Click(object sender, System.EventArgs e)
+        {
+            ShowProjects(true);
+        }
+
+        private void ShowProjects(bool visibility)
+        {
+            trProject.Visible = visibility;
+            btnSelectProjects.Visible = !visibility;        
+        }
+    }
+}

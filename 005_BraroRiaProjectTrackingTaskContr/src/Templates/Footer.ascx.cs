@@ -1,0 +1,42 @@
+namespace BraroRia.ProjectTracking.TaskControl.Templates
+{
+	using System;
+	using System.Web;
+	using System.Web.UI.WebControls;
+	using System.Web.UI.HtmlControls;
+
+	/// <summary>
+	///		Summary description for Footer.
+	/// </summary>
+	public class Footer : System.Web.UI.UserControl
+	{
+	
+		/// <summary>
+		/// The footer has no server-side logic. Its markup supplies all of its content.
+		/// </summary>
+		private void Page_Load(object sender, System.EventArgs e)
+		{	
+		}
+
+		#region Web Form Designer generated code
+		protected override void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+
+		}
+		#endregion
+	}
+}
