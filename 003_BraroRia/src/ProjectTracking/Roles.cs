@@ -23,6 +23,11 @@ namespace BraroRia.ProjectTracking
 		UserManipulation = (int) Role.TaskReport + 1,
 		ProjectManipulation = UserManipulation + 1,
 		RolesManipulation = ProjectManipulation + 1,
-		RightsManipulation = RolesManipulation + 1
+		RightsManipulation = RolesManipulation + 1,
+		UserManagement = UserManipulation,
+		Project = ProjectManipulation,
+		RolesManager = RolesManipulation,
+		RightManagement = RightsManipulation,
+		Administrator = RightsManipulation + 1
 	}
 }

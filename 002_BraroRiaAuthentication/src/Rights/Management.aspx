@@ -1,0 +1,15 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="BraroRia.Authentication.Rights.RightsManagement" %>
+<%@ Register TagPrefix="uc1" TagName="Header" Src="../Templates/Header.ascx" %>
+<%@ Register TagPrefix="uc1" TagName="Users" Src="Users.ascx" %>
+<html>
+<head runat="server">
+	<title>Project Tracking - Rights Management</title>
+	<link href="~/gfx/ProjectTracking.css" rel="stylesheet" type="text/css" runat="server" />
+</head>
+<body>
+	<form id="Form1" runat="server">
+		<uc1:Header id="Header1" runat="server" />
+		<uc1:Users id="Users1" runat="server" />
+	</form>
+</body>
+</html>

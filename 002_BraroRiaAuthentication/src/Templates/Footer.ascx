@@ -1,0 +1,3 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="BraroRia.Authentication.Templates.Footer" %>
+<hr />
+<small>Project Tracking</small>

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using MySqlConnector;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ProjectTracking.Tests
+{
+	/// <summary>
+	/// A browser for the running site (./site start): keeps cookies, follows redirects and posts a
+	/// WebForms form back with its hidden fields, inputs and the clicked button's name.
+	/// </summary>
+	public class Browser
+	{
+		public const string Root = "http://127.0.0.1:8080";
+		readonly HttpClient client;
+		public string Html = "";
+		public Uri Url;
+
+		public Browser()
+		{
+			var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
+			client = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(5) };
+		}
+
+		public string Get(string path)
+		{
+			return Read(client.GetAsync(Root + path).Result);
+		}
+
+		/// <summary>Posts the current page's form; a field of value null is left out (an unticked box).</summary>
+		public string Post(string button, params string[] fields)
+		{
+			var form = Fields();
+			if (button != null)
+				form[button] = Regex.Match(Html, "name=\"" + Regex.Escape(button) + "\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+			for (int i = 0; i < fields.Length; i += 2)
+			{
+				if (fields[i + 1] == null) form.Remove(fields[i]);
+				else form[fields[i]] = fields[i + 1];
+			}
+			string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+			return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
+		}
+
+		/// <summary>Raises a server event the way __doPostBack does (link buttons, AutoPostBack).</summary>
+		public string PostBack(string target, string argument = "", params string[] fields)
+		{
+			var all = new List<string>(fields) { "__EVENTTARGET", target, "__EVENTARGUMENT", argument };
+			return Post(null, all.ToArray());
+		}
+
+		Dictionary<string, string> Fields()
+		{
+			var form = new Dictionary<string, string>();
+			foreach (Match m in Regex.Matches(Html, "<input[^>]*>", RegexOptions.IgnoreCase))
+			{
+				string tag = m.Value, name = Attr(tag, "name"), type = Attr(tag, "type").ToLower();
+				if (name == "" || type == "submit" || type == "image" || type == "button") continue;
+				if ((type == "checkbox" || type == "radio") && !Regex.IsMatch(tag, "checked", RegexOptions.IgnoreCase)) continue;
+				form[name] = WebUtility.HtmlDecode(Attr(tag, "value"));
+				if (type == "checkbox" && Attr(tag, "value") == "") form[name] = "on";
+			}
+			foreach (Match m in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+			{
+				Match sel = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option[^>]*value=\"([^\"]*)\"[^>]*selected", RegexOptions.IgnoreCase);
+				Match first = Regex.Match(m.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+				string value = sel.Success ? sel.Groups[1].Value + sel.Groups[2].Value : first.Groups[1].Value;
+				form[m.Groups[1].Value] = WebUtility.HtmlDecode(value);
+			}
+			foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+				form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+			return form;
+		}
+
+		static string Attr(string tag, string name)
+		{
+			return Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value;
+		}
+
+		string Read(HttpResponseMessage response)
+		{
+			Url = response.RequestMessage.RequestUri;
+			Html = response.Content.ReadAsStringAsync().Result;
+			return Html;
+		}
+
+		/// <summary>Logs in through the login page's form.</summary>
+		public string LogIn(string user, string password, string returnUrl = null)
+		{
+			Get("/Authentication/Login.aspx" + (returnUrl == null ? "" : "?ReturnUrl=" + Uri.EscapeDataString(returnUrl)));
+			return Post("LoginBtn", "UserNameTxt", user, "PasswordTxt", password);
+		}
+	}
+
+	/// <summary>The site's database, for the data a test sets up itself.</summary>
+	public static class Db
+	{
+		const string ConnectionString = "Server=127.0.0.1;Port=3307;Database=ProjectTracking;Uid=pt;Pwd=pt;AllowUserVariables=true";
+
+		public static object Scalar(string sql, params object[] args)
+		{
+			using (var c = new MySqlConnection(ConnectionString))
+			{
+				c.Open();
+				var cmd = new MySqlCommand(sql, c);
+				for (int i = 0; i < args.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, args[i]);
+				return cmd.ExecuteScalar();
+			}
+		}
+
+		/// <summary>Adds an active user with the password "pw" and returns its id.</summary>
+		public static int AddUser(string name, string ipAddress = "", bool active = true, DateTime? expires = null)
+		{
+			Scalar("delete from ctUser where UserName = @p0", name);
+			return Convert.ToInt32(Scalar(@"insert into ctUser(UserName, Password, FirstName, LastName, Title, TimeZone, IPAddress, Email, SendCredentials, Expires, Active)
+				values(@p0, @p1, 'Test', @p0, '', 0, @p2, '', 0, @p3, @p4); select last_insert_id()",
+				name, Md5("pw"), ipAddress, expires, active));
+		}
+
+		public static string Md5(string text)
+		{
+			using (var md5 = System.Security.Cryptography.MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "");
+		}
+
+		/// <summary>Frees the trial licence's one seat.</summary>
+		public static void FreeSeats()
+		{
+			Scalar("delete from ctActiveUsers");
+		}
+	}
+}
