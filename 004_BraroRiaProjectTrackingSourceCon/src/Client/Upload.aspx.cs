@@ -26,7 +26,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 	
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			BraroRia.ProjectTracking.SourceControl.Client.Utility.DontTrack();
+			BraroRia.ProjectTracking.Utility.DontTrack();
 			Response.Cache.SetCacheability(HttpCacheability.NoCache);
 			int iFileId = (Request["FileId"]==null)?-1:int.Parse(Request["FileId"]);
 			int iFileSize = (Request["FileSize"]==null)?0:int.Parse(Request["FileSize"]);

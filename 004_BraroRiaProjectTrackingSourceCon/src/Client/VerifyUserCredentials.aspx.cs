@@ -15,7 +15,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			BraroRia.ProjectTracking.SourceControl.Client.Utility.DontTrack();
+			BraroRia.ProjectTracking.Utility.DontTrack();
 			try
 			{
 				BraroRia.ProjectTracking.SourceControl.Common.scUser oUser=new BraroRia.ProjectTracking.SourceControl.Common.scUser();

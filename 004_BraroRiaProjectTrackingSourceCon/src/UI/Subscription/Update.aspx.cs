@@ -145,7 +145,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
 			string	strFirstName = "", strLastName = "", strCompany = "";
 			string	strLicenseKey = "";
 			
-			SqlConnection	dbc = BraroRia.ProjectTracking.SourceControl.UI.Utility.GetSqlConnection();
+			SqlConnection	dbc = BraroRia.ProjectTracking.Utility.GetSqlConnection();
 			try
 			{
 				dbc.Open();
