@@ -123,6 +123,13 @@ namespace ProjectTracking.Tests
 				name, Md5("pw"), ipAddress, expires, active));
 		}
 
+		/// <summary>Adds an active project (replacing one of that name) and returns its id.</summary>
+		public static int AddProject(string name)
+		{
+			Scalar("delete from ctProject where Name = @p0", name);
+			return Convert.ToInt32(Scalar("insert into ctProject(Name, Description, Active) values(@p0, '', 1); select last_insert_id()", name));
+		}
+
 		public static string Md5(string text)
 		{
 			using (var md5 = System.Security.Cryptography.MD5.Create())

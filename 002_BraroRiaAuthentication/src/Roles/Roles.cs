@@ -139,6 +139,7 @@ namespace BraroRia.Authentication.Roles
 				else
 				{
 					row.Delete();
+					row.AcceptChanges();
 					Session["Roles.ascx.dsRoles1"] = dsRoles1;
 
 					dgrGrid.DataBind();

@@ -1,0 +1,331 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ProjectTracking.Tests
+{
+	/// <summary>Issue 3: the Authentication pages (users, roles, rights, projects) and the toolbar.</summary>
+	public class AdministrationTests
+	{
+		const string A = "/Authentication/", Users = A + "User/Management.aspx";
+
+		static Browser LogIn(string user, string password)
+		{
+			Db.FreeSeats();
+			var b = new Browser();
+			b.LogIn(user, password);
+			return b;
+		}
+
+		static Browser Admin() => LogIn("admin", "admin");
+
+		static bool CanLogIn(string user, string password) => LogIn(user, password).Url.AbsolutePath == "/Default.aspx";
+
+		/// <summary>The __doPostBack target of the link (Select, Edit, Update, Delete) in the grid row holding text.</summary>
+		static string Link(string html, string text, string link)
+		{
+			foreach (Match tr in Regex.Matches(html, "<tr.*?</tr>", RegexOptions.Singleline))
+			{
+				var m = Regex.Match(tr.Value, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + link + "<");
+				if (tr.Value.Contains(text) && m.Success) return m.Groups[1].Value;
+			}
+			throw new Exception("no " + link + " link in the row of " + text);
+		}
+
+		/// <summary>The name of the check box labelled label.</summary>
+		static string Box(string html, string label) => Regex.Match(html, "name=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "</label>").Groups[1].Value;
+
+		static string EditBox(string html) => Regex.Match(html, "name=\"([^\"]*txtDescription)\"").Groups[1].Value;
+
+		static string Row(string sql, object arg) => Convert.ToString(Db.Scalar(sql, arg));
+
+		[Fact]
+		public void UserListSelectsAUserForUpdate()
+		{
+			int id = Db.AddUser("t3_listed");
+			var b = Admin();
+			b.Get(Users);
+			b.Post("btnUpdate");
+			Assert.Contains("Select user first.", b.Html);
+			b.PostBack(Link(b.Html, ">t3_listed<", "Select"));
+			b.Post("btnUpdate");
+			Assert.Equal(A + "User/Update.aspx?UserId=" + id, b.Url.PathAndQuery);
+		}
+
+		[Fact]
+		public void CreateUserStoresTheFormWithItsExpiry()
+		{
+			Db.Scalar("delete from ctUser where UserName = 't3_created'");
+			var b = Admin();
+			b.Get(Users);
+			b.Post("btnCreate");
+			b.PostBack("chkExpires", "", "chkExpires", "on");
+			Db.FreeSeats();
+			b.Post("btnOk", "txbUsername", "t3_created", "txbPassword1", "s3cret", "txbPassword2", "s3cret", "txbFirstname", "Ann",
+				"txbLastname", "Lee", "txbTitle", "Tester", "ddlTimeZone", "5.50", "txbIPAddress", "10.1.2.3", "txbEmail", "ann@x.org",
+				"chkSendCredentials", "on", "DateTimeSelector1$ddlDay", "15", "DateTimeSelector1$ddlMonth", "3", "DateTimeSelector1$ddlYear", "2035");
+			Assert.Equal(Users, b.Url.AbsolutePath);
+			Assert.Contains(">t3_created<", b.Html);
+			Assert.Equal(Db.Md5("s3cret") + "|Ann|Lee|Tester|5.50|10.1.2.3|ann@x.org|1|2035-03-15|1", Row(@"select concat_ws('|', Password, FirstName,
+				LastName, Title, TimeZone, IPAddress, Email, SendCredentials, date(Expires), Active) from ctUser where UserName = @p0", "t3_created"));
+		}
+
+		[Fact]
+		public void UpdateUserSavesTheFormAndResetPasswordRefusesAnUnknownUser()
+		{
+			int id = Db.AddUser("t3_updated");
+			var b = Admin();
+			b.Get(A + "User/Update.aspx?UserId=" + id);
+			Assert.Contains("value=\"t3_updated\"", b.Html);
+			b.Post("btnOk", "txbFirstname", "Bob", "txbTitle", "Boss", "ddlTimeZone", "-3.50", "txbEmail", "bob@x.org", "chkSendCredentials", "on");
+			Assert.Equal("Bob|Boss|-3.50|bob@x.org|1", Row("select concat_ws('|', FirstName, Title, TimeZone, Email, SendCredentials) from ctUser where IdUser = @p0", id));
+			b.Get(A + "User/Update.aspx?UserId=" + id);
+			Assert.Matches("selected=\"selected\" value=\"-3.50\"", b.Html);
+			b.Get(A + "User/ResetPassword.aspx?UserId=999999");
+			Assert.Contains("Invalid User.", b.Html);
+			Assert.Matches("name=\"btnOk\"[^>]*disabled", b.Html);
+		}
+
+		[Fact]
+		public void PasswordResetLetsTheUserInWithTheNewPasswordOnly()
+		{
+			Db.AddUser("t3_reset");
+			var b = Admin();
+			b.Get(Users);
+			b.PostBack(Link(b.Html, ">t3_reset<", "Select"));
+			b.Post("btnResetPassword");
+			Assert.Contains("New password for user t3_reset", b.Html);
+			b.Post("btnOk", "txbPassword1", "n3w", "txbPassword2", "n3w");
+			Assert.Equal(Users, b.Url.AbsolutePath);
+			Assert.False(CanLogIn("t3_reset", "pw"));
+			Assert.True(CanLogIn("t3_reset", "n3w"));
+		}
+
+		[Fact]
+		public void ExpireAndDeactivateFromTheListAreEnforcedAtLogIn()
+		{
+			int id = Db.AddUser("t3_switched");
+			var b = Admin();
+			b.Get(Users);
+			b.PostBack(Link(b.Html, ">t3_switched<", "Select"));
+			b.Post("btnActivation");
+			Assert.Equal("0", Row("select Active + 0 from ctUser where IdUser = @p0", id));
+			Assert.False(CanLogIn("t3_switched", "pw"));
+			b.Post("btnActivation");
+			Assert.Equal("1", Row("select Active + 0 from ctUser where IdUser = @p0", id));
+			Assert.True(CanLogIn("t3_switched", "pw"));
+			b.Post("btnExpired");
+			Assert.Equal("1", Row("select Expires <= now() from ctUser where IdUser = @p0", id));
+			Assert.False(CanLogIn("t3_switched", "pw"));
+		}
+
+		[Fact]
+		public void UserOverviewShowsTheUsersCard()
+		{
+			// No page of the site embeds the card yet (SourceControl's subscription pages will):
+			// a page written for the test hosts it as they do, with one row hidden.
+			int id = Db.AddUser("t3_card");
+			Db.Scalar("update ctUser set Title = 'Chief', Email = 'card@x.org', IPAddress = '10.0.0.9' where IdUser = @p0", id);
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "web", "Web.config"))) dir = Path.GetDirectoryName(dir);
+			string page = Path.Combine(dir, "web", "t3_UserCard.aspx");
+			File.WriteAllText(page, "<%@ Page Language=\"C#\" %><%@ Register TagPrefix=\"uc1\" TagName=\"UserOverview\" Src=\"~/Authentication/User/UserOverview.ascx\" %>\n"
+				+ "<form runat=\"server\"><uc1:UserOverview runat=\"server\" UserId=\"" + id + "\" ShowIPAddress=\"false\" /></form>\n");
+			try
+			{
+				var b = new Browser();
+				b.Get("/t3_UserCard.aspx");
+				foreach (var text in new[] { ">t3_card<", ">Chief<", ">card@x.org<", ">Does not expire<" })
+					Assert.Contains(text, b.Html);
+				Assert.DoesNotContain("10.0.0.9", b.Html);
+			}
+			finally
+			{
+				File.Delete(page);
+			}
+		}
+
+		[Fact]
+		public void RolesAreAddedRenamedAndDeletedButNotWhileInUse()
+		{
+			Db.Scalar("delete from atRole where Description like 't3_role%'");
+			int user = Db.AddUser("t3_holder");
+			var b = Admin();
+			b.Get(A + "Roles/Management.aspx");
+			b.Post("Roles1$btnAdd");
+			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role");
+			Assert.Contains(">t3_role<", b.Html);
+			b.PostBack(Link(b.Html, ">t3_role<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role2");
+			Assert.Contains(">t3_role2<", b.Html);
+			int role = Convert.ToInt32(Db.Scalar("select IdRole from atRole where Description = 't3_role2'"));
+			Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, 0, @p1)", user, role);
+			b.PostBack(Link(b.Html, ">t3_role2<", "Delete"));
+			Assert.Contains("Selected role is being used by at least one user. Only unused roles can be deleted", b.Html);
+			Db.Scalar("delete from atUserRole where RoleId = @p0", role);
+			b.Get(A + "Roles/Management.aspx");
+			b.PostBack(Link(b.Html, ">t3_role2<", "Delete"));
+			Assert.DoesNotContain(">t3_role2<", b.Html);
+			Assert.Null(Db.Scalar("select IdRole from atRole where IdRole = @p0", role));
+			b.PostBack(Link(b.Html, ">Tester<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role3");
+			Assert.Equal("t3_role3", Db.Scalar("select Description from atRole where IdRole = 6"));
+			Db.Scalar("update atRole set Description = 'Tester' where IdRole = 6");
+		}
+
+		[Fact]
+		public void RolesAssignmentGivesProjectAndGlobalRolesWithoutWhichPagesAreRefused()
+		{
+			int user = Db.AddUser("t3_assignee"), project = Db.AddProject("t3_assigned");
+			var u = LogIn("t3_assignee", "pw");
+			foreach (var page in new[] { "User/Management", "User/Create", "User/Update", "User/ResetPassword", "Roles/Management", "Roles/Assignment",
+				"Rights/Management", "Rights/Assignment", "Project/ProjectList", "Project/Create", "Project/Update" })
+			{
+				u.Get(A + page + ".aspx");
+				Assert.Equal(A + "Common/NotAllowed.aspx", u.Url.AbsolutePath);
+			}
+			var b = Admin();
+			b.Get(A + "Roles/Assignment.aspx");
+			Assert.Contains("function OnCheckAll(", b.Html);
+			Assert.Contains("onclick=\"UpdateCheckAll(&#39;CheckAllGlobal&#39;, &#39;cblGlobalRoles&#39;)\"", b.Html);
+			b.PostBack("ddlUser", "", "ddlUser", user.ToString());
+			b.PostBack("ddlProject", "", "ddlProject", project.ToString());
+			Db.FreeSeats();
+			b.Post("btnUpdate", Box(b.Html, "Developer"), "on", Box(b.Html, "Project management"), "on");
+			Assert.Equal("1", Row("select group_concat(RoleId) from atUserRole where UserId = @p0 and ProjectId = " + project, user));
+			Assert.Equal("9", Row("select group_concat(RoleId) from atUserGlobalRole where UserId = @p0", user));
+			Db.FreeSeats();
+			u.LogIn("t3_assignee", "pw", A + "Project/ProjectList.aspx");
+			Assert.Contains(">t3_assigned<", u.Html);
+		}
+
+		[Fact]
+		public void RightDescriptionsAreEditedInTheList()
+		{
+			Db.Scalar("insert ignore into atRight(Name) values('t3_described'); update atRight set Description = 'before' where Name = 't3_described'");
+			var b = Admin();
+			b.Get(A + "Rights/Management.aspx");
+			b.PostBack(Link(b.Html, ">t3_described<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3 after");
+			Assert.Contains(">t3 after<", b.Html);
+			Assert.Equal("t3 after", Row("select Description from atRight where Name = @p0", "t3_described"));
+		}
+
+		[Fact]
+		public void RightsChosenForARoleAreStoredAndTheCacheReloaded()
+		{
+			// No page of the site checks a right yet (HasRight is called by SourceControl and TaskControl
+			// only): the test checks what is stored and that the cache reload raises no error.
+			Db.Scalar("delete rr, r from atRole r left join atRoleRight rr on rr.RoleId = r.IdRole where r.Description = 't3_rightsrole'");
+			Db.Scalar("insert ignore into atRight(Name, Description) values('t3_granted', 't3 granted right')");
+			int role = Convert.ToInt32(Db.Scalar("insert into atRole(Description) values('t3_rightsrole'); select last_insert_id()"));
+			var b = Admin();
+			b.Get(A + "Rights/Assignment.aspx");
+			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
+			b.Post("btnUpdate", Box(b.Html, "t3 granted right"), "on");
+			Assert.DoesNotContain("Unexpected error", b.Html);
+			Assert.Equal("t3_granted", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
+			b.Get(A + "Rights/Assignment.aspx");
+			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
+			Assert.Matches("checked=\"checked\" */><label[^>]*>t3 granted right<", b.Html);
+		}
+
+		[Fact]
+		public void UpdateProjectSavesNameDescriptionAndActive()
+		{
+			Db.Scalar("delete from ctProject where Name = 't3_renamed'");
+			int id = Db.AddProject("t3_project");
+			var b = Admin();
+			b.Get(A + "Project/Update.aspx?ProjectId=" + id);
+			Assert.Contains("value=\"t3_project\"", b.Html);
+			b.Post("btnOk", "tbName", "t3_renamed", "tbDescription", "renamed", "chkActive", null);
+			Assert.Equal("t3_renamed|renamed|0", Row("select concat_ws('|', Name, Description, Active) from ctProject where IdProject = @p0", id));
+		}
+
+		[Fact]
+		public void ProjectListLinksEachProjectAndCreatesOne()
+		{
+			Db.Scalar("delete from ctProject where Name = 't3_new'");
+			int listed = Db.AddProject("t3_inlist");
+			var b = Admin();
+			b.Get(A + "Project/ProjectList.aspx");
+			Assert.Contains("href=\"Update.aspx?ProjectId=" + listed + "\">t3_inlist<", b.Html);
+			b.Post("btnCreate");
+			b.Post("btnOk", "tbName", "t3_new", "tbDescription", "made by a test");
+			Assert.Equal(A + "Project/ProjectList.aspx", b.Url.AbsolutePath);
+			int id = Convert.ToInt32(Db.Scalar("select IdProject from ctProject where Name = 't3_new'"));
+			Assert.Contains("href=\"Update.aspx?ProjectId=" + id + "\">t3_new<", b.Html);
+			Assert.Equal("made by a test|1|1", Row("select concat_ws('|', Description, Active, CreatedBy) from ctProject where IdProject = @p0", id));
+		}
+
+		[Fact]
+		public void ToolbarAndMenuLeadToTheirPages()
+		{
+			// Command=target: a page under ~/Authentication/, or the root of a module, whose pages may send the user further on.
+			var commands = ("UserCreate=User/Create UserManage=User/Management ProjectCreate=Project/Create ProjectManage=Project/ProjectList "
+				+ "RolesManagement=Roles/Management RolesAssignment=Roles/Assignment RightsManagement=Rights/Management RightsAssignment=Rights/Assignment "
+				+ "ChangePassword=/SourceControl/ SourceControl=/SourceControl/ TaskControl=/TaskControl/ HomePage=/ LogOff=LogIn").Split(' ').Select(c => c.Split('=')).ToArray();
+			var images = "Users=UserManage Projects=ProjectManage Roles=RolesAssignment Rights=RightsAssignment SourceControl=SourceControl TaskControl=TaskControl Home=HomePage"
+				.Split(' ').Select(c => c.Split('=')).ToArray();
+			var b = Admin();
+			Action<string> at = command =>
+			{
+				string target = commands.First(c => c[0] == command)[1];
+				if (target.Length > 1 && target[0] == '/') Assert.StartsWith(target, b.Url.AbsolutePath);
+				else Assert.Equal(target == "/" ? target : A + target + ".aspx", b.Url.AbsolutePath);
+			};
+			b.Get(A);
+			Assert.Contains("Header1_lnkLogOff", b.Html);
+			var shown = Regex.Matches(b.Html, "value='(\\w+)';javascript:__doPostBack\\('Header1\\$Toolbar1\\$btnMenu").Cast<Match>().Select(m => m.Groups[1].Value);
+			Assert.Equal(commands.Select(c => c[0]).OrderBy(c => c), shown.OrderBy(c => c));
+			foreach (var image in images)
+			{
+				b.Get(A);
+				b.Post(null, "Header1$Toolbar1$img" + image[0] + ".x", "1", "Header1$Toolbar1$img" + image[0] + ".y", "1");
+				at(image[1]);
+			}
+			foreach (var command in commands)
+			{
+				b.Get(A);
+				b.PostBack("Header1$Toolbar1$btnMenu", "", "Header1$Toolbar1$Menu$hMenuCommand", command[0]);
+				at(command[0]);
+			}
+		}
+
+		[Fact]
+		public void CancelAndBackReturnToThePreviousPage()
+		{
+			var b = Admin();
+			b.Get(A + "Project/ProjectList.aspx");
+			b.Post("btnCreate");
+			b.Post("btnCancel");
+			Assert.Equal(A + "Project/ProjectList.aspx", b.Url.AbsolutePath);
+			b.Post("btnBack");
+			Assert.Equal("/Default.aspx", b.Url.AbsolutePath);
+		}
+
+		[Fact]
+		public void DuplicateUserAndProjectNamesAreRefused()
+		{
+			const string Taken = "This username is already taken. Try different one.", NotUnique = "Project name must be unique. Try different one.";
+			int user = Db.AddUser("t3_dupuser"), project = Db.AddProject("t3_dupproject");
+			Db.AddProject("t3_dupother");
+			var b = Admin();
+			b.Get(A + "User/Create.aspx");
+			Db.FreeSeats();
+			b.Post("btnOk", "txbUsername", "admin", "txbPassword1", "x", "txbPassword2", "x", "txbFirstname", "A", "txbLastname", "B");
+			Assert.Contains(Taken, b.Html);
+			b.Get(A + "User/Update.aspx?UserId=" + user);
+			b.Post("btnOk", "txbUsername", "admin");
+			Assert.Contains(Taken, b.Html);
+			b.Get(A + "Project/Create.aspx");
+			b.Post("btnOk", "tbName", "t3_dupother");
+			Assert.Contains(NotUnique, b.Html);
+			b.Get(A + "Project/Update.aspx?ProjectId=" + project);
+			b.Post("btnOk", "tbName", "t3_dupother");
+			Assert.Contains(NotUnique, b.Html);
+		}
+	}
+}
