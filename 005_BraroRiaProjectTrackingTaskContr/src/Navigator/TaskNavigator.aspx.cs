@@ -133,6 +133,28 @@ namespace BraroRia.ProjectTracking.TaskControl.Navigator
 			set {hselTaskView.Value = value;}
 		}
 
+		/// <summary>
+		/// The filter of the chosen view (cboTaskViews values): "AssignedToMe" and "CreatedByMe" take
+		/// the current user's tasks, "Last7Days" and "Last30Days" the tasks dated from that day on;
+		/// "All" and any other code filter nothing (user 0, the no-date DateFrom).
+		/// </summary>
+		protected TaskViewStruct TaskView
+		{
+			get
+			{
+				TaskViewStruct view = new TaskViewStruct();
+				view.DateFrom = new DateTime(1999, 1, 1, 1, 1, 1, 1);
+				switch(TaskViewCode)
+				{
+					case "AssignedToMe": view.UserId = CurrentUser.UserId; view.AssignedTo = true; break;
+					case "CreatedByMe": view.UserId = CurrentUser.UserId; view.CreatedBy = true; break;
+					case "Last7Days": view.DateFrom = DateTime.Today.AddDays(-7); break;
+					case "Last30Days": view.DateFrom = DateTime.Today.AddDays(-30); break;
+				}
+				return view;
+			}
+		}
+
 		public int TaskId
 		{
 			get {return int.Parse(hselTaskId.Value);}

@@ -5,7 +5,6 @@ namespace BraroRia.ProjectTracking.TaskControl.Reports
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using BraroRia.ProjectTracking.TaskControl.Templates;
-    using BraroRia.ProjectTrackingState;
     using System.Data.SqlClient;
 
     /// <summary>
@@ -24,7 +23,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Reports
         protected BraroRia.ProjectTracking.TaskControl.Reports.ReportTasks ReportTasks1;
         protected BraroRia.ProjectTracking.TaskControl.Templates.DateTimeSelector FinishFrom;
         protected BraroRia.ProjectTracking.TaskControl.Templates.DateTimeSelector FinishTo;
-        protected BraroRia.ProjectTracking.TaskControl.ProjectList ProjectList1;
+        protected BraroRia.ProjectTracking.TaskControl.Reports.ProjectList ProjectList1;
 
 
         private void Page_Load(object sender, System.EventArgs e)

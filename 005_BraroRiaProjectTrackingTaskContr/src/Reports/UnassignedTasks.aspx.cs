@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using BraroRia.ProjectTracking.TrackingState;
 using BraroRia.ProjectTracking.Common;
 using BraroRia.ProjectTracking.TaskControl.ds;
 

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using BraroRia.ProjectTracking.TrackingState;
 using BraroRia.ProjectTracking.Common;
 
 namespace BraroRia.ProjectTracking.TaskControl.Reports
