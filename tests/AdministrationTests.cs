@@ -21,7 +21,7 @@ namespace ProjectTracking.Tests
 
 		static Browser Admin() => LogIn("admin", "admin");
 
-		static bool CanLogIn(string user, string password) => LogIn(user, password).Url.AbsolutePath == "/Default.aspx";
+		static bool CanLogIn(string user, string password) => LogIn(user, password).Path == "/Default.aspx";
 
 		/// <summary>The __doPostBack target of the link (Select, Edit, Update, Delete) in the grid row holding text.</summary>
 		static string Link(string html, string text, string link)
@@ -51,7 +51,7 @@ namespace ProjectTracking.Tests
 			Assert.Contains("Select user first.", b.Html);
 			b.PostBack(Link(b.Html, ">t3_listed<", "Select"));
 			b.Post("btnUpdate");
-			Assert.Equal(A + "User/Update.aspx?UserId=" + id, b.Url.PathAndQuery);
+			Assert.Equal(Browser.App + A + "User/Update.aspx?UserId=" + id, b.Url.PathAndQuery);
 		}
 
 		[Fact]
@@ -66,7 +66,7 @@ namespace ProjectTracking.Tests
 			b.Post("btnOk", "txbUsername", "t3_created", "txbPassword1", "s3cret", "txbPassword2", "s3cret", "txbFirstname", "Ann",
 				"txbLastname", "Lee", "txbTitle", "Tester", "ddlTimeZone", "5.50", "txbIPAddress", "10.1.2.3", "txbEmail", "ann@x.org",
 				"chkSendCredentials", "on", "DateTimeSelector1$ddlDay", "15", "DateTimeSelector1$ddlMonth", "3", "DateTimeSelector1$ddlYear", "2035");
-			Assert.Equal(Users, b.Url.AbsolutePath);
+			Assert.Equal(Users, b.Path);
 			Assert.Contains(">t3_created<", b.Html);
 			Assert.Equal(Db.Md5("s3cret") + "|Ann|Lee|Tester|5.50|10.1.2.3|ann@x.org|1|2035-03-15|1", Row(@"select concat_ws('|', Password, FirstName,
 				LastName, Title, TimeZone, IPAddress, Email, SendCredentials, date(Expires), Active) from ctUser where UserName = @p0", "t3_created"));
@@ -98,7 +98,7 @@ namespace ProjectTracking.Tests
 			b.Post("btnResetPassword");
 			Assert.Contains("New password for user t3_reset", b.Html);
 			b.Post("btnOk", "txbPassword1", "n3w", "txbPassword2", "n3w");
-			Assert.Equal(Users, b.Url.AbsolutePath);
+			Assert.Equal(Users, b.Path);
 			Assert.False(CanLogIn("t3_reset", "pw"));
 			Assert.True(CanLogIn("t3_reset", "n3w"));
 		}
@@ -184,7 +184,7 @@ namespace ProjectTracking.Tests
 				"Rights/Management", "Rights/Assignment", "Project/ProjectList", "Project/Create", "Project/Update" })
 			{
 				u.Get(A + page + ".aspx");
-				Assert.Equal(A + "Common/NotAllowed.aspx", u.Url.AbsolutePath);
+				Assert.Equal(A + "Common/NotAllowed.aspx", u.Path);
 			}
 			var b = Admin();
 			b.Get(A + "Roles/Assignment.aspx");
@@ -254,7 +254,7 @@ namespace ProjectTracking.Tests
 			Assert.Contains("href=\"Update.aspx?ProjectId=" + listed + "\">t3_inlist<", b.Html);
 			b.Post("btnCreate");
 			b.Post("btnOk", "tbName", "t3_new", "tbDescription", "made by a test");
-			Assert.Equal(A + "Project/ProjectList.aspx", b.Url.AbsolutePath);
+			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
 			int id = Convert.ToInt32(Db.Scalar("select IdProject from ctProject where Name = 't3_new'"));
 			Assert.Contains("href=\"Update.aspx?ProjectId=" + id + "\">t3_new<", b.Html);
 			Assert.Equal("made by a test|1|1", Row("select concat_ws('|', Description, Active, CreatedBy) from ctProject where IdProject = @p0", id));
@@ -273,8 +273,8 @@ namespace ProjectTracking.Tests
 			Action<string> at = command =>
 			{
 				string target = commands.First(c => c[0] == command)[1];
-				if (target.Length > 1 && target[0] == '/') Assert.StartsWith(target, b.Url.AbsolutePath);
-				else Assert.Equal(target == "/" ? target : A + target + ".aspx", b.Url.AbsolutePath);
+				if (target.Length > 1 && target[0] == '/') Assert.StartsWith(target, b.Path);
+				else Assert.Equal(target == "/" ? target : A + target + ".aspx", b.Path);
 			};
 			b.Get(A);
 			Assert.Contains("Header1_lnkLogOff", b.Html);
@@ -301,9 +301,9 @@ namespace ProjectTracking.Tests
 			b.Get(A + "Project/ProjectList.aspx");
 			b.Post("btnCreate");
 			b.Post("btnCancel");
-			Assert.Equal(A + "Project/ProjectList.aspx", b.Url.AbsolutePath);
+			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
 			b.Post("btnBack");
-			Assert.Equal("/Default.aspx", b.Url.AbsolutePath);
+			Assert.Equal("/Default.aspx", b.Path);
 		}
 
 		[Fact]

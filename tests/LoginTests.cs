@@ -15,7 +15,7 @@ namespace ProjectTracking.Tests
 		{
 			var b = new Browser();
 			b.LogIn("admin", "admin", "/Authentication/Common/NotAllowed.aspx");
-			Assert.EndsWith("/Authentication/Common/NotAllowed.aspx", b.Url.AbsolutePath);
+			Assert.EndsWith("/Authentication/Common/NotAllowed.aspx", b.Path);
 			b.Get("/Default.aspx");
 			Assert.Contains("Login.aspx?ReturnUrl=", b.Html, StringComparison.OrdinalIgnoreCase);
 			Assert.Contains("Administrator", b.Html);
@@ -28,7 +28,7 @@ namespace ProjectTracking.Tests
 			b.LogIn("admin", "wrong");
 			Assert.Contains("Sorry! Your login or password is incorrect.", b.Html);
 			b.Get("/Default.aspx");
-			Assert.EndsWith("/Authentication/Login.aspx", b.Url.AbsolutePath);
+			Assert.EndsWith("/Authentication/Login.aspx", b.Path);
 		}
 
 		[Fact]
@@ -41,8 +41,8 @@ namespace ProjectTracking.Tests
 			Assert.Contains("Sorry! Your IP address is incorrect.", b.Html);
 			b.Get("/Authentication/Login.aspx?type=auto&usr=t_auto&pwd=pw");
 			Assert.Contains("Sorry! Your login or password is incorrect.", b.Html);
-			b.Get("/Authentication/Login.aspx?type=auto&usr=t_auto&pwd=" + Db.Md5("pw") + "&ReturnUrl=%2fDefault.aspx");
-			Assert.EndsWith("/Default.aspx", b.Url.AbsolutePath);
+			b.Get("/Authentication/Login.aspx?type=auto&usr=t_auto&pwd=" + Db.Md5("pw") + "&ReturnUrl=%2fProjectTracking%2fDefault.aspx");
+			Assert.EndsWith("/Default.aspx", b.Path);
 			Assert.Contains("t_auto", b.Html);
 		}
 
@@ -52,13 +52,13 @@ namespace ProjectTracking.Tests
 			Db.AddUser("t_second");
 			var first = new Browser();
 			first.LogIn("admin", "admin");
-			Assert.EndsWith("/Default.aspx", first.Url.AbsolutePath);
+			Assert.EndsWith("/Default.aspx", first.Path);
 			var second = new Browser();
 			second.LogIn("t_second", "pw");
 			Assert.Contains("Maximum number of users reached.", second.Html);
 			first.Get("/Authentication/Login.aspx");
 			second.LogIn("t_second", "pw");
-			Assert.EndsWith("/Default.aspx", second.Url.AbsolutePath);
+			Assert.EndsWith("/Default.aspx", second.Path);
 		}
 
 		[Fact]
@@ -74,7 +74,7 @@ namespace ProjectTracking.Tests
 				Assert.Contains("Sorry! Your login or password is incorrect.", b.Html);
 			}
 			b.LogIn("t_later", "pw");
-			Assert.EndsWith("/Default.aspx", b.Url.AbsolutePath);
+			Assert.EndsWith("/Default.aspx", b.Path);
 		}
 
 		[Fact]

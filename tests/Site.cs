@@ -16,10 +16,15 @@ namespace ProjectTracking.Tests
 	/// </summary>
 	public class Browser
 	{
-		public const string Root = "http://127.0.0.1:8080";
+		/// <summary>The site's application path, under which every page is served.</summary>
+		public const string App = "/ProjectTracking";
+		public const string Root = "http://127.0.0.1:8080" + App;
 		readonly HttpClient client;
 		public string Html = "";
 		public Uri Url;
+
+		/// <summary>The current page's path within the application, e.g. /Default.aspx.</summary>
+		public string Path => Url.AbsolutePath.StartsWith(App + "/") ? Url.AbsolutePath.Substring(App.Length) : Url.AbsolutePath;
 
 		public Browser()
 		{
@@ -45,6 +50,14 @@ namespace ProjectTracking.Tests
 			}
 			string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
 			return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
+		}
+
+		/// <summary>GETs, or POSTs a raw body, with this browser's cookies as the ActiveX control does; returns the body.</summary>
+		public byte[] Raw(string path, byte[] body = null)
+		{
+			var r = body == null ? client.GetAsync(Root + path).Result : client.PostAsync(Root + path, new ByteArrayContent(body)).Result;
+			Url = r.RequestMessage.RequestUri;
+			return r.Content.ReadAsByteArrayAsync().Result;
 		}
 
 		/// <summary>Raises a server event the way __doPostBack does (link buttons, AutoPostBack).</summary>
@@ -92,7 +105,7 @@ namespace ProjectTracking.Tests
 		/// <summary>Logs in through the login page's form.</summary>
 		public string LogIn(string user, string password, string returnUrl = null)
 		{
-			Get("/Authentication/Login.aspx" + (returnUrl == null ? "" : "?ReturnUrl=" + Uri.EscapeDataString(returnUrl)));
+			Get("/Authentication/Login.aspx" + (returnUrl == null ? "" : "?ReturnUrl=" + Uri.EscapeDataString(App + returnUrl)));
 			return Post("LoginBtn", "UserNameTxt", user, "PasswordTxt", password);
 		}
 	}
