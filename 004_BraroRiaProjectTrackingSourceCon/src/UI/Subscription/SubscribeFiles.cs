@@ -419,6 +419,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
             }
             catch (Exception ex)
             {
+                if (ex is System.Threading.ThreadAbortException) throw;
                 // Rollback runs before the connection closes, because closing first would leave
                 // nothing to roll back.
                 trans.Rollback();

@@ -58,6 +58,14 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 				}
 			}
 		}
+
+		/// <summary>
+		/// True between Start and Stop (the control panel shows it).
+		/// </summary>
+		public bool Running
+		{
+			get { return _Timer != null; }
+		}
 		#endregion
 
 		#region Notification
