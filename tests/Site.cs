@@ -26,9 +26,11 @@ namespace ProjectTracking.Tests
 		/// <summary>The current page's path within the application, e.g. /Default.aspx.</summary>
 		public string Path => Url.AbsolutePath.StartsWith(App + "/") ? Url.AbsolutePath.Substring(App.Length) : Url.AbsolutePath;
 
+		public readonly CookieContainer Cookies = new CookieContainer();
+
 		public Browser()
 		{
-			var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
+			var handler = new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = true };
 			client = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(5) };
 		}
 
@@ -40,6 +42,26 @@ namespace ProjectTracking.Tests
 		/// <summary>Posts the current page's form; a field of value null is left out (an unticked box).</summary>
 		public string Post(string button, params string[] fields)
 		{
+			return Send(button, fields, form => new FormUrlEncodedContent(form));
+		}
+
+		/// <summary>Posts the current page's form as multipart/form-data, with a file in the input named fileField.</summary>
+		public string PostFile(string button, string fileField, string fileName, byte[] content, string contentType, params string[] fields)
+		{
+			return Send(button, fields, form =>
+			{
+				var body = new MultipartFormDataContent();
+				foreach (var f in form)
+					body.Add(new StringContent(f.Value), "\"" + f.Key + "\"");
+				var file = new ByteArrayContent(content);
+				file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentType);
+				body.Add(file, "\"" + fileField + "\"", "\"" + fileName + "\"");
+				return body;
+			});
+		}
+
+		string Send(string button, string[] fields, Func<Dictionary<string, string>, HttpContent> content)
+		{
 			var form = Fields();
 			if (button != null)
 				form[button] = Regex.Match(Html, "name=\"" + Regex.Escape(button) + "\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
@@ -49,14 +71,14 @@ namespace ProjectTracking.Tests
 				else form[fields[i]] = fields[i + 1];
 			}
 			string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-			return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
+			return Read(client.PostAsync(new Uri(Url, action), content(form)).Result);
 		}
 
-		/// <summary>GETs, or POSTs a raw body, with this browser's cookies as the ActiveX control does; returns the body.</summary>
+		/// <summary>GETs, or POSTs a raw body, with this browser's cookies as the ActiveX control does; returns the
+		/// body and leaves the current page (Url, Html) as it is.</summary>
 		public byte[] Raw(string path, byte[] body = null)
 		{
 			var r = body == null ? client.GetAsync(Root + path).Result : client.PostAsync(Root + path, new ByteArrayContent(body)).Result;
-			Url = r.RequestMessage.RequestUri;
 			return r.Content.ReadAsByteArrayAsync().Result;
 		}
 

@@ -2602,7 +2602,7 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
             AppendStatusText("Updating configuration file");
             try
             {
-                string path = System.Windows.Forms.Application.StartupPath + @"\Web.config";
+                string path = Path.Combine(System.Windows.Forms.Application.StartupPath, "Web.config");
                 XmlDocument doc = new XmlDocument();
                 doc.Load(path);
                 foreach (XmlNode n in doc["configuration"]["appSettings"])

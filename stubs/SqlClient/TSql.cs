@@ -21,8 +21,10 @@ namespace System.Data.SqlClient
 		/// <summary>
 		/// [name] -> `name`; the dbo. prefix dropped; nvarchar/nchar/ntext -> varchar/char/text;
 		/// BEGIN/COMMIT/ROLLBACK TRAN[SACTION] -> START TRANSACTION/COMMIT/ROLLBACK; "cast (" ->
-		/// "cast("; and a ';' between statements when the text has none and no BEGIN ... END block.
-		/// String literals and comments are left alone.
+		/// "cast("; ALTER DATABASE ... SET SINGLE_USER ...; dropped (MariaDB drops a database that
+		/// other sessions have open); a batch starting with DECLARE or EXEC -> one BEGIN NOT ATOMIC
+		/// ... END (Batch); and a ';' between statements when the text has none and no BEGIN ... END
+		/// block. String literals and comments are left alone.
 		/// </summary>
 		public static string Rewrite( string sql )
 		{
@@ -48,6 +50,14 @@ namespace System.Data.SqlClient
 				}
 				else if ( Array.IndexOf( builtins, w ) >= 0 && i + 2 < t.Count && t[ i + 2 ] == "(" && IsSpace( t[ i + 1 ] ) )
 					t[ i + 1 ] = "";
+				else if ( w == "alter" && next == "database" )
+				{
+					int end = t.IndexOf( ";", i );
+					end = end < 0 ? t.Count - 1 : end;
+					if ( t.GetRange( i, end - i + 1 ).Exists( x => x.ToLowerInvariant() == "single_user" ) )
+						for ( int k = i; k <= end; k++ )
+							t[ k ] = "";
+				}
 				else if ( w == ";" )
 					hasSemicolon = true;
 				else if ( w == "begin" )
@@ -55,9 +65,65 @@ namespace System.Data.SqlClient
 			}
 			int f = Next( t, -1 );
 			string first = f < t.Count ? t[ f ].ToLowerInvariant() : "";
+			if ( first == "declare" || first == "exec" || first == "execute" )
+				return Batch( t );
 			if ( !hasSemicolon && !hasBlock && first != "create" && first != "alter" )
 				AddSemicolons( t );
 			return string.Concat( t.ToArray() );
+		}
+
+		/// <summary>
+		/// A T-SQL batch of DECLARE @x type / EXEC [@r =] proc args [OUT] / IF (...) BEGIN ... END
+		/// -> BEGIN NOT ATOMIC SET @x = NULL; CALL proc(args[, @r]); IF (...) THEN ... END IF; END.
+		/// The return status @r goes to the procedure's last OUT RETURN_VALUE parameter.
+		/// </summary>
+		private static string Batch( List<string> t )
+		{
+			StringBuilder b = new StringBuilder( "BEGIN NOT ATOMIC " );
+			string close = "", ret = null;
+			bool skip = false, call = false, args = false;
+			Func<string> end = () => ( call ? ( ret == null ? "" : ( args ? ", " : "" ) + ret ) + ")" : "" ) + close;
+			for ( int i = Next( t, -1 ); i < t.Count; i++ )
+			{
+				string w = t[ i ].ToLowerInvariant();
+				if ( w == "declare" || w == "exec" || w == "execute" || w == "if" || w == "end" )
+				{
+					b.Append( end() );
+					close = w == "if" ? "" : ";";
+					skip = call = args = false;
+					ret = null;
+					int n = Next( t, i );
+					if ( w == "declare" )
+					{
+						b.Append( "SET " + t[ n ] + " = NULL" );
+						skip = true;
+					}
+					else if ( w == "if" || w == "end" )
+					{
+						b.Append( w == "if" ? "IF" : "END IF" );
+						continue;
+					}
+					else
+					{
+						if ( t[ n ].StartsWith( "@" ) && Next( t, n ) < t.Count && t[ Next( t, n ) ] == "=" )
+						{
+							ret = t[ n ];
+							n = Next( t, Next( t, n ) );
+						}
+						b.Append( "CALL " + t[ n ] + "(" );
+						call = true;
+					}
+					i = n;
+				}
+				else if ( w == "begin" )
+					b.Append( "THEN" );
+				else if ( !skip && !( call && ( w == "out" || w == "output" ) ) )
+				{
+					b.Append( t[ i ] );
+					args |= call && !IsSpace( w );
+				}
+			}
+			return b.Append( end() ).Append( " END" ).ToString();
 		}
 
 		private static void AddSemicolons( List<string> t )
@@ -151,10 +217,11 @@ namespace System.Data.SqlClient
 			return t;
 		}
 
+		/// <summary>The index of the next token after i that is neither space nor comment.</summary>
 		private static int Next( List<string> t, int i )
 		{
 			i++;
-			while ( i < t.Count && IsSpace( t[ i ] ) )
+			while ( i < t.Count && ( IsSpace( t[ i ] ) || t[ i ].StartsWith( "--" ) || t[ i ].StartsWith( "/*" ) ) )
 				i++;
 			return i;
 		}

@@ -215,11 +215,12 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 
 			int idRootFolder=-1;
 			int idCurrentFolder=-1;
-			// The same Root node is reused for every project row. After the loop it holds the name
-			// and id of the last project.
+			// The Root node is the current project; the rows of the user's other projects are skipped.
 			foreach(DataRow tr in dsProject.sp_scProjectGetAll.Rows)
 			{
 				int idProject=(int)tr["IdProject"];
+				if (idProject != SourceControl.CurrentProject)
+					continue;
 
 				FolderTree1.Root.Name=(string)tr["Name"];
 				FolderTree1.Root.Value=idProject.ToString();

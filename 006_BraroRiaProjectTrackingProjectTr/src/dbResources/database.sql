@@ -4025,19 +4025,21 @@ BEGIN
   ORDER BY ts.ProgressDate, ts.idTaskSheets;
 END
 GO
--- The time sheet entries of a task (TimesheetOverview), oldest first: user, TimeSpent as
--- H:MM text, Spent in minutes, comment, date and the status reported.
+-- The time sheet entries of a task (TimesheetOverview), oldest first, of every user (UserId
+-- 0 or NULL) or of UserId only: user, TimeSpent and Spent in minutes, comment, date and
+-- the status reported.
 CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsSelectByTask(
-  IN TaskId INT)
+  IN TaskId INT,
+  IN UserId INT)
 BEGIN
   SELECT ts.idTaskSheets, ts.TaskId, ts.UserId, u.UserName,
-         fn_tmFormatHours(ts.TimeSpent) AS TimeSpent, ts.TimeSpent AS Spent,
+         ts.TimeSpent, ts.TimeSpent AS Spent,
          fn_tmFormatTime(ts.TimeSpent) AS SpentInHours,
          ts.Comment, ts.ProgressDate, st.Description
   FROM tmTaskSheets ts
   LEFT JOIN ctUser u ON u.IdUser = ts.UserId
   LEFT JOIN tmTaskStatus st ON st.IdTaskStatus = ts.TaskStatusId
-  WHERE ts.TaskId = TaskId
+  WHERE ts.TaskId = TaskId AND (IFNULL(UserId, 0) = 0 OR ts.UserId = UserId)
   ORDER BY ts.ProgressDate, ts.idTaskSheets;
 END
 GO
@@ -4361,9 +4363,10 @@ BEGIN
 END
 GO
 -- User efficiency: per user, the estimate of the tasks he worked on against the time he
--- spent on them. Counted are the time sheets dated between FromDate and ToDate (NULL =
--- open) on tasks that are not obsolete and have an estimate, of the user UserId (NULL or
--- -1 = every user), in the projects where the requester UserRequestedId has the right
+-- spent on them. Counted are the time sheets dated from FromDate through the whole day
+-- ToDate (the page sends bare dates; NULL = open) on tasks that are not obsolete and
+-- have an estimate, of the user UserId (NULL or -1 = every user), in the projects where
+-- the requester UserRequestedId has the right
 -- UserEfficiencyReport (his own time sheets always). A task's estimate is shared equally
 -- among the users who have time sheets on it. Estimated and Spent in minutes; Difference
 -- = Estimated - Spent; Efficiency = Estimated * 100 / Spent (percent).
@@ -4392,7 +4395,7 @@ BEGIN
           AND t.EstimationTime > 0
           AND (IFNULL(UserId, -1) <= 0 OR ts.UserId = UserId)
           AND (FromDate IS NULL OR ts.ProgressDate >= FromDate)
-          AND (ToDate IS NULL OR ts.ProgressDate <= ToDate)
+          AND (ToDate IS NULL OR ts.ProgressDate < DATE(ToDate) + INTERVAL 1 DAY)
           AND (ts.UserId = UserRequestedId
                OR fn_tmHasRight(UserRequestedId, c.ProjectId, 'UserEfficiencyReport') = 1)
         GROUP BY ts.UserId, ts.TaskId, t.EstimationTime) x

@@ -1,0 +1,7 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="BraroRia.ProjectTracking.SourceControl.Templates.UserControls.scHeader" %>
+<table class="Header" width="100%">
+	<tr>
+		<td><asp:Image id="imgLeft" runat="server" ImageUrl="~/gfx/blank.gif" /> <b>Project Tracking</b> <asp:Label id="lblCaption" runat="server" CssClass="Caption" /></td>
+		<td align="right"><asp:Label id="lblFirstName" runat="server" /> <asp:Label id="lblLastName" runat="server" /> <asp:HyperLink id="lnkLogOff" runat="server" Text="Log off" /> <asp:Image id="imgRight" runat="server" ImageUrl="~/gfx/blank.gif" /></td>
+	</tr>
+</table>

@@ -1,0 +1,336 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ProjectTracking.Tests
+{
+	/// <summary>
+	/// Issue 5: the file jobs of SourceControl. The tests play the ActiveX control over HTTP against
+	/// Client/*.aspx (bodies raw deflate) and post the pages back as their scripts would.
+	/// </summary>
+	public class SourceControlFileTests
+	{
+		const string C = "/SourceControl/Client/", F = "/SourceControl/UI/File/";
+
+		/// <summary>A project with two developers, a and b, whose working folders are C:\w\(tag)(a or b).</summary>
+		class Setup
+		{
+			public int P, Root, A, B;
+			public string Tag;
+			public Setup(string tag)
+			{
+				Tag = tag;
+				Db.Scalar("delete from ctProject where Name = @p0", tag);
+				P = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", tag));
+				Root = Convert.ToInt32(Db.Scalar("select IdFolder from scFolder where ProjectId = @p0 and ParentId is null", P));
+				A = User("a");
+				B = User("b");
+			}
+			int User(string s)
+			{
+				int id = Db.AddUser(Tag + s);
+				Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, 1); insert into scUserProjectPath values(@p0, @p1, @p2)", id, P, Dir(s));
+				return id;
+			}
+			public string Dir(string s) => @"C:\w\" + Tag + s;
+			public Browser LogIn(string s)
+			{
+				var b = new Browser();
+				for (int i = 0; i < 3 && (i == 0 || b.Path != "/Default.aspx"); i++)
+				{
+					Db.FreeSeats(); // the trial seat; other test runs may take it meanwhile
+					b.LogIn(Tag + s, "pw");
+				}
+				return b;
+			}
+			/// <summary>Adds a file as user a (Client/Upload.aspx with UserId and FullPath); returns its id.</summary>
+			public int Add(Browser b, string rel, string text)
+			{
+				Upload(b, "UserId=" + A + "&FullPath=" + Uri.EscapeDataString(Dir("a") + rel), text);
+				return Convert.ToInt32(Db.Scalar("select IdFile from scFile f join scFolder fo on fo.IdFolder = f.FolderId where fo.ProjectId = @p0 and concat(fo.RelativePath, f.Name) = @p1", P, rel));
+			}
+			public string List(int user, string action, string folder = "\\") =>
+				new Browser().Get(C + "GetFileList.aspx?UserId=" + user + "&ProjectId=" + P + "&Folder=" + Uri.EscapeDataString(folder) + "&Action=" + action);
+		}
+
+		static string Md5(string text) => BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "");
+
+		/// <summary>Uploads text as the control does: sizes and MD5 in the query, the raw deflate body.</summary>
+		static void Upload(Browser b, string query, string text, int wrongSize = 0)
+		{
+			byte[] d = Encoding.UTF8.GetBytes(text);
+			var ms = new MemoryStream();
+			using (var z = new DeflateStream(ms, CompressionMode.Compress, true)) z.Write(d, 0, d.Length);
+			b.Raw(C + "Upload.aspx?" + query + "&FileSize=" + d.Length + "&FileSizeCompressed=" + (ms.Length + wrongSize) + "&MD5=" + Md5(text), ms.ToArray());
+		}
+
+		/// <summary>Downloads as the control does: checks the 8-byte header and inflates; null when no file came.</summary>
+		static string Download(Browser b, string query)
+		{
+			byte[] r = b.Raw(C + "Download.aspx?" + query);
+			if (r.Length < 8) return null;
+			int size = BitConverter.ToInt32(r, 0);
+			Assert.Equal(r.Length - 8, BitConverter.ToInt32(r, 4));
+			var d = new byte[size];
+			using (var z = new DeflateStream(new MemoryStream(r, 8, r.Length - 8), CompressionMode.Decompress))
+				for (int n = 0, k; n < size && (k = z.Read(d, n, size - n)) > 0; n += k) { }
+			return Encoding.UTF8.GetString(d);
+		}
+
+		static string Err(string html) => Regex.Match(html, "id=\"lblError\"[^>]*>([^<]*)").Groups[1].Value.Trim();
+		/// <summary>The file ids of a page's grid rows (the inputs of class f).</summary>
+		static string Rows(string html) => string.Join(",", Regex.Matches(html, "class=\"f\" value=\"(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
+		/// <summary>Status code, owner and current revision of a file.</summary>
+		static string State(int file) => Convert.ToString(Db.Scalar("select concat(s.Code, ':', ifnull(f.CurrentOwner, ''), ':', f.LatestRevisionId) from scFile f join scFileStatus s on s.IdFileStatus = f.FileStatusId where f.IdFile = @p0", file));
+		/// <summary>The file names that the main screen's folder grid gets (sp_scGetFolderDetails, ShowDeleted 0 or 1).</summary>
+		static string FolderFiles(int user, int folder, string deleted)
+		{
+			using (var c = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3307;Database=ProjectTracking;Uid=pt;Pwd=pt"))
+			{
+				c.Open();
+				var r = new MySqlConnector.MySqlCommand("call sp_scGetFolderDetails(" + user + ", " + folder + ", '" + deleted + "')", c).ExecuteReader();
+				var names = new System.Collections.Generic.List<string>();
+				while (r.Read()) names.Add(r.GetString(3));
+				return string.Join(",", names);
+			}
+		}
+		static void CheckOut(int file, int user) => Db.Scalar("call sp_scFileCheckOut(@p0, @p1, '', @r)", file, user);
+
+		[Fact]
+		public void GetFileListListsTheFilesOfEachActionRecursively()
+		{
+			var s = new Setup("t5_list");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\src\y.txt", "y");
+			Assert.Equal(x + @"?\x.txt?" + s.Dir("a") + @"\x.txt?" + Md5("x") + "\n" + y + @"?\src\y.txt?" + s.Dir("a") + @"\src\y.txt?" + Md5("y") + "\n", s.List(s.A, "GET"));
+			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "CO"));
+			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "DEL"));
+			Assert.Equal("", s.List(s.A, "CI") + s.List(s.A, "UCO") + s.List(s.A, "XX"));
+			Assert.Equal(y + @"?\src\y.txt?" + s.Dir("b") + @"\src\y.txt?" + Md5("y") + "\n",
+				new Browser().Get(C + "GetFileList.aspx?UserId=" + s.B + "&Project=" + s.Tag + "&Folder=%5Csrc&Action=GET"));
+		}
+
+		[Fact]
+		public void DownloadSendsTheStoredRevisionToTheSessionOrAnAutoLogIn()
+		{
+			var s = new Setup("t5_down");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "exact bytes\r\n\u00e9");
+			Assert.Equal("exact bytes\r\n\u00e9", Download(a, "FileId=" + x));
+			object rev = Db.Scalar("select LatestRevisionId from scFile where IdFile = @p0", x);
+			Assert.Equal("exact bytes\r\n\u00e9", Download(new Browser(), "RevisionId=" + rev + "&type=auto&usr=" + s.Tag + "a&pwd=" + Db.Md5("pw")));
+			Assert.Contains("name=\"LoginBtn\"", Encoding.UTF8.GetString(new Browser().Raw(C + "Download.aspx?FileId=" + x)));
+			Assert.Null(Download(a, "RevisionId=999999"));
+		}
+
+		[Fact]
+		public void UploadAddsFilesInsideTheWorkingFolderAndStoresBuildOutput()
+		{
+			var s = new Setup("t5_up");
+			var a = s.LogIn("a");
+			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(@"D:\elsewhere\x.txt"), "outside");
+			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(s.Dir("a") + @"\bad.txt"), "size differs", 1);
+			Assert.Equal("", s.List(s.A, "GET"));
+			int x = s.Add(a, @"\lib\x.txt", "in");
+			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
+			int build = Convert.ToInt32(Db.Scalar(@"call sp_scBuildInsert(@p0, 'b1', '', '', 'C:\\out', 0, @r); select @r", s.P));
+			string q = "UserId=" + s.A + "&BuildId=" + build + "&BuildFolder=" + Uri.EscapeDataString(@"C:\out");
+			Upload(a, q + "&FullPath=" + Uri.EscapeDataString(@"C:\out\bin\app.dll"), "binary");
+			object rev = Db.Scalar(@"select RevisionId from scBuildFile where BuildId = @p0 and RelativePath = 'bin\\app.dll'", build);
+			Assert.Equal("binary", Download(a, "RevisionId=" + rev));
+			a.Raw(C + "Upload.aspx?" + q + "&Init=1", new byte[0]);
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from scBuildFile where BuildId = @p0", build)));
+		}
+
+		[Fact]
+		public void AddListsTheChosenFilesAndAddRecursiveOnlyTheAddableOnes()
+		{
+			var s = new Setup("t5_add");
+			var a = s.LogIn("a");
+			a.Get(F + "Add.aspx");
+			Assert.Contains("<INPUT type=hidden id=UserId value=" + s.A + ">", a.Html);
+			string one = s.Dir("a") + @"\one.txt", two = s.Dir("a") + @"\two.txt";
+			a.PostBack("btnAddSrv", "", "lblFilesToAdd", one + "\n" + two + "\n");
+			a.PostBack(Regex.Match(a.Html, @"__doPostBack\(&#39;(dgFiles\$ctl02\$ctl00)").Groups[1].Value);
+			a.Post("btnRemove");
+			Assert.Equal(new[] { one }, Regex.Matches(a.Html, "class=\"path\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value));
+			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(one), "1");
+			Assert.Contains(@"?\one.txt?" + one + "?", s.List(s.A, "GET"));
+			a.Get(F + "AddRecursive.aspx?FolderId=" + s.Root);
+			a.Post(null, "ihFileListRaw", one + "\r\n" + s.Dir("a") + @"\new\n.txt" + "\r\n" + @"D:\x\o.txt" + "\r\n");
+			Assert.Equal(s.Dir("a") + @"\new\n.txt", string.Join(",", Regex.Matches(a.Html, "class=\"path\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value)));
+			Assert.Contains("id=\"btnOk\"", a.Html);
+			a.Post(null, "ihFileListRaw", one);
+			Assert.StartsWith("Length cannot be less than zero.", Err(a.Html));
+		}
+
+		[Fact]
+		public void CheckOutGivesTheFilesToTheUserAndNeverOffersAFileOfAnother()
+		{
+			var s = new Setup("t5_co");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\y.txt", "y");
+			a.Get(F + "CheckOut.aspx?FileList=" + x);
+			Assert.Contains("class=\"root\">" + s.Dir("a") + "<", a.Html);
+			a.PostBack("btnCheckOutSrv", "", "hCheckedOut", x.ToString(), "tbComment", "mine");
+			Assert.StartsWith("OUT:" + s.A + ":", State(x));
+			Assert.StartsWith(x + "?", s.List(s.A, "CI"));
+			var b = s.LogIn("b");
+			Assert.StartsWith(y + "?", s.List(s.B, "CO"));
+			Assert.DoesNotContain(x + "?", s.List(s.B, "CO"));
+			b.Get(F + "CheckOut.aspx?FileList=" + x + "," + y);
+			Assert.Equal(y.ToString(), Rows(b.Html));
+			b.PostBack("btnCheckOutSrv", "", "hCheckedOut", x + "," + y);
+			Assert.Contains("Some of the files couldn't be checked-out.", b.Html);
+			Assert.StartsWith("OUT:" + s.A + ":", State(x));
+			Assert.StartsWith("OUT:" + s.B + ":", State(y));
+		}
+
+		[Fact]
+		public void CheckInMakesANewRevisionWhoseDownloadIsTheUploadedBytes()
+		{
+			var s = new Setup("t5_ci");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "v1");
+			Upload(a, "FileId=" + x + "&Comment=not%20held&TaskId=-1", "refused");
+			Assert.Equal("v1", Download(a, "FileId=" + x));
+			CheckOut(x, s.A);
+			var b = s.LogIn("b");
+			b.Get(F + "CheckIn.aspx?FileList=" + x);
+			Assert.NotEqual(F + "CheckIn.aspx", b.Path);
+			a = s.LogIn("a");
+			object task = Db.Scalar("insert into tmCategory(ProjectId, Description) values(@p0, 'c'); insert into tmTask(CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskName, CreatedOn, LastUpdate) values(last_insert_id(), 1, 1, 1, 't5 task', now(), now()); insert into tmTaskAssignment values(last_insert_id(), @p1, now()); select last_insert_id()", s.P, s.A);
+			a.Get(F + "CheckIn.aspx?FileList=" + x);
+			Assert.Equal(x.ToString(), Rows(a.Html));
+			Assert.Contains("<option value=\"" + task + "\">t5 task</option>", a.Html);
+			Upload(a, "Comment=second&TaskId=" + task + "&FileId=" + x, "v2 \u00fc");
+			a.Post("btnCheckInSrv", "tbComment", "second", "TaskChooser1$cboTask", task.ToString());
+			Assert.NotEqual(F + "CheckIn.aspx", a.Path);
+			Assert.Equal("v2 \u00fc", Download(a, "FileId=" + x));
+			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
+			Assert.Equal("second:" + task, Db.Scalar("select concat(Comment, ':', TaskId) from scFileHistory where FileId = @p0 and ActionCode = 'CI'", x));
+			Assert.Equal("second", Db.Scalar("select Comment from tmTaskComment where TaskId = @p0 and CommentTypeCode = 'FILE'", task));
+		}
+
+		[Fact]
+		public void UndoCheckOutRestoresThePreviousState()
+		{
+			var s = new Setup("t5_uco");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\d\x.txt", "v1");
+			string before = State(x);
+			CheckOut(x, s.A);
+			a.Get(F + "UndoCheckOut.aspx?FolderId=" + s.Root);
+			Assert.Equal(x.ToString(), Rows(a.Html));
+			Assert.Contains("class=\"root\">" + s.Dir("a") + "<", a.Html);
+			a.PostBack("btnUndoCheckOutSrv", "", "hFileSelection", x.ToString());
+			Assert.Equal(before, State(x));
+			CheckOut(x, s.A);
+			a.Raw(C + "Upload.aspx?FileId=" + x + "&NotChanged=1", new byte[0]);
+			Assert.Equal(before, State(x));
+			Assert.Equal("v1", Download(a, "FileId=" + x));
+		}
+
+		[Fact]
+		public void GetLatestVersionListsTheFilesNotCheckedOutByTheUser()
+		{
+			var s = new Setup("t5_get");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\s\y.txt", "y");
+			CheckOut(y, s.A);
+			foreach (string q in new[] { "FileList=" + x + "," + y, "FolderId=" + s.Root, "ProjectId=" + s.P })
+			{
+				a.Get(F + "GetLatestVersion.aspx?" + q);
+				Assert.Equal(x.ToString(), Rows(a.Html));
+			}
+			Assert.Contains("class=\"root\">" + s.Dir("a") + "<", a.Html);
+			a.Get(F + "GetLatestVersion.aspx?FileList=1,x");
+			Assert.Equal("Input string was not in a correct format.", Err(a.Html));
+		}
+
+		[Fact]
+		public void HistoryShowsTheRevisionsAndRollsBackToOne()
+		{
+			var s = new Setup("t5_hist");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "v1");
+			CheckOut(x, s.A);
+			Upload(a, "FileId=" + x + "&Comment=two&TaskId=-1", "v2");
+			Db.FreeSeats();
+			a.Get(F + "History.aspx?FileId=" + x);
+			Assert.Contains("<span id=\"Label10\">\\x.txt</span>", a.Html);
+			Assert.Contains("id=\"tbDiffToolParams\" type=\"hidden\" value=\"&quot;%1&quot; &quot;%2&quot;\"", a.Html);
+			var rows = Regex.Matches(a.Html, "class=\"f\" value=\"\\d+\\?(x_v\\d\\.txt)\".*?Rollback=(\\d+)", RegexOptions.Singleline).Cast<Match>().ToArray();
+			Assert.Equal("x_v2.txt,x_v1.txt,x_v1.txt", string.Join(",", rows.Select(m => m.Groups[1].Value)));
+			Db.FreeSeats();
+			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=" + rows[2].Groups[2].Value);
+			Assert.Equal(F + "History.aspx?FileId=" + x, a.Path + a.Url.Query);
+			Assert.Equal("v1", Download(a, "FileId=" + x));
+			Db.FreeSeats();
+			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=999999");
+			Assert.Equal("An error occurred while rolling back.", Err(a.Html));
+		}
+
+		[Fact]
+		public void FindListsMatchesAndActsOnTheChosenFiles()
+		{
+			var s = new Setup("t5_find");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\k\x.cs", "x"), y = s.Add(a, @"\k\y.cs", "y");
+			a.Get(F + "Find.aspx?FileFilter=" + Uri.EscapeDataString(@"\k\"));
+			Assert.Contains("value=\"\\k\\\"", a.Html);
+			a.Post("btnFind", "chkFileName", "on");
+			Assert.Equal(x + "," + y, string.Join(",", Regex.Matches(a.Html, "IdFile=\"(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value)));
+			a.Post("btnHistory", "hFileSelection", x + "," + y);
+			Assert.Equal("Select one file only.", Err(a.Html));
+			a.Post("btnCheckOut", "hFileSelection", y.ToString());
+			Assert.Equal(F + "CheckOut.aspx", a.Path);
+			Assert.Equal(y.ToString(), Rows(a.Html));
+		}
+
+		[Fact]
+		public void RemovedFilesNoLongerListUnlessDeletedFilesAreShown()
+		{
+			var s = new Setup("t5_rm");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\r\x.txt", "x"), y = s.Add(a, @"\r\y.txt", "y");
+			a.Get(F + "Remove.aspx?FileList=" + x + "," + y);
+			Assert.Equal(x + "," + y, Rows(a.Html));
+			Db.FreeSeats();
+			a.Post("btnOk", "hFileSelection", x.ToString());
+			Assert.NotEqual(F + "Remove.aspx", a.Path);
+			Assert.DoesNotContain(x + "?", s.List(s.A, "GET"));
+			int folder = Convert.ToInt32(Db.Scalar("select FolderId from scFile where IdFile = @p0", x));
+			Assert.Equal("y.txt", FolderFiles(s.A, folder, "0"));
+			Assert.Equal("x.txt,y.txt", FolderFiles(s.A, folder, "1"));
+			a.Get(F + "Remove.aspx?FolderId=" + folder);
+			Assert.Equal(y.ToString(), Rows(a.Html));
+			Db.FreeSeats();
+			a.Post("btnOk", "hFileSelection", y.ToString(), "chkFromDB", "on");
+			Assert.Null(Db.Scalar("select IdFile from scFile where IdFile = @p0", y));
+		}
+
+		[Fact]
+		public void MainScreenToolbarAndMenuLeadToTheFilePages()
+		{
+			var s = new Setup("t5_main");
+			var a = s.LogIn("a");
+			int x = s.Add(a, @"\x.txt", "x");
+			foreach (var (button, page) in new[] { ("ibCheckOut", "CheckOut.aspx"), ("ibGetLatest", "GetLatestVersion.aspx"), ("ibRemove", "Remove.aspx") })
+			{
+				a.Get("/SourceControl/UI/scMainFull.aspx");
+				a.Post(null, "ucMain$hFileSel", x + ",", "ucMain$" + button + ".x", "1", "ucMain$" + button + ".y", "1");
+				Assert.Equal(F + page, a.Path);
+				Assert.Equal(x.ToString(), Rows(a.Html));
+			}
+			a.Get("/SourceControl/UI/scMainFull.aspx");
+			Db.FreeSeats();
+			a.Post("ucMain$btnMenu", "ucMain$hFileSel", x + ",", "ucMain$Menu$hMenuCommand", "History");
+			Assert.Equal(F + "History.aspx?FileId=" + x, a.Path + a.Url.Query);
+		}
+	}
+}
