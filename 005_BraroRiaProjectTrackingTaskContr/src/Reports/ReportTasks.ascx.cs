@@ -115,6 +115,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Reports
         /// </summary>
         public void Generate()
         {
+            Sorted = false;
             dgTasks.DataBind();
         }
 

@@ -124,7 +124,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 			// dsProjects
 			// 
 			this.dsProjects.DataSetName = "NewDataSet";
-			this.dsProjects.Locale = new System.Globalization.CultureInfo("sr-SP-Latn");
+			this.dsProjects.Locale = new System.Globalization.CultureInfo("sr-Latn-RS");
 			this.btnEditTask.Click += new System.EventHandler(this.btnEditTask_Click);
 			this.btnEditAssignments.Click += new System.EventHandler(this.btnEditAssignments_Click);
 			this.btnEditComments.Click += new System.EventHandler(this.btnEditComments_Click);

@@ -235,7 +235,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskAttachment
 			// dsAtts
 			// 
 			this.dsAtts.DataSetName = "dsAtts";
-			this.dsAtts.Locale = new System.Globalization.CultureInfo("sr-SP-Latn");
+			this.dsAtts.Locale = new System.Globalization.CultureInfo("sr-Latn-RS");
 			this.Load += new System.EventHandler(this.Page_Load);
 			((System.ComponentModel.ISupportInitialize)(this.dsAtts)).EndInit();
 

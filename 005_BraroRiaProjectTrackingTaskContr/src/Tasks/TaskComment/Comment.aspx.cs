@@ -186,7 +186,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskComment
 			// dsComms
 			// 
 			this.dsComms.DataSetName = "dsComms";
-			this.dsComms.Locale = new System.Globalization.CultureInfo("sr-SP-Latn");
+			this.dsComms.Locale = new System.Globalization.CultureInfo("sr-Latn-RS");
 			this.Load += new System.EventHandler(this.Page_Load);
 			((System.ComponentModel.ISupportInitialize)(this.dsComms)).EndInit();
 

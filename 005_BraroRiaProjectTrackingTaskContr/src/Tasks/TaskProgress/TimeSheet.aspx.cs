@@ -492,7 +492,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskProgress
             ddlHour.SelectedValue = Math.Floor((double) (time / 60)).ToString();
             ddlMinute.SelectedValue = (time - Math.Floor((double) (time / 60)) * 60).ToString();
 
-            CommentText.Text = dataReader["Comment"].ToString();
+            CommentText.Text = HttpUtility.HtmlDecode(dataReader["Comment"].ToString());
 
             TaskStatusId = int.Parse(dataReader["TaskStatusId"].ToString());
 

@@ -1,0 +1,1 @@
+../../../002_BraroRiaAuthentication/src/Common/NotAllowed.aspx
