@@ -107,7 +107,7 @@ namespace ProjectTracking.Tests
 				string value = sel.Success ? sel.Groups[1].Value + sel.Groups[2].Value : first.Groups[1].Value;
 				form[m.Groups[1].Value] = WebUtility.HtmlDecode(value);
 			}
-			foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+			foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(?:\r?\n)?(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
 				form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
 			return form;
 		}
