@@ -258,6 +258,8 @@ namespace ProjectTracking.Tests
 			int other = Convert.ToInt32(Db.Scalar(@"call sp_scFolderInsert(@p0, '\\Lib\\', null, @r); call sp_scFolderInsert(@p0, '\\Lib\\Core\\', null, @r);
 				call sp_scFolderInsert(@p0, '\\Other\\', null, @r); select @r", lib));
 			var b = s.Open();
+			Menu(b, "ProjectSelect");
+			b.Post("btnOk", "ddlProjects", s.P.ToString());
 			Menu(b, "AddShared");
 			Assert.Matches("<option value=\"" + lib + "\">t4_lib</option>", b.Html);
 			b.Post("btnShowFolders", "ddlProjects", lib.ToString());
