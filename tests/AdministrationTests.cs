@@ -214,22 +214,29 @@ namespace ProjectTracking.Tests
 		}
 
 		[Fact]
-		public void RightsChosenForARoleAreStoredAndTheCacheReloaded()
+		public void RightsChosenForARoleTakeEffectOnTheNextRequest()
 		{
-			// No page of the site checks a right yet (HasRight is called by SourceControl and TaskControl
-			// only): the test checks what is stored and that the cache reload raises no error.
+			const string page = "/SourceControl/UI/Configure/Main.aspx";
 			Db.Scalar("delete rr, r from atRole r left join atRoleRight rr on rr.RoleId = r.IdRole where r.Description = 't3_rightsrole'");
-			Db.Scalar("insert ignore into atRight(Name, Description) values('t3_granted', 't3 granted right')");
 			int role = Convert.ToInt32(Db.Scalar("insert into atRole(Description) values('t3_rightsrole'); select last_insert_id()"));
+			int user = Db.AddUser("t3_righted");
+			Db.Scalar("delete from ctProject where Name = 't3_rights'");
+			int project = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert('t3_rights', '', 1, '1', @r); select @r"));
+			Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, @p2)", user, project, role);
+			var u = LogIn("t3_righted", "pw");
+			u.Get(page);
+			Assert.Equal(A + "Common/NotAllowed.aspx", u.Path);
 			var b = Admin();
 			b.Get(A + "Rights/Assignment.aspx");
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			b.Post("btnUpdate", Box(b.Html, "t3 granted right"), "on");
+			b.Post("btnUpdate", Box(b.Html, "SourceControl page UI/Configure/Main.aspx"), "on");
 			Assert.DoesNotContain("Unexpected error", b.Html);
-			Assert.Equal("t3_granted", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
-			b.Get(A + "Rights/Assignment.aspx");
+			Assert.Equal(@"UI\Configure\Main.aspx", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			Assert.Matches("checked=\"checked\" */><label[^>]*>t3 granted right<", b.Html);
+			Assert.Matches("checked=\"checked\" */><label[^>]*>SourceControl page UI/Configure/Main.aspx<", b.Html);
+			Db.FreeSeats();
+			u.Get(page);
+			Assert.Equal(page, u.Path);
 		}
 
 		[Fact]

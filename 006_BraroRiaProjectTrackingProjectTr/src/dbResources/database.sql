@@ -2891,7 +2891,7 @@ GO
 -- A right for every SourceControl page, named as scPage checks it: the page path relative
 -- to the SourceControl folder with backslashes (written here with slashes).
 INSERT IGNORE INTO atRight (Name, Description)
-SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)), 'SourceControl page'
+SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)), CONCAT('SourceControl page ', pg.n)
 FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/scMain.aspx'
   UNION ALL SELECT 'UI/scMainFull.aspx'
