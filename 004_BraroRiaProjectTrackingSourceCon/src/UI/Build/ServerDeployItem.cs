@@ -108,7 +108,6 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 		/// </summary>
 		public void ReadStatus()
 		{
-			if (_StatusFile.Length == 0) return; // the run is over: keep its last status
 			try
 			{
 				XmlDocument doc = new XmlDocument();
