@@ -194,7 +194,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 		}
 
 		/// <summary>
-		/// Makes FolderTree1 from the projects the user may see and their folders. Then it selects
+		/// Makes FolderTree1 from the current project and its folders. Then it selects
 		/// and expands the remembered folder, or the project root if that folder is not there.
 		/// </summary>
 		private void FillTree()
@@ -230,7 +230,6 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 				{
 					SqlCommand cm=daFolders.SelectCommand;
 					cm.Parameters["@ProjectId"].Value=idProject;
-					// Cleared per project so each project gets only its own folders.
 					dsFolders.Clear();
 					daFolders.Fill(dsFolders);
 				}
