@@ -165,6 +165,15 @@ namespace BraroRia.ProjectTracking.SourceControl.Templates {
 		protected void ClearDeletedKeys() {
 			DeletedKeysString = string.Empty;
 		}
+
+		/// <summary>
+		/// A stored procedure call with the current user as @UserId.
+		/// </summary>
+		protected BraroRia.ProjectTracking.Common.Data.SqlProcedure Procedure(string name) {
+			BraroRia.ProjectTracking.Common.Data.SqlProcedure proc = new BraroRia.ProjectTracking.Common.Data.SqlProcedure(name);
+			proc.AddParameter("@UserId", SqlDbType.Int, SourceControl.CurrentUser.UserId);
+			return proc;
+		}
 		#endregion
 
 		#region Web Form Designer generated code

@@ -7,8 +7,7 @@
 	<uc1:scHeader id="scHeader1" runat="server" />
 	<form id="frm" runat="server">
 		Build: <asp:DropDownList id="ddlBuild" runat="server" DataTextField="Name" DataValueField="IdBuild" AutoPostBack="True" /><br />
-		Deploy folder: <asp:Label id="lblDeployURL" runat="server" CssClass="folder" />
-		<asp:Button id="btnSetup" runat="server" Text="Deploy setup" /><br />
+		Deploy folder: <asp:Label id="lblDeployURL" runat="server" CssClass="folder" /><br />
 		<asp:DataGrid id="dgFiles" runat="server" DataSource="<%# dsFiles %>" DataMember="Table" AutoGenerateColumns="False" CssClass="DataTable" HeaderStyle-CssClass="DataTableHeader" SelectedItemStyle-CssClass="DataTableSel">
 			<Columns>
 				<asp:BoundColumn DataField="File Name" HeaderText="File" />

@@ -16,32 +16,26 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 	/// </summary>
 	public class Deploy : scPage
 	{
-		protected DropDownList ddlBuild;
-		protected Label lblDeployURL, lblError;
-		protected DataGrid dgFiles;
-		protected Button btnDeploy, btnSetup, btnBack;
-		protected ServerDeployProgressCtrl ServerDeployProgressCtrl1;
-		protected DataSet dsFiles = new DataSet();
+		protected System.Web.UI.WebControls.DropDownList ddlBuild;
+		protected System.Web.UI.WebControls.Label lblDeployURL;
+		protected System.Web.UI.WebControls.Label lblError;
+		protected System.Web.UI.WebControls.DataGrid dgFiles;
+		protected System.Web.UI.WebControls.Button btnDeploy;
+		protected System.Web.UI.WebControls.Button btnBack;
+		protected BraroRia.ProjectTracking.SourceControl.UI.Build.ServerDeployProgressCtrl ServerDeployProgressCtrl1;
+		protected System.Data.DataSet dsFiles;
 
-		protected override string GetPageName() { return "Deploy Build"; }
-
-		private int ProjectId { get { return int.Parse(Request["ProjectId"]); } }
-
-		override protected void OnInit(EventArgs e)
+		protected override string GetPageName()
 		{
-			ddlBuild.SelectedIndexChanged += new EventHandler(ddlBuild_SelectedIndexChanged);
-			btnDeploy.Click += new EventHandler(btnDeploy_Click);
-			btnSetup.Click += new EventHandler(btnSetup_Click);
-			btnBack.Click += new EventHandler(btnBack_Click);
-			Load += new EventHandler(Page_Load);
-			base.OnInit(e);
+			return "Deploy Build";
 		}
 
-		private SqlProcedure Procedure(string name)
+		private int ProjectId
 		{
-			SqlProcedure proc = new SqlProcedure(name);
-			proc.AddParameter("@UserId", SqlDbType.Int, SourceControl.CurrentUser.UserId);
-			return proc;
+			get
+			{
+				return int.Parse(Request["ProjectId"]);
+			}
 		}
 
 		private string DeployFolder()
@@ -53,7 +47,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 			return t.Rows.Count == 0 ? "" : t.Rows[0]["DeployURL"].ToString().Trim();
 		}
 
-		private void Page_Load(object sender, EventArgs e)
+		private void Page_Load(object sender, System.EventArgs e)
 		{
 			if (IsPostBack) return;
 			SqlProcedure proc = Procedure("sp_scBuildGetAllForProject");
@@ -68,6 +62,30 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 			BindFiles();
 		}
 
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.dsFiles = new System.Data.DataSet();
+			this.ddlBuild.SelectedIndexChanged += new System.EventHandler(this.ddlBuild_SelectedIndexChanged);
+			this.btnDeploy.Click += new System.EventHandler(this.btnDeploy_Click);
+			this.btnBack.Click += new System.EventHandler(this.btnBack_Click);
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
 		private void BindFiles()
 		{
 			if (ddlBuild.SelectedItem == null) return;
@@ -78,12 +96,12 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 			dgFiles.DataBind();
 		}
 
-		private void ddlBuild_SelectedIndexChanged(object sender, EventArgs e)
+		private void ddlBuild_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			BindFiles();
 		}
 
-		private void btnDeploy_Click(object sender, EventArgs e)
+		private void btnDeploy_Click(object sender, System.EventArgs e)
 		{
 			string folder = DeployFolder();
 			BindFiles();
@@ -110,12 +128,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 			}
 		}
 
-		private void btnSetup_Click(object sender, EventArgs e)
-		{
-			Response.Redirect("DeploySetup.aspx?ProjectId=" + ProjectId);
-		}
-
-		private void btnBack_Click(object sender, EventArgs e)
+		private void btnBack_Click(object sender, System.EventArgs e)
 		{
 			NavigateBack();
 		}

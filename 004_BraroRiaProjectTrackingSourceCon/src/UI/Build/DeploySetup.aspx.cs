@@ -13,43 +13,56 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 	/// </summary>
 	public class DeploySetup : scPage
 	{
-		protected TextBox tbDeployURL;
-		protected CheckBox chkReceiveNotifications;
-		protected Label lblError;
-		protected Button btnOk, btnCancel;
+		protected System.Web.UI.WebControls.TextBox tbDeployURL;
+		protected System.Web.UI.WebControls.CheckBox chkReceiveNotifications;
+		protected System.Web.UI.WebControls.Label lblError;
+		protected System.Web.UI.WebControls.Button btnOk;
+		protected System.Web.UI.WebControls.Button btnCancel;
 
-		protected override string GetPageName() { return "Deploy Setup"; }
-
-		override protected void OnInit(EventArgs e)
+		protected override string GetPageName()
 		{
-			btnOk.Click += new EventHandler(btnOk_Click);
-			btnCancel.Click += new EventHandler(btnCancel_Click);
-			Load += new EventHandler(Page_Load);
-			base.OnInit(e);
+			return "Deploy Setup";
 		}
 
-		private SqlProcedure Procedure(string name)
-		{
-			SqlProcedure proc = new SqlProcedure(name);
-			proc.AddParameter("@ProjectId", SqlDbType.Int, int.Parse(Request["ProjectId"]));
-			proc.AddParameter("@UserId", SqlDbType.Int, SourceControl.CurrentUser.UserId);
-			return proc;
-		}
-
-		private void Page_Load(object sender, EventArgs e)
+		private void Page_Load(object sender, System.EventArgs e)
 		{
 			if (IsPostBack) return;
 			DataTable deploy = new DataTable();
-			Procedure("sp_scGetDeploy").FillDataTable(deploy);
+			SqlProcedure proc = Procedure("sp_scGetDeploy");
+			proc.AddParameter("@ProjectId", SqlDbType.Int, int.Parse(Request["ProjectId"]));
+			proc.FillDataTable(deploy);
 			if (deploy.Rows.Count == 0) return;
 			tbDeployURL.Text = deploy.Rows[0]["DeployURL"].ToString().Trim();
 			chkReceiveNotifications.Checked = Convert.ToBoolean(deploy.Rows[0]["ReceiveNotifications"]);
 		}
 
-		private void btnOk_Click(object sender, EventArgs e)
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
+		private void btnOk_Click(object sender, System.EventArgs e)
 		{
 			if (!IsValid) return;
 			SqlProcedure proc = Procedure("sp_scDeployUpdate");
+			proc.AddParameter("@ProjectId", SqlDbType.Int, int.Parse(Request["ProjectId"]));
 			proc.AddParameter("@DeployURI", SqlDbType.NChar, tbDeployURL.Text.Trim(), 2000);
 			proc.AddParameter("@ReceiveNotifications", SqlDbType.Bit, chkReceiveNotifications.Checked);
 			SqlParameter rv = new SqlParameter("@RETURN_VALUE", SqlDbType.Int);
@@ -62,7 +75,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 				NavigateBack();
 		}
 
-		private void btnCancel_Click(object sender, EventArgs e)
+		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
 			NavigateBack();
 		}

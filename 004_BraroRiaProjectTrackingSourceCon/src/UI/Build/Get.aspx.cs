@@ -6,6 +6,28 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 	/// </summary>
 	public class Get : Build
 	{
-		protected override string GetPageName() { return "Get Build Output"; }
+		protected override string GetPageName()
+		{
+			return "Get Build Output";
+		}
+
+		/// <summary>
+		/// The output files are the second result set of sp_scGetBuild.
+		/// </summary>
+		protected override string FilesTable
+		{
+			get
+			{
+				return "Table1";
+			}
+		}
+
+		protected override string NoFilesMessage
+		{
+			get
+			{
+				return "The build has no output files.";
+			}
+		}
 	}
 }

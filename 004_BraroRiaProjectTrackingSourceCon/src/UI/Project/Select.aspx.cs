@@ -12,22 +12,21 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Project
 	/// </summary>
 	public class Select : scPage
 	{
-		protected DropDownList ddlProjects;
-		protected Button btnOk, btnCancel;
+		protected System.Web.UI.WebControls.DropDownList ddlProjects;
+		protected System.Web.UI.WebControls.Button btnOk;
+		protected System.Web.UI.WebControls.Button btnCancel;
 
-		protected override string GetPageName() { return "Select Project"; }
-
-		protected override bool AutoCheckUser() { return false; }
-
-		override protected void OnInit(EventArgs e)
+		protected override string GetPageName()
 		{
-			btnOk.Click += new EventHandler(btnOk_Click);
-			btnCancel.Click += new EventHandler(btnCancel_Click);
-			Load += new EventHandler(Page_Load);
-			base.OnInit(e);
+			return "Select Project";
 		}
 
-		private void Page_Load(object sender, EventArgs e)
+		protected override bool AutoCheckUser()
+		{
+			return false;
+		}
+
+		private void Page_Load(object sender, System.EventArgs e)
 		{
 			if (IsPostBack) return;
 			SqlProcedure proc = new SqlProcedure("sp_scProjectGetUser");
@@ -41,14 +40,36 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Project
 			btnOk.Enabled = ddlProjects.Items.Count > 0;
 		}
 
-		private void btnOk_Click(object sender, EventArgs e)
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
+		private void btnOk_Click(object sender, System.EventArgs e)
 		{
 			SourceControl.CurrentProject = int.Parse(ddlProjects.SelectedValue);
 			SourceControl.CurrentFolder = -1;
 			Response.Redirect("../scMainFull.aspx");
 		}
 
-		private void btnCancel_Click(object sender, EventArgs e)
+		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
 			NavigateBack();
 		}

@@ -12,42 +12,61 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Project
 	/// </summary>
 	public class SetLocalFolder : scPage
 	{
-		protected TextBox tbRootPath;
-		protected Label lblError;
-		protected Button btnOk, btnCancel;
+		protected System.Web.UI.WebControls.TextBox tbRootPath;
+		protected System.Web.UI.WebControls.Label lblError;
+		protected System.Web.UI.WebControls.Button btnOk;
+		protected System.Web.UI.WebControls.Button btnCancel;
 
-		protected override string GetPageName() { return "Set Local Folder"; }
-
-		private int ProjectId { get { return int.Parse(Request["IdProject"]); } }
-
-		override protected void OnInit(EventArgs e)
+		protected override string GetPageName()
 		{
-			btnOk.Click += new EventHandler(btnOk_Click);
-			btnCancel.Click += new EventHandler(btnCancel_Click);
-			Load += new EventHandler(Page_Load);
-			base.OnInit(e);
+			return "Set Local Folder";
 		}
 
-		private SqlProcedure Procedure(string name)
+		private int ProjectId
 		{
-			SqlProcedure proc = new SqlProcedure(name);
-			proc.AddParameter("@UserId", SqlDbType.Int, SourceControl.CurrentUser.UserId);
-			proc.AddParameter("@ProjectId", SqlDbType.Int, ProjectId);
-			return proc;
+			get
+			{
+				return int.Parse(Request["IdProject"]);
+			}
 		}
 
-		private void Page_Load(object sender, EventArgs e)
+		private void Page_Load(object sender, System.EventArgs e)
 		{
 			if (IsPostBack) return;
 			DataTable path = new DataTable();
-			Procedure("sp_scUserProjectPathGet").FillDataTable(path);
+			SqlProcedure proc = Procedure("sp_scUserProjectPathGet");
+			proc.AddParameter("@ProjectId", SqlDbType.Int, ProjectId);
+			proc.FillDataTable(path);
 			if (path.Rows.Count > 0) tbRootPath.Text = path.Rows[0]["RootPath"].ToString().Trim();
 		}
 
-		private void btnOk_Click(object sender, EventArgs e)
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
+		private void btnOk_Click(object sender, System.EventArgs e)
 		{
 			if (!IsValid || tbRootPath.Text.Trim().Length == 0) return;
 			SqlProcedure proc = Procedure("sp_scUserProjectPathInsert");
+			proc.AddParameter("@ProjectId", SqlDbType.Int, ProjectId);
 			proc.AddParameter("@RootPath", SqlDbType.NVarChar, tbRootPath.Text.Trim(), 200);
 			try
 			{
@@ -61,7 +80,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Project
 			NavigateBack();
 		}
 
-		private void btnCancel_Click(object sender, EventArgs e)
+		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
 			NavigateBack();
 		}
