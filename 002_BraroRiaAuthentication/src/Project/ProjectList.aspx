@@ -16,7 +16,6 @@
 			</Columns>
 		</asp:DataGrid>
 		<asp:Label id="lblError" runat="server" CssClass="Error" /><br />
-		<asp:Button id="btnCreate" runat="server" Text="Create" />
 		<asp:Button id="btnBack" runat="server" Text="Back" />
 	</form>
 </body>

@@ -21,7 +21,6 @@ namespace BraroRia.Authentication.Project
     {
         protected System.Web.UI.WebControls.Label lblError;
         protected System.Web.UI.WebControls.DataGrid dgProjects;
-        protected System.Web.UI.WebControls.Button btnCreate;
         protected System.Web.UI.WebControls.Button btnBack;
         protected System.Data.SqlClient.SqlConnection sqlConnection1;
     
@@ -90,18 +89,12 @@ namespace BraroRia.Authentication.Project
             sqlConnection1 = new System.Data.SqlClient.SqlConnection();
             sqlConnection1.ConnectionString = (string)settings.GetValue("ConnectionString",typeof(System.String));
 
-            this.btnCreate.Click += new System.EventHandler(this.btnCreate_Click);
             this.btnBack.Click += new System.EventHandler(this.btnBack_Click);
             this.Load += new System.EventHandler(this.Page_Load);
         }
         #endregion
 
         #region Callback functions
-
-        private void btnCreate_Click(object sender, EventArgs e)
-        {
-            Response.Redirect("Create.aspx");
-        }
 
         private void btnBack_Click(object sender, EventArgs e)
         {
