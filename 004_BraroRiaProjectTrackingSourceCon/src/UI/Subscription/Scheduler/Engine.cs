@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
@@ -12,8 +11,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 	/// reads every subscription and queues a notification mail (Utility.SendEmail) for each one
 	/// that is due, then sets its ChangesCount back to 0. A subscription is due when its
 	/// ChangesCount has reached ChangesMax (at least 1) and, by Type: I at once; D at its Hour
-	/// every day; W at its Hour on its Weekday (0-6 from Sunday, 7 also Sunday, or a day name).
-	/// D and W notify at most once in their hour.
+	/// every day; W at its Hour on its Weekday (0-6 from Sunday). The reset count keeps a
+	/// subscription from being mailed twice for the same changes.
 	/// </summary>
 	public class Engine
 	{
@@ -21,8 +20,6 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 		private const int Interval = 60000;
 		private Timer _Timer = null;
 		private int _Running = 0;
-		// IdSubscription -> the hour (date and hour) for which it was last notified.
-		private Hashtable _LastSent = Hashtable.Synchronized(new Hashtable());
 		#endregion
 
 		#region construction
@@ -83,7 +80,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 					try
 					{
 						if (IsDue(row, now))
-							Notify(row, now);
+							Notify(row);
 					}
 					catch (Exception ex)
 					{
@@ -109,13 +106,11 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 			string type = row["Type"].ToString().Trim().ToUpper();
 			if (type == "I")
 				return true;
-			if ((type != "D" && type != "W") || ToInt(row["Hour"], -1) != now.Hour || Slot(now).Equals(_LastSent[ToInt(row["IdSubscription"], 0)]))
+			if ((type != "D" && type != "W") || ToInt(row["Hour"], -1) != now.Hour)
 				return false;
 			if (type == "D")
 				return true;
-			string day = row["Weekday"].ToString().Trim();
-			int n;
-			return int.TryParse(day, out n) ? n % 7 == (int)now.DayOfWeek : day.Length >= 3 && now.DayOfWeek.ToString().StartsWith(day, StringComparison.OrdinalIgnoreCase);
+			return ToInt(row["Weekday"], -1) == (int)now.DayOfWeek;
 		}
 
 		/// <summary>
@@ -123,7 +118,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 		/// (GetLatest.aspx on the subscription's host, else the Application_Alias), then resets the
 		/// count. A user without an e-mail address is not notified and the count stays.
 		/// </summary>
-		private void Notify(DataRow row, DateTime now)
+		private void Notify(DataRow row)
 		{
 			int id = ToInt(row["IdSubscription"], 0);
 			DataTable user = Select("sp_scUserGet", "@IdUser", ToInt(row["UserId"], 0));
@@ -156,7 +151,6 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 				Utility.GetApplicationProperty("Subscription", "Email_UserPassword"));
 
 			ResetChangesCount(row);
-			_LastSent[id] = Slot(now);
 		}
 
 		/// <summary>
@@ -211,11 +205,6 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription.Scheduler
 		{
 			int n;
 			return Value != null && int.TryParse(Value.ToString().Trim(), out n) ? n : Default;
-		}
-
-		private static DateTime Slot(DateTime Time)
-		{
-			return Time.Date.AddHours(Time.Hour);
 		}
 		#endregion
 	}
