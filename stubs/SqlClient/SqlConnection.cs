@@ -1,7 +1,7 @@
 // Stand-in for SQL Server's System.Data.SqlClient, working over MariaDB through MySqlConnector.
 // SqlConnection takes a SQL Server connection string (server, data source, port, database,
-// initial catalog, uid, user id, pwd, password, pooling, ...) and opens a MariaDB connection;
-// SqlTransaction wraps the MariaDB transaction.
+// initial catalog, uid, user id, user, pwd, password, pooling; other keys are dropped) and opens
+// a MariaDB connection; SqlTransaction wraps the MariaDB transaction.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -92,8 +92,9 @@ namespace System.Data.SqlClient
 		}
 
 		/// <summary>
-		/// SQL Server connection string -> MySqlConnector's. "server=host,port" and "host\instance"
-		/// are understood; Windows authentication and the other SQL Server-only keys are dropped.
+		/// SQL Server connection string -> MySqlConnector's: server or data source ("host" or
+		/// "host,port"), port, database or initial catalog, uid, user id or user, pwd or password,
+		/// pooling. Windows authentication and the other keys are dropped.
 		/// </summary>
 		private static string Translate( string sqlServerForm )
 		{
@@ -105,19 +106,13 @@ namespace System.Data.SqlClient
 				string value = Convert.ToString( source[ key ] ).Trim();
 				switch ( key.ToLowerInvariant() )
 				{
-					case "server": case "data source": case "address": case "addr": case "network address":
-						if ( value.StartsWith( "tcp:", StringComparison.OrdinalIgnoreCase ) )
-							value = value.Substring( 4 );
+					case "server": case "data source":
 						int comma = value.IndexOf( ',' );
 						if ( comma >= 0 )
 						{
 							target.Port = uint.Parse( value.Substring( comma + 1 ).Trim() );
 							value = value.Substring( 0, comma );
 						}
-						if ( value.IndexOf( '\\' ) >= 0 )
-							value = value.Substring( 0, value.IndexOf( '\\' ) );
-						if ( value == "." || value == "(local)" || value == "" )
-							value = "127.0.0.1";
 						target.Server = value;
 						break;
 					case "port":
@@ -135,17 +130,8 @@ namespace System.Data.SqlClient
 					case "pooling":
 						target.Pooling = IsTrue( value );
 						break;
-					case "connect timeout": case "connection timeout": case "timeout":
-						target.ConnectionTimeout = uint.Parse( value );
-						break;
-					case "max pool size":
-						target.MaximumPoolSize = uint.Parse( value );
-						break;
-					case "min pool size":
-						target.MinimumPoolSize = uint.Parse( value );
-						break;
-					// integrated security, trusted_connection, persist security info, workstation id,
-					// application name, packet size, encrypt, ...: nothing to map.
+					// integrated security, persist security info, workstation id, packet size, ...:
+					// nothing to map.
 				}
 			}
 			target.AllowUserVariables = true;
