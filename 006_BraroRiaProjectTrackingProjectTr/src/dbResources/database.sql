@@ -3354,31 +3354,8 @@ GO
 -- 4. Procedures: tasks
 -- -------------------------------------------------------------------------------------
 
--- (Internal) Refuse task values that do not exist: category, type, status, priority
--- (the forms send -1 for an unchosen item), and an empty task name.
-CREATE OR REPLACE PROCEDURE sp_tmTaskCheck(
-  IN pCategoryId     INT,
-  IN pTaskTypeId     INT,
-  IN pTaskStatusId   INT,
-  IN pTaskPriorityId INT,
-  IN pTaskName       VARCHAR(255) CHARACTER SET utf8mb4)
-BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmCategory c WHERE c.IdCategory = pCategoryId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task category.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskType ty WHERE ty.IdTaskType = pTaskTypeId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task type.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskStatus st WHERE st.IdTaskStatus = pTaskStatusId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task status.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskPriority pr WHERE pr.IdTaskPriority = pTaskPriorityId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task priority.';
-  END IF;
-  IF TRIM(IFNULL(pTaskName, '')) = '' THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter the task name.';
-  END IF;
-END
+-- sp_tmTaskCheck (task checks that the pages make themselves) is gone; a repair drops it.
+DROP PROCEDURE IF EXISTS sp_tmTaskCheck
 GO
 -- The tasks of the navigator: the tasks of IdProject that are not obsolete, filtered by
 -- IdCategory (0 = all), IdTaskType (0 = all), the priority slots IdTaskPriority1-5 and the
@@ -3479,9 +3456,8 @@ BEGIN
 END
 GO
 -- New task (Create), stamped created and changed now by CreatedBy. EstimationTime in
--- minutes (NULL or 0 = no estimate); StartFrom, FinishTo NULL = not set. Refused with an
--- error for an unknown category, type, status or priority, an empty name or a code that
--- another task of the project has. RETURN_VALUE = the new IdTask.
+-- minutes (NULL or 0 = no estimate); StartFrom, FinishTo NULL = not set. RETURN_VALUE =
+-- the new IdTask.
 CREATE OR REPLACE PROCEDURE sp_tmTaskInsert(
   IN TaskTypeId     INT,
   IN TaskStatusId   INT,
@@ -3496,15 +3472,7 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskInsert(
   IN CreatedBy      INT,
   OUT RETURN_VALUE  INT)
 BEGIN
-  CALL sp_tmTaskCheck(CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskName);
   SET TaskCode = TRIM(IFNULL(TaskCode, ''));
-  IF TaskCode <> ''
-     AND EXISTS (SELECT 1 FROM tmTask t
-                 JOIN tmCategory c ON c.IdCategory = t.CategoryId
-                 JOIN tmCategory nc ON nc.ProjectId = c.ProjectId
-                 WHERE nc.IdCategory = CategoryId AND t.TaskCode = TaskCode) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Another task of the project has this task code.';
-  END IF;
   INSERT INTO tmTask (CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskCode, TaskName,
                       Description, EstimationTime, StartFrom, FinishTo, CreatedBy, CreatedOn,
                       LastUpdate, Obsolete)
@@ -3540,7 +3508,7 @@ BEGIN
 END
 GO
 -- Update a task (Edit) and stamp it changed now. EstimationTime 0 or NULL = no estimate;
--- StartFrom, FinishTo NULL (not sent) are stored as NULL. Refused as sp_tmTaskInsert.
+-- StartFrom, FinishTo NULL (not sent) are stored as NULL.
 CREATE OR REPLACE PROCEDURE sp_tmTaskUpdate(
   IN IdTask         INT,
   IN TaskTypeId     INT,
@@ -3554,19 +3522,7 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskUpdate(
   IN StartFrom      DATETIME,
   IN FinishTo       DATETIME)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = IdTask) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
-  CALL sp_tmTaskCheck(CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskName);
   SET TaskCode = TRIM(IFNULL(TaskCode, ''));
-  IF TaskCode <> ''
-     AND EXISTS (SELECT 1 FROM tmTask t
-                 JOIN tmCategory c ON c.IdCategory = t.CategoryId
-                 JOIN tmCategory nc ON nc.ProjectId = c.ProjectId
-                 WHERE nc.IdCategory = CategoryId AND t.TaskCode = TaskCode
-                   AND t.IdTask <> IdTask) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Another task of the project has this task code.';
-  END IF;
   UPDATE tmTask t
   SET t.TaskTypeId     = TaskTypeId,
       t.TaskStatusId   = TaskStatusId,
@@ -3614,12 +3570,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskAssignmentInsert(
   IN TaskId INT,
   IN UserId INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM ctUser u WHERE u.IdUser = UserId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The user does not exist.';
-  END IF;
   INSERT IGNORE INTO tmTaskAssignment (TaskId, UserId, AssignedOn)
   VALUES (TaskId, UserId, NOW());
 END
@@ -3715,9 +3665,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskAttachmentInsert(
   IN FileName    VARCHAR(255) CHARACTER SET utf8mb4,
   IN Description TEXT         CHARACTER SET utf8mb4)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
   INSERT INTO tmTaskAttachment (TaskId, UserId, FileContent, FileLength, ContentType, FileName,
                                 Description, AttachDate)
   VALUES (TaskId, UserId, FileContent, IFNULL(FileLength, OCTET_LENGTH(FileContent)),
@@ -3782,9 +3729,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskCommentInsert(
   IN CommentTypeCode VARCHAR(10) CHARACTER SET utf8mb4,
   OUT RETURN_VALUE   INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
   SET CommentTypeCode = UPPER(IFNULL(NULLIF(TRIM(CommentTypeCode), ''), 'USER'));
   INSERT IGNORE INTO tmCommentType (Code, Description) VALUES (CommentTypeCode, CommentTypeCode);
   INSERT INTO tmTaskComment (TaskId, UserId, Comment, CommentTypeCode, CommentDate)
@@ -3944,7 +3888,7 @@ BEGIN
 END
 GO
 -- Tell a user about a comment on a task. Fails with an error when the user has no e-mail
--- address or the comment does not exist: the caller logs that as not succeeded.
+-- address: the caller logs that as not succeeded.
 CREATE OR REPLACE PROCEDURE sp_tmSendCommentNotifyEmail(
   IN UserId        INT,
   IN TaskCommentId INT)
@@ -3966,9 +3910,6 @@ BEGIN
   SET vTaskId = (SELECT tc.TaskId FROM tmTaskComment tc
                  JOIN tmTask t ON t.IdTask = tc.TaskId
                  WHERE tc.IdTaskComment = TaskCommentId);
-  IF vTaskId IS NULL THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The comment does not exist.';
-  END IF;
   SELECT IFNULL(au.UserName, ''), tc.CommentDate, tc.Comment,
          CASE WHEN t.TaskCode = '' THEN t.TaskName ELSE CONCAT(t.TaskCode, ' ', t.TaskName) END
   INTO vAuthor, vDate, vComment, vTask
@@ -4044,7 +3985,7 @@ BEGIN
 END
 GO
 -- New time sheet entry of the user, dated now, and the task's status set to TaskStatusId.
--- Refused with an error for an unknown or obsolete task or no time.
+-- Refused with an error for an unknown or obsolete task.
 CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsInsert(
   IN UserId       INT,
   IN TaskId       INT,
@@ -4054,9 +3995,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsInsert(
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId AND t.Obsolete = 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task.';
-  END IF;
-  IF IFNULL(TimeSpent, 0) <= 0 THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter spent time on selected task.';
   END IF;
   CALL sp_tmTaskSetStatus(TaskId, TaskStatusId);
   INSERT INTO tmTaskSheets (TaskId, UserId, TimeSpent, Comment, TaskStatusId, ProgressDate)
@@ -4078,7 +4016,7 @@ BEGIN
 END
 GO
 -- Update one of the user's time sheet entries (time, comment, task) and set the task's
--- status. The date stays. Refused with an error for an entry of another user or none.
+-- status. The date stays.
 CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsUpdate(
   IN idTaskSheets INT,
   IN UserId       INT,
@@ -4087,14 +4025,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsUpdate(
   IN Comment      LONGTEXT CHARACTER SET utf8mb4,
   IN TaskStatusId INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTaskSheets ts
-                 WHERE ts.idTaskSheets = idTaskSheets
-                   AND (UserId IS NULL OR ts.UserId = UserId)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The time sheet entry does not exist.';
-  END IF;
-  IF IFNULL(TimeSpent, 0) <= 0 THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter spent time on selected task.';
-  END IF;
   SET TaskId = IFNULL((SELECT t.IdTask FROM tmTask t WHERE t.IdTask = TaskId),
                       (SELECT ts.TaskId FROM tmTaskSheets ts WHERE ts.idTaskSheets = idTaskSheets));
   CALL sp_tmTaskSetStatus(TaskId, TaskStatusId);
