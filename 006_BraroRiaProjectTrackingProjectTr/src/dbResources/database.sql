@@ -11,7 +11,8 @@
 --     (a whole routine with its BEGIN ... END counts as one) and at least one statement:
 --     a batch of comments only fails ("Query was empty").
 --   * Re-runnable ("repair"): CREATE TABLE IF NOT EXISTS; CREATE OR REPLACE for every
---     routine and view; seed rows are inserted only when missing.
+--     routine and view; seed rows are inserted only when missing, except that the
+--     built-in roles (ids 0-12) get their default names and grants back on every run.
 --   * No DELIMITER, no USE (the loader picks the database), no square brackets, no
 --     national character types, no vertical bar (the wizard splits on it), no question
 --     mark, and the separator word never in upper case inside a line or a comment.
@@ -632,13 +633,16 @@ BEGIN
 END
 GO
 -- -------------------------------------------------------------------------------------
--- 9. Seed data (inserted only when missing; a repair never overwrites edited values)
+-- 9. Seed data (inserted only when missing; a repair never overwrites edited values,
+--    except the names and grants of the built-in roles, which it sets to their defaults)
 -- -------------------------------------------------------------------------------------
 
--- Roles with the ids of the enums Role (0-7) and GlobalRole (8-12) in 003 Roles.cs.
+-- Roles with the ids of the enums Role (0-7) and GlobalRole (8-12) in 003 Roles.cs, with
+-- their default names again on every run (the wizard's repair). Roles added on the Roles
+-- page (ids above 12) stay as they are.
 -- Id 0 needs NO_AUTO_VALUE_ON_ZERO, set for this one statement only.
 SET STATEMENT sql_mode = CONCAT(@@sql_mode, ',NO_AUTO_VALUE_ON_ZERO') FOR
-INSERT IGNORE INTO atRole (IdRole, Description, IsGlobal) VALUES
+INSERT INTO atRole (IdRole, Description, IsGlobal) VALUES
   (0,  'Project administrator', 0),
   (1,  'Developer',             0),
   (2,  'Task creator',          0),
@@ -652,6 +656,11 @@ INSERT IGNORE INTO atRole (IdRole, Description, IsGlobal) VALUES
   (10, 'Roles management',      1),
   (11, 'Rights management',     1),
   (12, 'Administrator',         1)
+ON DUPLICATE KEY UPDATE Description = VALUES(Description), IsGlobal = VALUES(IsGlobal)
+GO
+-- The built-in roles lose every grant here; the grant seeds of parts 004 and 005 below give
+-- them their default rights again. Grants of the other roles stay.
+DELETE FROM atRoleRight WHERE RoleId BETWEEN 0 AND 12
 GO
 -- User admin, password admin (MD5 upper-case hex).
 INSERT INTO ctUser (UserName, Password, FirstName, LastName, Title, TimeZone, IPAddress,
@@ -2935,7 +2944,7 @@ FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/Build/Edit.aspx'
   UNION ALL SELECT 'UI/Build/Build.aspx') pg
 GO
--- Grants of the page rights, for each right that no role holds yet: every page to the
+-- Grants of the page rights, given again on every run (see part 002): every page to the
 -- project roles Project administrator (0), Developer (1) and Project manager (3) and to
 -- Administrator (12, which sp_atGetUserProjectRoles gives its holders in every project);
 -- browsing, history, get latest, find, preferences, password and subscriptions to the
@@ -2961,7 +2970,6 @@ WHERE REPLACE(r.Name, CHAR(92 USING utf8mb4), '/') IN (
     'UI/Folder/Move.aspx', 'UI/Configure/File/Types.aspx', 'UI/Configure/File/TypesAdd.aspx',
     'UI/Configure/File/TypesUpdate.aspx', 'UI/Subscription/Scheduler/ControlPanel.aspx',
     'UI/Build/Edit.aspx', 'UI/Build/Build.aspx')
-  AND NOT EXISTS (SELECT 1 FROM atRoleRight x WHERE x.RightId = r.IdRight)
   AND (ro.IdRole IN (0, 1, 3, 12)
        OR REPLACE(r.Name, CHAR(92 USING utf8mb4), '/') IN (
          'Default.aspx', 'UI/scMain.aspx', 'UI/scMainFull.aspx', 'UI/ActiveXProblem.aspx',
@@ -4377,7 +4385,8 @@ BEGIN
 END
 GO
 -- -------------------------------------------------------------------------------------
--- 11. Seed data (inserted only when missing; a repair never overwrites edited values)
+-- 11. Seed data (inserted only when missing; a repair never overwrites edited values,
+--     except the grants of the built-in roles: see part 002)
 --     The image URLs are application relative (~/gfx/task/...), for image controls.
 -- -------------------------------------------------------------------------------------
 
@@ -4448,7 +4457,7 @@ FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the tasks of the projec
   UNION ALL SELECT 'UserEfficiencyReport', 'TaskControl report: user efficiency') n
 WHERE NOT EXISTS (SELECT 1 FROM atRight r WHERE r.Name = n.Name)
 GO
--- Grants of the TaskControl rights, for each right that no role holds yet. Every right to
+-- Grants of the TaskControl rights, given again on every run (see part 002). Every right to
 -- Project administrator (0), Project manager (3) and Administrator (12, which
 -- sp_atGetUserProjectRoles gives its holders in every project). The other project roles:
 --   Developer (1): navigate, view, comment, attach, time sheet, time sheet and code reports;
@@ -4484,5 +4493,4 @@ FROM (SELECT 'CanNavigate' AS Name, '0,1,2,3,4,5,6,7,12' AS Roles
   UNION ALL SELECT 'UserEfficiencyReport', '0,3,4,7,12') g
 JOIN atRight r ON r.Name = g.Name
 JOIN atRole ro ON FIND_IN_SET(ro.IdRole, g.Roles) > 0
-WHERE NOT EXISTS (SELECT 1 FROM atRoleRight x WHERE x.RightId = r.IdRight)
 GO
