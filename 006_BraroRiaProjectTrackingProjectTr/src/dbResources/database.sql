@@ -102,11 +102,12 @@ CREATE TABLE IF NOT EXISTS atUserGlobalRole (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4
 GO
 -- Rights. Name is what the code checks (SourceControl page paths, TaskControl names);
--- unique, so that sp_atGetRoleRight returns each name as one run of rows.
+-- unique, so that sp_atGetRoleRight returns each name as one run of rows. Description
+-- holds 50 characters, as many as the Rights page (Users.ascx) sends.
 CREATE TABLE IF NOT EXISTS atRight (
   IdRight     INT AUTO_INCREMENT PRIMARY KEY,
   Name        VARCHAR(200) NOT NULL,
-  Description VARCHAR(255) NULL,
+  Description VARCHAR(50)  NULL,
   UNIQUE KEY UQ_atRight_Name (Name)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4
 GO
@@ -472,7 +473,7 @@ GO
 -- Set the description of a right.
 CREATE OR REPLACE PROCEDURE sp_atRightUpdate(
   IN IdRight     INT,
-  IN Description VARCHAR(255) CHARACTER SET utf8mb4)
+  IN Description VARCHAR(50) CHARACTER SET utf8mb4)
 BEGIN
   UPDATE atRight r SET r.Description = Description WHERE r.IdRight = IdRight;
 END
@@ -2898,9 +2899,15 @@ FROM ctProject p
 WHERE NOT EXISTS (SELECT 1 FROM scFolder fo WHERE fo.ProjectId = p.IdProject AND fo.ParentId IS NULL)
 GO
 -- A right for every SourceControl page, named as scPage checks it: the page path relative
--- to the SourceControl folder with backslashes (written here with slashes).
-INSERT IGNORE INTO atRight (Name, Description)
-SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)), CONCAT('SourceControl page ', pg.n)
+-- to the SourceControl folder with backslashes (written here with slashes). Description:
+-- SourceControl page and the path; where that would pass the 50 characters of the column,
+-- SourceControl and the path without UI/ and .aspx. A description longer than 50 (an
+-- older default) gets the new one; the others stay.
+INSERT INTO atRight (Name, Description)
+SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)),
+       IF(CHAR_LENGTH(pg.n) > 31,
+          CONCAT('SourceControl ', SUBSTRING(pg.n, 4, CHAR_LENGTH(pg.n) - 8)),
+          CONCAT('SourceControl page ', pg.n))
 FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/scMain.aspx'
   UNION ALL SELECT 'UI/scMainFull.aspx'
@@ -2943,6 +2950,8 @@ FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/Subscription/Scheduler/ControlPanel.aspx'
   UNION ALL SELECT 'UI/Build/Edit.aspx'
   UNION ALL SELECT 'UI/Build/Build.aspx') pg
+ON DUPLICATE KEY UPDATE
+  Description = IF(CHAR_LENGTH(atRight.Description) > 50, VALUES(Description), atRight.Description)
 GO
 -- Grants of the page rights, given again on every run (see part 002): every page to the
 -- project roles Project administrator (0), Developer (1) and Project manager (3) and to
@@ -4429,15 +4438,16 @@ GO
 -- The rights that TaskControl checks (HasRight with the task's project, and the rights
 -- the report pages filter their project lists by). ObsoleteTask, ViewAttach (Attach),
 -- WriteTaskSheet and UserEfficiencyReport are named by the pages but not all checked.
+-- A description longer than 50 (an older default) gets the new one; the others stay.
 INSERT INTO atRight (Name, Description)
 SELECT n.Name, n.Description
-FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the tasks of the project (navigator)' AS Description
-  UNION ALL SELECT 'ViewAllTasks', 'TaskControl: see the tasks of every user in the navigator'
+FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the project tasks (navigator)' AS Description
+  UNION ALL SELECT 'ViewAllTasks', 'TaskControl: see tasks of every user (navigator)'
   UNION ALL SELECT 'ViewTask', 'TaskControl: view a task'
   UNION ALL SELECT 'CreateTask', 'TaskControl: create tasks'
   UNION ALL SELECT 'EditTask', 'TaskControl: edit tasks'
   UNION ALL SELECT 'Obsolete', 'TaskControl: make tasks obsolete'
-  UNION ALL SELECT 'ObsoleteTask', 'TaskControl: make tasks obsolete (page access name)'
+  UNION ALL SELECT 'ObsoleteTask', 'TaskControl: make tasks obsolete (page access)'
   UNION ALL SELECT 'AddAssignment', 'TaskControl: assign users to tasks'
   UNION ALL SELECT 'DeleteAssignment', 'TaskControl: remove users from tasks'
   UNION ALL SELECT 'AddAttach', 'TaskControl: attach files to tasks'
@@ -4455,7 +4465,13 @@ FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the tasks of the projec
   UNION ALL SELECT 'TaskChangesReport', 'TaskControl report: changed tasks'
   UNION ALL SELECT 'CodeChangesReport', 'TaskControl report: code changes'
   UNION ALL SELECT 'UserEfficiencyReport', 'TaskControl report: user efficiency') n
-WHERE NOT EXISTS (SELECT 1 FROM atRight r WHERE r.Name = n.Name)
+ON DUPLICATE KEY UPDATE
+  Description = IF(CHAR_LENGTH(atRight.Description) > 50, VALUES(Description), atRight.Description)
+GO
+-- Databases made before atRight.Description held 50 characters get the narrower column,
+-- now that every seeded description fits (a longer text that is no seed would be cut).
+SET STATEMENT sql_mode = '' FOR
+ALTER TABLE atRight MODIFY Description VARCHAR(50) NULL
 GO
 -- Grants of the TaskControl rights, given again on every run (see part 002). Every right to
 -- Project administrator (0), Project manager (3) and Administrator (12, which
