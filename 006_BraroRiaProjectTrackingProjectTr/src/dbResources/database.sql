@@ -11,7 +11,8 @@
 --     (a whole routine with its BEGIN ... END counts as one) and at least one statement:
 --     a batch of comments only fails ("Query was empty").
 --   * Re-runnable ("repair"): CREATE TABLE IF NOT EXISTS; CREATE OR REPLACE for every
---     routine and view; seed rows are inserted only when missing.
+--     routine and view; seed rows are inserted only when missing, except that the
+--     built-in roles (ids 0-12) get their default names and grants back on every run.
 --   * No DELIMITER, no USE (the loader picks the database), no square brackets, no
 --     national character types, no vertical bar (the wizard splits on it), no question
 --     mark, and the separator word never in upper case inside a line or a comment.
@@ -101,11 +102,12 @@ CREATE TABLE IF NOT EXISTS atUserGlobalRole (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4
 GO
 -- Rights. Name is what the code checks (SourceControl page paths, TaskControl names);
--- unique, so that sp_atGetRoleRight returns each name as one run of rows.
+-- unique, so that sp_atGetRoleRight returns each name as one run of rows. Description
+-- holds 50 characters, as many as the Rights page (Users.ascx) sends.
 CREATE TABLE IF NOT EXISTS atRight (
   IdRight     INT AUTO_INCREMENT PRIMARY KEY,
   Name        VARCHAR(200) NOT NULL,
-  Description VARCHAR(255) NULL,
+  Description VARCHAR(50)  NULL,
   UNIQUE KEY UQ_atRight_Name (Name)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4
 GO
@@ -471,7 +473,7 @@ GO
 -- Set the description of a right.
 CREATE OR REPLACE PROCEDURE sp_atRightUpdate(
   IN IdRight     INT,
-  IN Description VARCHAR(255) CHARACTER SET utf8mb4)
+  IN Description VARCHAR(50) CHARACTER SET utf8mb4)
 BEGIN
   UPDATE atRight r SET r.Description = Description WHERE r.IdRight = IdRight;
 END
@@ -632,13 +634,16 @@ BEGIN
 END
 GO
 -- -------------------------------------------------------------------------------------
--- 9. Seed data (inserted only when missing; a repair never overwrites edited values)
+-- 9. Seed data (inserted only when missing; a repair never overwrites edited values,
+--    except the names and grants of the built-in roles, which it sets to their defaults)
 -- -------------------------------------------------------------------------------------
 
--- Roles with the ids of the enums Role (0-7) and GlobalRole (8-12) in 003 Roles.cs.
+-- Roles with the ids of the enums Role (0-7) and GlobalRole (8-12) in 003 Roles.cs, with
+-- their default names again on every run (the wizard's repair). Roles added on the Roles
+-- page (ids above 12) stay as they are.
 -- Id 0 needs NO_AUTO_VALUE_ON_ZERO, set for this one statement only.
 SET STATEMENT sql_mode = CONCAT(@@sql_mode, ',NO_AUTO_VALUE_ON_ZERO') FOR
-INSERT IGNORE INTO atRole (IdRole, Description, IsGlobal) VALUES
+INSERT INTO atRole (IdRole, Description, IsGlobal) VALUES
   (0,  'Project administrator', 0),
   (1,  'Developer',             0),
   (2,  'Task creator',          0),
@@ -652,6 +657,11 @@ INSERT IGNORE INTO atRole (IdRole, Description, IsGlobal) VALUES
   (10, 'Roles management',      1),
   (11, 'Rights management',     1),
   (12, 'Administrator',         1)
+ON DUPLICATE KEY UPDATE Description = VALUES(Description), IsGlobal = VALUES(IsGlobal)
+GO
+-- The built-in roles lose every grant here; the grant seeds of parts 004 and 005 below give
+-- them their default rights again. Grants of the other roles stay.
+DELETE FROM atRoleRight WHERE RoleId BETWEEN 0 AND 12
 GO
 -- User admin, password admin (MD5 upper-case hex).
 INSERT INTO ctUser (UserName, Password, FirstName, LastName, Title, TimeZone, IPAddress,
@@ -2889,9 +2899,15 @@ FROM ctProject p
 WHERE NOT EXISTS (SELECT 1 FROM scFolder fo WHERE fo.ProjectId = p.IdProject AND fo.ParentId IS NULL)
 GO
 -- A right for every SourceControl page, named as scPage checks it: the page path relative
--- to the SourceControl folder with backslashes (written here with slashes).
-INSERT IGNORE INTO atRight (Name, Description)
-SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)), CONCAT('SourceControl page ', pg.n)
+-- to the SourceControl folder with backslashes (written here with slashes). Description:
+-- SourceControl page and the path; where that would pass the 50 characters of the column,
+-- SourceControl and the path without UI/ and .aspx. A description longer than 50 (an
+-- older default) gets the new one; the others stay.
+INSERT INTO atRight (Name, Description)
+SELECT REPLACE(pg.n, '/', CHAR(92 USING utf8mb4)),
+       IF(CHAR_LENGTH(pg.n) > 31,
+          CONCAT('SourceControl ', SUBSTRING(pg.n, 4, CHAR_LENGTH(pg.n) - 8)),
+          CONCAT('SourceControl page ', pg.n))
 FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/scMain.aspx'
   UNION ALL SELECT 'UI/scMainFull.aspx'
@@ -2934,8 +2950,10 @@ FROM (SELECT 'Default.aspx' AS n
   UNION ALL SELECT 'UI/Subscription/Scheduler/ControlPanel.aspx'
   UNION ALL SELECT 'UI/Build/Edit.aspx'
   UNION ALL SELECT 'UI/Build/Build.aspx') pg
+ON DUPLICATE KEY UPDATE
+  Description = IF(CHAR_LENGTH(atRight.Description) > 50, VALUES(Description), atRight.Description)
 GO
--- Grants of the page rights, for each right that no role holds yet: every page to the
+-- Grants of the page rights, given again on every run (see part 002): every page to the
 -- project roles Project administrator (0), Developer (1) and Project manager (3) and to
 -- Administrator (12, which sp_atGetUserProjectRoles gives its holders in every project);
 -- browsing, history, get latest, find, preferences, password and subscriptions to the
@@ -2961,7 +2979,6 @@ WHERE REPLACE(r.Name, CHAR(92 USING utf8mb4), '/') IN (
     'UI/Folder/Move.aspx', 'UI/Configure/File/Types.aspx', 'UI/Configure/File/TypesAdd.aspx',
     'UI/Configure/File/TypesUpdate.aspx', 'UI/Subscription/Scheduler/ControlPanel.aspx',
     'UI/Build/Edit.aspx', 'UI/Build/Build.aspx')
-  AND NOT EXISTS (SELECT 1 FROM atRoleRight x WHERE x.RightId = r.IdRight)
   AND (ro.IdRole IN (0, 1, 3, 12)
        OR REPLACE(r.Name, CHAR(92 USING utf8mb4), '/') IN (
          'Default.aspx', 'UI/scMain.aspx', 'UI/scMainFull.aspx', 'UI/ActiveXProblem.aspx',
@@ -3354,31 +3371,8 @@ GO
 -- 4. Procedures: tasks
 -- -------------------------------------------------------------------------------------
 
--- (Internal) Refuse task values that do not exist: category, type, status, priority
--- (the forms send -1 for an unchosen item), and an empty task name.
-CREATE OR REPLACE PROCEDURE sp_tmTaskCheck(
-  IN pCategoryId     INT,
-  IN pTaskTypeId     INT,
-  IN pTaskStatusId   INT,
-  IN pTaskPriorityId INT,
-  IN pTaskName       VARCHAR(255) CHARACTER SET utf8mb4)
-BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmCategory c WHERE c.IdCategory = pCategoryId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task category.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskType ty WHERE ty.IdTaskType = pTaskTypeId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task type.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskStatus st WHERE st.IdTaskStatus = pTaskStatusId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task status.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM tmTaskPriority pr WHERE pr.IdTaskPriority = pTaskPriorityId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task priority.';
-  END IF;
-  IF TRIM(IFNULL(pTaskName, '')) = '' THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter the task name.';
-  END IF;
-END
+-- sp_tmTaskCheck (task checks that the pages make themselves) is gone; a repair drops it.
+DROP PROCEDURE IF EXISTS sp_tmTaskCheck
 GO
 -- The tasks of the navigator: the tasks of IdProject that are not obsolete, filtered by
 -- IdCategory (0 = all), IdTaskType (0 = all), the priority slots IdTaskPriority1-5 and the
@@ -3479,9 +3473,8 @@ BEGIN
 END
 GO
 -- New task (Create), stamped created and changed now by CreatedBy. EstimationTime in
--- minutes (NULL or 0 = no estimate); StartFrom, FinishTo NULL = not set. Refused with an
--- error for an unknown category, type, status or priority, an empty name or a code that
--- another task of the project has. RETURN_VALUE = the new IdTask.
+-- minutes (NULL or 0 = no estimate); StartFrom, FinishTo NULL = not set. RETURN_VALUE =
+-- the new IdTask.
 CREATE OR REPLACE PROCEDURE sp_tmTaskInsert(
   IN TaskTypeId     INT,
   IN TaskStatusId   INT,
@@ -3496,15 +3489,7 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskInsert(
   IN CreatedBy      INT,
   OUT RETURN_VALUE  INT)
 BEGIN
-  CALL sp_tmTaskCheck(CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskName);
   SET TaskCode = TRIM(IFNULL(TaskCode, ''));
-  IF TaskCode <> ''
-     AND EXISTS (SELECT 1 FROM tmTask t
-                 JOIN tmCategory c ON c.IdCategory = t.CategoryId
-                 JOIN tmCategory nc ON nc.ProjectId = c.ProjectId
-                 WHERE nc.IdCategory = CategoryId AND t.TaskCode = TaskCode) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Another task of the project has this task code.';
-  END IF;
   INSERT INTO tmTask (CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskCode, TaskName,
                       Description, EstimationTime, StartFrom, FinishTo, CreatedBy, CreatedOn,
                       LastUpdate, Obsolete)
@@ -3540,7 +3525,7 @@ BEGIN
 END
 GO
 -- Update a task (Edit) and stamp it changed now. EstimationTime 0 or NULL = no estimate;
--- StartFrom, FinishTo NULL (not sent) are stored as NULL. Refused as sp_tmTaskInsert.
+-- StartFrom, FinishTo NULL (not sent) are stored as NULL.
 CREATE OR REPLACE PROCEDURE sp_tmTaskUpdate(
   IN IdTask         INT,
   IN TaskTypeId     INT,
@@ -3554,19 +3539,7 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskUpdate(
   IN StartFrom      DATETIME,
   IN FinishTo       DATETIME)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = IdTask) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
-  CALL sp_tmTaskCheck(CategoryId, TaskTypeId, TaskStatusId, TaskPriorityId, TaskName);
   SET TaskCode = TRIM(IFNULL(TaskCode, ''));
-  IF TaskCode <> ''
-     AND EXISTS (SELECT 1 FROM tmTask t
-                 JOIN tmCategory c ON c.IdCategory = t.CategoryId
-                 JOIN tmCategory nc ON nc.ProjectId = c.ProjectId
-                 WHERE nc.IdCategory = CategoryId AND t.TaskCode = TaskCode
-                   AND t.IdTask <> IdTask) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Another task of the project has this task code.';
-  END IF;
   UPDATE tmTask t
   SET t.TaskTypeId     = TaskTypeId,
       t.TaskStatusId   = TaskStatusId,
@@ -3614,12 +3587,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskAssignmentInsert(
   IN TaskId INT,
   IN UserId INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
-  IF NOT EXISTS (SELECT 1 FROM ctUser u WHERE u.IdUser = UserId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The user does not exist.';
-  END IF;
   INSERT IGNORE INTO tmTaskAssignment (TaskId, UserId, AssignedOn)
   VALUES (TaskId, UserId, NOW());
 END
@@ -3715,9 +3682,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskAttachmentInsert(
   IN FileName    VARCHAR(255) CHARACTER SET utf8mb4,
   IN Description TEXT         CHARACTER SET utf8mb4)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
   INSERT INTO tmTaskAttachment (TaskId, UserId, FileContent, FileLength, ContentType, FileName,
                                 Description, AttachDate)
   VALUES (TaskId, UserId, FileContent, IFNULL(FileLength, OCTET_LENGTH(FileContent)),
@@ -3782,9 +3746,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskCommentInsert(
   IN CommentTypeCode VARCHAR(10) CHARACTER SET utf8mb4,
   OUT RETURN_VALUE   INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The task does not exist.';
-  END IF;
   SET CommentTypeCode = UPPER(IFNULL(NULLIF(TRIM(CommentTypeCode), ''), 'USER'));
   INSERT IGNORE INTO tmCommentType (Code, Description) VALUES (CommentTypeCode, CommentTypeCode);
   INSERT INTO tmTaskComment (TaskId, UserId, Comment, CommentTypeCode, CommentDate)
@@ -3944,7 +3905,7 @@ BEGIN
 END
 GO
 -- Tell a user about a comment on a task. Fails with an error when the user has no e-mail
--- address or the comment does not exist: the caller logs that as not succeeded.
+-- address: the caller logs that as not succeeded.
 CREATE OR REPLACE PROCEDURE sp_tmSendCommentNotifyEmail(
   IN UserId        INT,
   IN TaskCommentId INT)
@@ -3966,9 +3927,6 @@ BEGIN
   SET vTaskId = (SELECT tc.TaskId FROM tmTaskComment tc
                  JOIN tmTask t ON t.IdTask = tc.TaskId
                  WHERE tc.IdTaskComment = TaskCommentId);
-  IF vTaskId IS NULL THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The comment does not exist.';
-  END IF;
   SELECT IFNULL(au.UserName, ''), tc.CommentDate, tc.Comment,
          CASE WHEN t.TaskCode = '' THEN t.TaskName ELSE CONCAT(t.TaskCode, ' ', t.TaskName) END
   INTO vAuthor, vDate, vComment, vTask
@@ -4044,7 +4002,7 @@ BEGIN
 END
 GO
 -- New time sheet entry of the user, dated now, and the task's status set to TaskStatusId.
--- Refused with an error for an unknown or obsolete task or no time.
+-- Refused with an error for an unknown or obsolete task.
 CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsInsert(
   IN UserId       INT,
   IN TaskId       INT,
@@ -4054,9 +4012,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsInsert(
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM tmTask t WHERE t.IdTask = TaskId AND t.Obsolete = 0) THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Select the task.';
-  END IF;
-  IF IFNULL(TimeSpent, 0) <= 0 THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter spent time on selected task.';
   END IF;
   CALL sp_tmTaskSetStatus(TaskId, TaskStatusId);
   INSERT INTO tmTaskSheets (TaskId, UserId, TimeSpent, Comment, TaskStatusId, ProgressDate)
@@ -4078,7 +4033,7 @@ BEGIN
 END
 GO
 -- Update one of the user's time sheet entries (time, comment, task) and set the task's
--- status. The date stays. Refused with an error for an entry of another user or none.
+-- status. The date stays.
 CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsUpdate(
   IN idTaskSheets INT,
   IN UserId       INT,
@@ -4087,14 +4042,6 @@ CREATE OR REPLACE PROCEDURE sp_tmTaskSheetsUpdate(
   IN Comment      LONGTEXT CHARACTER SET utf8mb4,
   IN TaskStatusId INT)
 BEGIN
-  IF NOT EXISTS (SELECT 1 FROM tmTaskSheets ts
-                 WHERE ts.idTaskSheets = idTaskSheets
-                   AND (UserId IS NULL OR ts.UserId = UserId)) THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The time sheet entry does not exist.';
-  END IF;
-  IF IFNULL(TimeSpent, 0) <= 0 THEN
-    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Enter spent time on selected task.';
-  END IF;
   SET TaskId = IFNULL((SELECT t.IdTask FROM tmTask t WHERE t.IdTask = TaskId),
                       (SELECT ts.TaskId FROM tmTaskSheets ts WHERE ts.idTaskSheets = idTaskSheets));
   CALL sp_tmTaskSetStatus(TaskId, TaskStatusId);
@@ -4447,7 +4394,8 @@ BEGIN
 END
 GO
 -- -------------------------------------------------------------------------------------
--- 11. Seed data (inserted only when missing; a repair never overwrites edited values)
+-- 11. Seed data (inserted only when missing; a repair never overwrites edited values,
+--     except the grants of the built-in roles: see part 002)
 --     The image URLs are application relative (~/gfx/task/...), for image controls.
 -- -------------------------------------------------------------------------------------
 
@@ -4490,15 +4438,16 @@ GO
 -- The rights that TaskControl checks (HasRight with the task's project, and the rights
 -- the report pages filter their project lists by). ObsoleteTask, ViewAttach (Attach),
 -- WriteTaskSheet and UserEfficiencyReport are named by the pages but not all checked.
+-- A description longer than 50 (an older default) gets the new one; the others stay.
 INSERT INTO atRight (Name, Description)
 SELECT n.Name, n.Description
-FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the tasks of the project (navigator)' AS Description
-  UNION ALL SELECT 'ViewAllTasks', 'TaskControl: see the tasks of every user in the navigator'
+FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the project tasks (navigator)' AS Description
+  UNION ALL SELECT 'ViewAllTasks', 'TaskControl: see tasks of every user (navigator)'
   UNION ALL SELECT 'ViewTask', 'TaskControl: view a task'
   UNION ALL SELECT 'CreateTask', 'TaskControl: create tasks'
   UNION ALL SELECT 'EditTask', 'TaskControl: edit tasks'
   UNION ALL SELECT 'Obsolete', 'TaskControl: make tasks obsolete'
-  UNION ALL SELECT 'ObsoleteTask', 'TaskControl: make tasks obsolete (page access name)'
+  UNION ALL SELECT 'ObsoleteTask', 'TaskControl: make tasks obsolete (page access)'
   UNION ALL SELECT 'AddAssignment', 'TaskControl: assign users to tasks'
   UNION ALL SELECT 'DeleteAssignment', 'TaskControl: remove users from tasks'
   UNION ALL SELECT 'AddAttach', 'TaskControl: attach files to tasks'
@@ -4516,9 +4465,15 @@ FROM (SELECT 'CanNavigate' AS Name, 'TaskControl: browse the tasks of the projec
   UNION ALL SELECT 'TaskChangesReport', 'TaskControl report: changed tasks'
   UNION ALL SELECT 'CodeChangesReport', 'TaskControl report: code changes'
   UNION ALL SELECT 'UserEfficiencyReport', 'TaskControl report: user efficiency') n
-WHERE NOT EXISTS (SELECT 1 FROM atRight r WHERE r.Name = n.Name)
+ON DUPLICATE KEY UPDATE
+  Description = IF(CHAR_LENGTH(atRight.Description) > 50, VALUES(Description), atRight.Description)
 GO
--- Grants of the TaskControl rights, for each right that no role holds yet. Every right to
+-- Databases made before atRight.Description held 50 characters get the narrower column,
+-- now that every seeded description fits (a longer text that is no seed would be cut).
+SET STATEMENT sql_mode = '' FOR
+ALTER TABLE atRight MODIFY Description VARCHAR(50) NULL
+GO
+-- Grants of the TaskControl rights, given again on every run (see part 002). Every right to
 -- Project administrator (0), Project manager (3) and Administrator (12, which
 -- sp_atGetUserProjectRoles gives its holders in every project). The other project roles:
 --   Developer (1): navigate, view, comment, attach, time sheet, time sheet and code reports;
@@ -4554,5 +4509,4 @@ FROM (SELECT 'CanNavigate' AS Name, '0,1,2,3,4,5,6,7,12' AS Roles
   UNION ALL SELECT 'UserEfficiencyReport', '0,3,4,7,12') g
 JOIN atRight r ON r.Name = g.Name
 JOIN atRole ro ON FIND_IN_SET(ro.IdRole, g.Roles) > 0
-WHERE NOT EXISTS (SELECT 1 FROM atRoleRight x WHERE x.RightId = r.IdRight)
 GO
