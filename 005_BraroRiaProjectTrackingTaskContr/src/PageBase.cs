@@ -195,6 +195,15 @@ namespace BraroRia.ProjectTracking.TaskControl
 		}
 
 		/// <summary>
+		/// Writes no indentation: Mono's writer would put it into the text of a multi-line text box
+		/// inside a server-side table (Tasks/Edit.aspx), and each save would add it to the text.
+		/// </summary>
+		protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw)
+		{
+			return new HtmlTextWriter(tw, "");
+		}
+
+		/// <summary>
 		/// Render this control to the output parameter specified.
 		/// </summary>
 		/// <param name="writer"> The HTML writer to write out to </param>

@@ -1,7 +1,9 @@
 // Stand-in for SQL Server's System.Data.SqlClient, working over MariaDB through MySqlConnector.
 // SqlConnection takes a SQL Server connection string (server, data source, port, database,
-// initial catalog, uid, user id, user, pwd, password, pooling; other keys are dropped) and opens
-// a MariaDB connection; SqlTransaction wraps the MariaDB transaction.
+// initial catalog, uid, user id, user, pwd, password, pooling, integrated security; other keys are
+// dropped) and opens a MariaDB connection; SqlTransaction wraps the MariaDB transaction. Windows
+// authentication connects as the account this process runs under, without a password: ./site start
+// makes that account on the stand-in server, which listens on this machine only.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -94,13 +96,15 @@ namespace System.Data.SqlClient
 		/// <summary>
 		/// SQL Server connection string -> MySqlConnector's: server or data source ("host" or
 		/// "host,port"), port, database or initial catalog, uid, user id or user, pwd or password,
-		/// pooling. Windows authentication and the other keys are dropped.
+		/// pooling; integrated security (Windows authentication), or no user, connects as this process's account.
+		/// The other keys are dropped.
 		/// </summary>
 		private static string Translate( string sqlServerForm )
 		{
 			DbConnectionStringBuilder source = new DbConnectionStringBuilder();
 			source.ConnectionString = sqlServerForm;
 			MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder();
+			bool integrated = false;
 			foreach ( string key in source.Keys )
 			{
 				string value = Convert.ToString( source[ key ] ).Trim();
@@ -130,9 +134,17 @@ namespace System.Data.SqlClient
 					case "pooling":
 						target.Pooling = IsTrue( value );
 						break;
-					// integrated security, persist security info, workstation id, packet size, ...:
-					// nothing to map.
+					case "integrated security":
+						integrated = IsTrue( value );
+						break;
+					// persist security info, workstation id, packet size, ...: nothing to map.
 				}
+			}
+			// The wizard's own connections for Windows authentication carry only "uid=;pwd=;".
+			if ( integrated || target.UserID.Length == 0 )
+			{
+				target.UserID = Environment.UserName;
+				target.Password = "";
 			}
 			target.AllowUserVariables = true;
 			target.ConvertZeroDateTime = true;

@@ -24,12 +24,13 @@ namespace BraroRia.Authentication.Common
 		}
 
 		/// <summary>
-		/// Refreshes the user's row in ctActiveUsers, which the licence check counts.
+		/// Refreshes the user's row in ctActiveUsers, which the licence check counts; not on the
+		/// error page, which it sends the user to when that fails.
 		/// </summary>
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			if (Session[ "CurrentUser" ] != null)
+			if (Session[ "CurrentUser" ] != null && !(this is Error))
 			{
 				SqlConnection c = BraroRia.ProjectTracking.Utility.GetSqlConnection();
 				try

@@ -5,3 +5,11 @@
 		<td align="right"><asp:Label id="lblFirstName" runat="server" /> <asp:Label id="lblLastName" runat="server" /> <asp:HyperLink id="lnkLogOff" runat="server" Text="Log off" /> <asp:Image id="imgRight" runat="server" ImageUrl="~/gfx/blank.gif" /></td>
 	</tr>
 </table>
+<script type="text/javascript">
+	// A page that holds the client component (object scc) goes to its help page when the browser can't create it.
+	function scCheckComponent() {
+		var scc = document.getElementById("scc");
+		if (scc && scc.object == null) location.href = "<%= ResolveUrl("~/SourceControl/UI/ActiveXProblem.aspx") %>";
+	}
+	if (window.attachEvent) window.attachEvent("onload", scCheckComponent); else window.addEventListener("load", scCheckComponent, false);
+</script>
