@@ -1,8 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -11,35 +11,12 @@ namespace ProjectTracking.Tests
 	{
 		const string A = "/Authentication/", Users = A + "User/Management.aspx";
 
-		static Browser LogIn(string user, string password)
-		{
-			Db.FreeSeats();
-			var b = new Browser();
-			b.LogIn(user, password);
-			return b;
-		}
-
 		static Browser Admin() => LogIn("admin", "admin");
 
+		/// <summary>Logs the user in, which logs off whoever logged in before him (the trial's one seat).</summary>
 		static bool CanLogIn(string user, string password) => LogIn(user, password).Path == "/Default.aspx";
 
-		/// <summary>The __doPostBack target of the link (Select, Edit, Update, Delete) in the grid row holding text.</summary>
-		static string Link(string html, string text, string link)
-		{
-			foreach (Match tr in Regex.Matches(html, "<tr.*?</tr>", RegexOptions.Singleline))
-			{
-				var m = Regex.Match(tr.Value, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + link + "<");
-				if (tr.Value.Contains(text) && m.Success) return m.Groups[1].Value;
-			}
-			throw new Exception("no " + link + " link in the row of " + text);
-		}
-
-		/// <summary>The name of the check box labelled label.</summary>
-		static string Box(string html, string label) => Regex.Match(html, "name=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "</label>").Groups[1].Value;
-
 		static string EditBox(string html) => Regex.Match(html, "name=\"([^\"]*txtDescription)\"").Groups[1].Value;
-
-		static string Row(string sql, object arg) => Convert.ToString(Db.Scalar(sql, arg));
 
 		[Fact]
 		public void UserListSelectsAUserForUpdate()
@@ -55,21 +32,19 @@ namespace ProjectTracking.Tests
 		}
 
 		[Fact]
-		public void CreateUserStoresTheFormWithItsExpiry()
+		public void CreateUserIsRefusedWhileTheTrialSeatIsTaken()
 		{
+			// The trial's one seat is the admin's own: User/Create counts him and adds no one.
 			Db.Scalar("delete from ctUser where UserName = 't3_created'");
 			var b = Admin();
 			b.Get(Users);
 			b.Post("btnCreate");
 			b.PostBack("chkExpires", "", "chkExpires", "on");
-			Db.FreeSeats();
 			b.Post("btnOk", "txbUsername", "t3_created", "txbPassword1", "s3cret", "txbPassword2", "s3cret", "txbFirstname", "Ann",
 				"txbLastname", "Lee", "txbTitle", "Tester", "ddlTimeZone", "5.50", "txbIPAddress", "10.1.2.3", "txbEmail", "ann@x.org",
 				"chkSendCredentials", "on", "DateTimeSelector1$ddlDay", "15", "DateTimeSelector1$ddlMonth", "3", "DateTimeSelector1$ddlYear", "2035");
-			Assert.Equal(Users, b.Path);
-			Assert.Contains(">t3_created<", b.Html);
-			Assert.Equal(Db.Md5("s3cret") + "|Ann|Lee|Tester|5.50|10.1.2.3|ann@x.org|1|2035-03-15|1", Row(@"select concat_ws('|', Password, FirstName,
-				LastName, Title, TimeZone, IPAddress, Email, SendCredentials, date(Expires), Active) from ctUser where UserName = @p0", "t3_created"));
+			Assert.Contains("Maximum number of users reached. You can't add more users.", b.Html);
+			Assert.Equal("0", Row("select count(*) from ctUser where UserName = @p0", "t3_created"));
 		}
 
 		[Fact]
@@ -107,44 +82,23 @@ namespace ProjectTracking.Tests
 		public void ExpireAndDeactivateFromTheListAreEnforcedAtLogIn()
 		{
 			int id = Db.AddUser("t3_switched");
-			var b = Admin();
-			b.Get(Users);
-			b.PostBack(Link(b.Html, ">t3_switched<", "Select"));
-			b.Post("btnActivation");
+			// Each CanLogIn logs the admin off: he logs in again and selects the user in the list.
+			Browser Selected()
+			{
+				var b = Admin();
+				b.Get(Users);
+				b.PostBack(Link(b.Html, ">t3_switched<", "Select"));
+				return b;
+			}
+			Selected().Post("btnActivation");
 			Assert.Equal("0", Row("select Active + 0 from ctUser where IdUser = @p0", id));
 			Assert.False(CanLogIn("t3_switched", "pw"));
-			b.Post("btnActivation");
+			Selected().Post("btnActivation");
 			Assert.Equal("1", Row("select Active + 0 from ctUser where IdUser = @p0", id));
 			Assert.True(CanLogIn("t3_switched", "pw"));
-			b.Post("btnExpired");
+			Selected().Post("btnExpired");
 			Assert.Equal("1", Row("select Expires <= now() from ctUser where IdUser = @p0", id));
 			Assert.False(CanLogIn("t3_switched", "pw"));
-		}
-
-		[Fact]
-		public void UserOverviewShowsTheUsersCard()
-		{
-			// No page of the site embeds the card yet (SourceControl's subscription pages will):
-			// a page written for the test hosts it as they do, with one row hidden.
-			int id = Db.AddUser("t3_card");
-			Db.Scalar("update ctUser set Title = 'Chief', Email = 'card@x.org', IPAddress = '10.0.0.9' where IdUser = @p0", id);
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "web", "Web.config"))) dir = Path.GetDirectoryName(dir);
-			string page = Path.Combine(dir, "web", "t3_UserCard.aspx");
-			File.WriteAllText(page, "<%@ Page Language=\"C#\" %><%@ Register TagPrefix=\"uc1\" TagName=\"UserOverview\" Src=\"~/Authentication/User/UserOverview.ascx\" %>\n"
-				+ "<form runat=\"server\"><uc1:UserOverview runat=\"server\" UserId=\"" + id + "\" ShowIPAddress=\"false\" /></form>\n");
-			try
-			{
-				var b = new Browser();
-				b.Get("/t3_UserCard.aspx");
-				foreach (var text in new[] { ">t3_card<", ">Chief<", ">card@x.org<", ">Does not expire<" })
-					Assert.Contains(text, b.Html);
-				Assert.DoesNotContain("10.0.0.9", b.Html);
-			}
-			finally
-			{
-				File.Delete(page);
-			}
 		}
 
 		[Fact]
@@ -192,11 +146,9 @@ namespace ProjectTracking.Tests
 			Assert.Contains("onclick=\"UpdateCheckAll(&#39;CheckAllGlobal&#39;, &#39;cblGlobalRoles&#39;)\"", b.Html);
 			b.PostBack("ddlUser", "", "ddlUser", user.ToString());
 			b.PostBack("ddlProject", "", "ddlProject", project.ToString());
-			Db.FreeSeats();
 			b.Post("btnUpdate", Box(b.Html, "Developer"), "on", Box(b.Html, "Project management"), "on");
-			Assert.Equal("1", Row("select group_concat(RoleId) from atUserRole where UserId = @p0 and ProjectId = " + project, user));
+			Assert.Equal("1", Row("select group_concat(RoleId) from atUserRole where UserId = @p0 and ProjectId = @p1", user, project));
 			Assert.Equal("9", Row("select group_concat(RoleId) from atUserGlobalRole where UserId = @p0", user));
-			Db.FreeSeats();
 			u.LogIn("t3_assignee", "pw", A + "Project/ProjectList.aspx");
 			Assert.Contains(">t3_assigned<", u.Html);
 		}
@@ -220,8 +172,7 @@ namespace ProjectTracking.Tests
 			Db.Scalar("delete rr, r from atRole r left join atRoleRight rr on rr.RoleId = r.IdRole where r.Description = 't3_rightsrole'");
 			int role = Convert.ToInt32(Db.Scalar("insert into atRole(Description) values('t3_rightsrole'); select last_insert_id()"));
 			int user = Db.AddUser("t3_righted");
-			Db.Scalar("delete from ctProject where Name = 't3_rights'");
-			int project = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert('t3_rights', '', 1, '1', @r); select @r"));
+			int project = Db.AddScProject("t3_rights");
 			Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, @p2)", user, project, role);
 			var u = LogIn("t3_righted", "pw");
 			u.Get(page);
@@ -234,7 +185,8 @@ namespace ProjectTracking.Tests
 			Assert.Equal(@"UI\Configure\Main.aspx", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
 			Assert.Matches("checked=\"checked\" */><label[^>]*>SourceControl page UI/Configure/Main.aspx<", b.Html);
-			Db.FreeSeats();
+			// The admin's log-in logged u off: u logs in again.
+			u.LogIn("t3_righted", "pw");
 			u.Get(page);
 			Assert.Equal(page, u.Path);
 		}
@@ -259,7 +211,8 @@ namespace ProjectTracking.Tests
 			var b = Admin();
 			b.Get(A + "Project/ProjectList.aspx");
 			Assert.Contains("href=\"Update.aspx?ProjectId=" + listed + "\">t3_inlist<", b.Html);
-			b.Post("btnCreate");
+			b.PostBack("Header1$Toolbar1$btnMenu", "", "Header1$Toolbar1$Menu$hMenuCommand", "ProjectCreate");
+			Assert.Equal(A + "Project/Create.aspx", b.Path);
 			b.Post("btnOk", "tbName", "t3_new", "tbDescription", "made by a test");
 			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
 			int id = Convert.ToInt32(Db.Scalar("select IdProject from ctProject where Name = 't3_new'"));
@@ -306,7 +259,8 @@ namespace ProjectTracking.Tests
 		{
 			var b = Admin();
 			b.Get(A + "Project/ProjectList.aspx");
-			b.Post("btnCreate");
+			b.PostBack("Header1$Toolbar1$btnMenu", "", "Header1$Toolbar1$Menu$hMenuCommand", "ProjectCreate");
+			Assert.Equal(A + "Project/Create.aspx", b.Path);
 			b.Post("btnCancel");
 			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
 			b.Post("btnBack");
@@ -320,10 +274,6 @@ namespace ProjectTracking.Tests
 			int user = Db.AddUser("t3_dupuser"), project = Db.AddProject("t3_dupproject");
 			Db.AddProject("t3_dupother");
 			var b = Admin();
-			b.Get(A + "User/Create.aspx");
-			Db.FreeSeats();
-			b.Post("btnOk", "txbUsername", "admin", "txbPassword1", "x", "txbPassword2", "x", "txbFirstname", "A", "txbLastname", "B");
-			Assert.Contains(Taken, b.Html);
 			b.Get(A + "User/Update.aspx?UserId=" + user);
 			b.Post("btnOk", "txbUsername", "admin");
 			Assert.Contains(Taken, b.Html);

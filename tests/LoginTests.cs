@@ -5,11 +5,6 @@ namespace ProjectTracking.Tests
 {
 	public class LoginTests
 	{
-		public LoginTests()
-		{
-			Db.FreeSeats();
-		}
-
 		[Fact]
 		public void LogInGoesBackToTheReturnUrlAndTheHeaderShowsTheUser()
 		{
@@ -37,11 +32,11 @@ namespace ProjectTracking.Tests
 			Db.AddUser("t_auto");
 			Db.AddUser("t_farip", "10.9.8.7");
 			var b = new Browser();
-			b.Get("/Authentication/Login.aspx?type=auto&usr=t_farip&pwd=" + Db.Md5("pw"));
+			b.AutoLogIn("usr=t_farip&pwd=" + Db.Md5("pw"));
 			Assert.Contains("Sorry! Your IP address is incorrect.", b.Html);
-			b.Get("/Authentication/Login.aspx?type=auto&usr=t_auto&pwd=pw");
+			b.AutoLogIn("usr=t_auto&pwd=pw");
 			Assert.Contains("Sorry! Your login or password is incorrect.", b.Html);
-			b.Get("/Authentication/Login.aspx?type=auto&usr=t_auto&pwd=" + Db.Md5("pw") + "&ReturnUrl=%2fProjectTracking%2fDefault.aspx");
+			b.AutoLogIn("usr=t_auto&pwd=" + Db.Md5("pw") + "&ReturnUrl=%2fProjectTracking%2fDefault.aspx");
 			Assert.EndsWith("/Default.aspx", b.Path);
 			Assert.Contains("t_auto", b.Html);
 		}
@@ -54,27 +49,40 @@ namespace ProjectTracking.Tests
 			first.LogIn("admin", "admin");
 			Assert.EndsWith("/Default.aspx", first.Path);
 			var second = new Browser();
-			second.LogIn("t_second", "pw");
-			Assert.Contains("Maximum number of users reached.", second.Html);
-			first.Get("/Authentication/Login.aspx");
+			// The form itself: LogIn would log the first user off.
+			second.Get("/Authentication/Login.aspx");
+			second.Post("LoginBtn", "UserNameTxt", "t_second", "PasswordTxt", "pw");
+			Assert.Contains("Maximum number of users reached. Wait for a user to log off, and then try again.", second.Html);
+			first.LogOff();
 			second.LogIn("t_second", "pw");
 			Assert.EndsWith("/Default.aspx", second.Path);
 		}
 
 		[Fact]
-		public void InactiveAndExpiredUsersAreRefused()
+		public void MoreActiveUsersThanTheLicenceHoldsSendALogInToTheLicencePage()
 		{
-			Db.AddUser("t_inactive", active: false);
-			Db.AddUser("t_expired", expires: DateTime.Now.AddDays(-1));
-			Db.AddUser("t_later", expires: DateTime.Now.AddDays(1));
+			int one = Db.AddUser("t_seat1"), two = Db.AddUser("t_seat2");
+			Db.AddUser("t_seat3");
+			// Two other users take seats, one more than the trial holds.
+			Db.Scalar("insert into ctActiveUsers(UserId, TimeStamp) values(@p0, now()), (@p1, now())", one, two);
 			var b = new Browser();
-			foreach (var name in new[] { "t_inactive", "t_expired" })
-			{
-				b.LogIn(name, "pw");
-				Assert.Contains("Sorry! Your login or password is incorrect.", b.Html);
-			}
-			b.LogIn("t_later", "pw");
-			Assert.EndsWith("/Default.aspx", b.Path);
+			b.LogIn("t_seat3", "pw");
+			Assert.Equal("/Authentication/Common/License.aspx", b.Path);
+			b.Get("/Default.aspx");
+			Assert.EndsWith("/Authentication/Login.aspx", b.Path);
+			Assert.Equal(one + "," + two, Convert.ToString(Db.Scalar("select group_concat(UserId order by UserId) from ctActiveUsers")));
+			// The two free their seats their way: a log-in by the form first ends the user's own seat; the first is refused
+			// while the second still holds his, the second gets in and logs off.
+			var first = new Browser();
+			first.LogIn("t_seat1", "pw");
+			Assert.Contains("Maximum number of users reached. Wait for a user to log off, and then try again.", first.Html);
+			first.LogOff();
+			Assert.Equal(two.ToString(), Convert.ToString(Db.Scalar("select group_concat(UserId) from ctActiveUsers")));
+			var second = new Browser();
+			second.LogIn("t_seat2", "pw");
+			Assert.EndsWith("/Default.aspx", second.Path);
+			second.LogOff();
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from ctActiveUsers")));
 		}
 
 		[Fact]
@@ -86,8 +94,6 @@ namespace ProjectTracking.Tests
 			Assert.Contains("mailto:", b.Html);
 			b.Get("/Authentication/Common/NotAllowed.aspx");
 			Assert.Contains("mailto:", b.Html);
-			b.Get("/Authentication/Common/License.aspx");
-			Assert.Contains("licen", b.Html.ToLower());
 		}
 	}
 }

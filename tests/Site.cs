@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using MySqlConnector;
 using Xunit;
@@ -124,11 +127,36 @@ namespace ProjectTracking.Tests
 			return Html;
 		}
 
-		/// <summary>Logs in through the login page's form.</summary>
+		/// <summary>The browser that logged in last: the trial licence's one seat is his until he logs off.</summary>
+		static Browser loggedIn;
+
+		/// <summary>Logs in through the login page's form, after the browser that logged in last has logged off.</summary>
 		public string LogIn(string user, string password, string returnUrl = null)
 		{
+			TakeTheSeat();
 			Get("/Authentication/Login.aspx" + (returnUrl == null ? "" : "?ReturnUrl=" + Uri.EscapeDataString(App + returnUrl)));
 			return Post("LoginBtn", "UserNameTxt", user, "PasswordTxt", password);
+		}
+
+		/// <summary>Logs in by the login page's query (type=auto; usr, pwd and ReturnUrl given), after the browser that logged in last has logged off.</summary>
+		public string AutoLogIn(string query)
+		{
+			TakeTheSeat();
+			return Get("/Authentication/Login.aspx?type=auto&" + query);
+		}
+
+		/// <summary>Logs off as the user does: opening the login page ends the session's log-in and frees its seat.</summary>
+		public void LogOff()
+		{
+			Get("/Authentication/Login.aspx");
+			if (loggedIn == this) loggedIn = null;
+		}
+
+		/// <summary>The browser that logged in last, when it is another, logs off; this one is the last from now on.</summary>
+		void TakeTheSeat()
+		{
+			if (loggedIn != null && loggedIn != this) loggedIn.LogOff();
+			loggedIn = this;
 		}
 	}
 
@@ -171,10 +199,76 @@ namespace ProjectTracking.Tests
 				return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "");
 		}
 
-		/// <summary>Frees the trial licence's one seat.</summary>
-		public static void FreeSeats()
+		/// <summary>Adds a SourceControl project (replacing one of that name) with its root folder, as sp_scProjectInsert makes it; returns its id.</summary>
+		public static int AddScProject(string name)
 		{
-			Scalar("delete from ctActiveUsers");
+			Scalar("delete from ctProject where Name = @p0", name);
+			return Convert.ToInt32(Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", name));
 		}
+
+		/// <summary>Adds a user (Db.AddUser) holding role (Developer unless given) in the project, with his working folder (none when null); returns its id.</summary>
+		public static int AddDeveloper(string name, int project, string folder, int role = 1)
+		{
+			int id = AddUser(name);
+			Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, @p2)", id, project, role);
+			if (folder != null) Scalar("insert into scUserProjectPath values(@p0, @p1, @p2)", id, project, folder);
+			return id;
+		}
+	}
+
+	/// <summary>What the tests of several pages share: the log-in, the ActiveX control's transfers and what they read off a page.</summary>
+	public static class Site
+	{
+		const string Client = "/SourceControl/Client/";
+
+		/// <summary>A new browser logged in through the form (the browser that logged in last logs off first).</summary>
+		public static Browser LogIn(string user, string password = "pw")
+		{
+			var b = new Browser();
+			b.LogIn(user, password);
+			return b;
+		}
+
+		/// <summary>Uploads text as the control does: sizes and MD5 in the query, the raw deflate body; wrongSize misstates the compressed size.</summary>
+		public static void Upload(Browser b, string query, string text, int wrongSize = 0)
+		{
+			byte[] d = Encoding.UTF8.GetBytes(text);
+			var ms = new MemoryStream();
+			using (var z = new DeflateStream(ms, CompressionMode.Compress, true)) z.Write(d, 0, d.Length);
+			b.Raw(Client + "Upload.aspx?" + query + "&FileSize=" + d.Length + "&FileSizeCompressed=" + (ms.Length + wrongSize) + "&MD5=" + Db.Md5(text), ms.ToArray());
+		}
+
+		/// <summary>Downloads as the control does: checks the 8-byte header and inflates; null when no file came.</summary>
+		public static string Download(Browser b, string query)
+		{
+			byte[] r = b.Raw(Client + "Download.aspx?" + query);
+			if (r.Length < 8) return null;
+			int size = BitConverter.ToInt32(r, 0);
+			Assert.Equal(r.Length - 8, BitConverter.ToInt32(r, 4));
+			var d = new byte[size];
+			using (var z = new DeflateStream(new MemoryStream(r, 8, r.Length - 8), CompressionMode.Decompress))
+				for (int n = 0, k; n < size && (k = z.Read(d, n, size - n)) > 0; n += k) { }
+			return Encoding.UTF8.GetString(d);
+		}
+
+		/// <summary>The text of the page's lblError.</summary>
+		public static string Err(string html) => Regex.Match(html, "id=\"lblError\"[^>]*>([^<]*)").Groups[1].Value.Trim();
+
+		/// <summary>The __doPostBack target of the link (Select, Edit, Update, Delete...) in the grid row holding text ("" for any row).</summary>
+		public static string Link(string html, string text, string link)
+		{
+			foreach (Match tr in Regex.Matches(html, "<tr.*?</tr>", RegexOptions.Singleline))
+			{
+				var m = Regex.Match(tr.Value, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + link + "<");
+				if (tr.Value.Contains(text) && m.Success) return m.Groups[1].Value;
+			}
+			throw new Exception("no " + link + " link in the row of " + text);
+		}
+
+		/// <summary>The name of the check box labelled label.</summary>
+		public static string Box(string html, string label) => Regex.Match(html, "name=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "</label>").Groups[1].Value;
+
+		/// <summary>The query's first value as text.</summary>
+		public static string Row(string sql, params object[] args) => Convert.ToString(Db.Scalar(sql, args));
 	}
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -22,11 +23,9 @@ namespace ProjectTracking.Tests
 			public Setup(string name, int role = 1, string localFolder = @"C:\w\t4")
 			{
 				Name = name;
-				P = Project(name);
+				P = Db.AddScProject(name);
 				Root = Convert.ToInt32(Db.Scalar("select IdFolder from scFolder where ProjectId = @p0 and ParentId is null", P));
-				U = Db.AddUser(name);
-				Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, @p2)", U, P, role);
-				if (localFolder != null) Db.Scalar("insert into scUserProjectPath values(@p0, @p1, @p2)", U, P, localFolder);
+				U = Db.AddDeveloper(name, P, localFolder, role);
 			}
 			public Browser Open()
 			{
@@ -35,20 +34,6 @@ namespace ProjectTracking.Tests
 				return b;
 			}
 			public int Folder(string path) => Convert.ToInt32(Db.Scalar("call sp_scFolderInsert(@p0, @p1, null, @r); select @r", P, path));
-		}
-
-		static int Project(string name)
-		{
-			Db.Scalar("delete from ctProject where Name = @p0", name);
-			return Convert.ToInt32(Db.Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", name));
-		}
-
-		static Browser LogIn(string user)
-		{
-			Db.FreeSeats();
-			var b = new Browser();
-			b.LogIn(user, "pw");
-			return b;
 		}
 
 		/// <summary>A file of 1234 bytes with one revision and a check-out in its history; owner set = checked out.</summary>
@@ -94,8 +79,8 @@ namespace ProjectTracking.Tests
 		public void ProjectSelectListsTheUsersProjectsAndGoesBackToTheMainScreen()
 		{
 			var s = new Setup("t4_select");
-			Project("t4_select_other");
-			int first = Project("t4_sel");
+			Db.AddScProject("t4_select_other");
+			int first = Db.AddScProject("t4_sel");
 			Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, 1)", s.U, first);
 			var b = s.Open();
 			Assert.Contains("title='t4_sel'>Root<", b.Html);
@@ -252,7 +237,7 @@ namespace ProjectTracking.Tests
 		[Fact]
 		public void AddSharedLinksAFolderOrItsSubTreeFromAnotherProject()
 		{
-			int lib = Project("t4_lib");
+			int lib = Db.AddScProject("t4_lib");
 			var s = new Setup("t4_share");
 			Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, 1)", s.U, lib);
 			int other = Convert.ToInt32(Db.Scalar(@"call sp_scFolderInsert(@p0, '\\Lib\\', null, @r); call sp_scFolderInsert(@p0, '\\Lib\\Core\\', null, @r);
@@ -271,7 +256,7 @@ namespace ProjectTracking.Tests
 			b.Post("btnShowFolders", "ddlProjects", lib.ToString());
 			b.Post("btnOk", Box(@"\Lib\"), "on", "cbSubfolders", "on");
 			Assert.Equal(@"\,\Lib\,\Other\,\Lib\Core\", string.Join(",", Enumerable.Range(0, 4).Select(i =>
-				Db.Scalar("select RelativePath from scFolder where ProjectId = @p0 order by length(RelativePath), RelativePath limit " + i + ", 1", s.P))));
+				Db.Scalar("select RelativePath from scFolder where ProjectId = @p0 order by length(RelativePath), RelativePath limit @p1, 1", s.P, i))));
 			Assert.Contains("Lib|Folder|||||\nOther|Folder|||||", string.Join("\n", Rows(b.Html)));
 		}
 

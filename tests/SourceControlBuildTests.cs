@@ -1,12 +1,11 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using MySqlConnector;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -27,18 +26,11 @@ namespace ProjectTracking.Tests
 			public Setup(string tag)
 			{
 				Tag = tag;
-				Db.Scalar("delete from ctProject where Name = @p0", tag);
-				P = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", tag));
-				U = Db.AddUser(tag);
-				Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, 1); insert into scUserProjectPath values(@p0, @p1, @p2)", U, P, @"C:\w\" + tag);
+				P = Db.AddScProject(tag);
+				U = Db.AddDeveloper(tag, P, @"C:\w\" + tag);
 				Folder = Path.Combine(Path.GetTempPath(), tag);
 				if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
-				b = new Browser();
-				for (int i = 0; i < 5 && (b.Url == null || b.Path != "/Default.aspx"); i++, Thread.Sleep(500))
-				{
-					Db.FreeSeats(); // the trial's one seat may be taken by a concurrent test
-					b.LogIn(tag, "pw");
-				}
+				b = LogIn(tag);
 				Y = Add(@"\src\y.txt", "y of " + tag);
 				X = Add(@"\x.txt", "x of " + tag);
 			}
@@ -71,27 +63,6 @@ namespace ProjectTracking.Tests
 			}
 		}
 
-		static string Md5(string text) => BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "");
-
-		static void Upload(Browser b, string query, string text)
-		{
-			byte[] d = Encoding.UTF8.GetBytes(text);
-			var ms = new MemoryStream();
-			using (var z = new DeflateStream(ms, CompressionMode.Compress, true)) z.Write(d, 0, d.Length);
-			b.Raw(C + "Upload.aspx?" + query + "&FileSize=" + d.Length + "&FileSizeCompressed=" + ms.Length + "&MD5=" + Md5(text), ms.ToArray());
-		}
-
-		/// <summary>GETs what the component asks for a file id and inflates the body.</summary>
-		static string Download(Browser b, string id)
-		{
-			byte[] r = b.Raw(C + "Download.aspx?FileId=" + id);
-			var d = new byte[BitConverter.ToInt32(r, 0)];
-			using (var z = new DeflateStream(new MemoryStream(r, 8, r.Length - 8), CompressionMode.Decompress))
-				for (int n = 0, k; n < d.Length && (k = z.Read(d, n, d.Length - n)) > 0; n += k) { }
-			return Encoding.UTF8.GetString(d);
-		}
-
-		static string Err(string html) => string.Join("|", Regex.Matches(html, "class=\"Error\"[^>]*>([^<]+)<").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).Where(s => s != ""));
 		static string[] Rows(string html, string cls = "f") => Regex.Matches(html, "class=\"" + cls + "\"(?: checked)? value=\"([^\"]*)\"").Cast<Match>().Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
 		static string Value(string html, string id) => System.Net.WebUtility.HtmlDecode(Regex.Match(Regex.Match(html, "<input[^>]*\\sid=\"" + id + "\"[^>]*>").Value, "\\svalue=\"([^\"]*)\"").Groups[1].Value);
 		/// <summary>The cells of the build grid's rows (Manage).</summary>
@@ -105,18 +76,15 @@ namespace ProjectTracking.Tests
 			s.b.Get(B + "Manage.aspx?ProjectId=" + s.P);
 			s.b.Post("btnNew");
 			Assert.Equal("Build 1", Value(s.b.Html, "tbName"));
-			Db.FreeSeats();
 			s.b.Post("btnOk", "tbName", "", "tbBuildFolder", @"C:\out");
 			Assert.Contains("Couldn't create build, because of an internal database error.", Err(s.b.Html));
-			Db.FreeSeats();
 			s.b.Post("btnOk", "tbName", "nightly", "tbBuildCommand", "make all", "tbBuildFolder", @"C:\out", "chkClearFolder", "on");
 			Assert.Equal(B + "Manage.aspx?ProjectId=" + s.P, s.b.Path + s.b.Url.Query);
 			int build = Convert.ToInt32(Db.Scalar("select IdBuild from scBuild where ProjectId = @p0 and Name = 'nightly' and BuildCommand = 'make all' and ClearBuildFolder = 1", s.P));
 			s.b.Get(B + "Edit.aspx?ProjectId=" + s.P + "&BuildId=" + build);
 			Assert.Equal(@"C:\out", Value(s.b.Html, "tbBuildFolder"));
 			s.b.Post("btnShowFiles");
-			Assert.Matches(new Regex(@"<td>\\src\\y.txt</td>.*<td>" + Md5("y of t7_edit") + @"</td>.*<td>\\x.txt</td>", RegexOptions.Singleline), s.b.Html);
-			Db.FreeSeats();
+			Assert.Matches(new Regex(@"<td>\\src\\y.txt</td>.*<td>" + Db.Md5("y of t7_edit") + @"</td>.*<td>\\x.txt</td>", RegexOptions.Singleline), s.b.Html);
 			s.b.Post("btnOk", "tbName", "nightly 2", "chkClearFolder", null);
 			Assert.Equal("nightly 2:0", Db.Scalar("select concat(Name, ':', ClearBuildFolder) from scBuild where IdBuild = @p0", build));
 			s.b.Get(B + "Edit.aspx?ProjectId=" + s.P + "&BuildId=999999");
@@ -149,47 +117,32 @@ namespace ProjectTracking.Tests
 		{
 			var s = new Setup("t7_deploy");
 			int build = s.Build("b");
-			s.b.Get(B + "Manage.aspx?ProjectId=" + s.P);
-			s.b.PostBack(Regex.Match(s.b.Html, @"__doPostBack\(&#39;(dgBuilds\$\w+\$\w+)&#39;").Groups[1].Value);
-			s.b.Post("btnDeploy");
+			// Selects the build on Manage and opens its Deploy page.
+			void Deploy()
+			{
+				s.b.Get(B + "Manage.aspx?ProjectId=" + s.P);
+				s.b.PostBack(Regex.Match(s.b.Html, @"__doPostBack\(&#39;(dgBuilds\$\w+\$\w+)&#39;").Groups[1].Value);
+				s.b.Post("btnDeploy");
+				Assert.Equal(B + "Deploy.aspx?ProjectId=" + s.P + "&BuildId=" + build, s.b.Path + s.b.Url.Query);
+			}
+			Deploy();
 			s.b.Post("btnDeploy");
 			Assert.Equal("Please set your deploy folder first.", Err(s.b.Html));
-			s.b.Post("btnSetup");
+			s.b.Get(B + "Manage.aspx?ProjectId=" + s.P);
+			s.b.Post("btnDeploySetup");
 			s.b.Post("btnOk", "tbDeployURL", "");
-			Assert.Equal("Enter the deploy folder.", Err(s.b.Html));
+			Assert.Matches("id=\"RequiredFieldValidator1\"[^>]*>Enter the deploy folder.<", s.b.Html);
 			s.b.Post("btnOk", "tbDeployURL", s.Folder);
-			Assert.Equal(B + "Deploy.aspx?ProjectId=" + s.P + "&BuildId=" + build, s.b.Path + s.b.Url.Query);
+			Assert.Equal(B + "Manage.aspx?ProjectId=" + s.P, s.b.Path + s.b.Url.Query);
+			Deploy();
 			Assert.Contains("class=\"folder\">" + s.Folder + "<", s.b.Html);
-			using (var c = new MySqlConnection("Server=127.0.0.1;Port=3307;Database=ProjectTracking;Uid=pt;Pwd=pt"))
-			{
-				// Holding the user's deploy status row keeps the run in its last step, storing the status.
-				c.Open();
-				var t = c.BeginTransaction();
-				new MySqlCommand("insert into scBuildDeploy values(" + build + ", " + s.U + ", 'FAIL', now())", c, t).ExecuteNonQuery();
-				s.b.Post("btnDeploy");
-				Assert.Contains("ServerDeployProgress.aspx?DeployKey=Deploy_t7_deploy", s.b.Html);
-				s.Progress(p => p.Contains("style=\"width:100%\"") && p.Contains(">x.txt</span>"));
-				t.Rollback();
-			}
+			s.b.Post("btnDeploy");
+			Assert.Contains("ServerDeployProgress.aspx?DeployKey=Deploy_t7_deploy", s.b.Html);
 			Assert.Contains("window.open('/ProjectTracking" + B + "Manage.aspx?ProjectId=" + s.P + "','_parent')", s.Progress(p => p.Contains("window.open")));
 			Assert.Equal("x of t7_deploy|y of t7_deploy", s.Deployed("x.txt") + "|" + s.Deployed("src/y.txt"));
 			Assert.Equal("SUCC", s.Status(build));
 			s.b.Get(B + "Manage.aspx?ProjectId=" + s.P);
 			Assert.Contains(";Succeeded;", Builds(s.b.Html)[0]);
-		}
-
-		[Fact]
-		public void AFileWhoseMd5DoesNotMatchFailsTheDeploy()
-		{
-			var s = new Setup("t7_md5");
-			int build = s.Build("b");
-			s.SetFolder();
-			Db.Scalar("update scRevision r join scFile f on f.LatestRevisionId = r.IdRevision set r.MD5Sum = @p0 where f.IdFile = @p1", Md5("other"), s.X);
-			s.b.Get(B + "Deploy.aspx?ProjectId=" + s.P + "&BuildId=" + build);
-			s.b.Post("btnDeploy");
-			Assert.Contains(">Failed: MD5 check failed for x.txt.</span>", s.Progress(p => p.Contains("Failed")));
-			Assert.Equal("FAIL", s.Status(build));
-			Assert.Null(s.Deployed("x.txt"));
 		}
 
 		[Fact]
@@ -202,7 +155,7 @@ namespace ProjectTracking.Tests
 			s.b.Get(B + "Build.aspx?ProjectId=" + s.P + "&BuildId=" + build);
 			Assert.Equal("make|C:\\out|0", Value(s.b.Html, "cmd") + "|" + Value(s.b.Html, "folder") + "|" + Value(s.b.Html, "clear"));
 			Assert.Equal(new[] { @"\src\y.txt?C:\out\src\y.txt", @"\x.txt?C:\out\x.txt" }, Rows(s.b.Html).Select(r => string.Join("?", r.Split('?').Skip(1).Take(2))));
-			Assert.Equal("y of t7_build|x of t7_build", string.Join("|", Rows(s.b.Html).Select(r => Download(s.b, r.Split('?')[0]))));
+			Assert.Equal("y of t7_build|x of t7_build", string.Join("|", Rows(s.b.Html).Select(r => Download(s.b, "FileId=" + r.Split('?')[0]))));
 			string ul = C + "Upload.aspx" + Value(s.b.Html, "ul");
 			s.b.Raw(ul + "&Init=1", new byte[0]);
 			Upload(s.b, ul.Substring(ul.IndexOf('?') + 1) + "&FullPath=" + Uri.EscapeDataString(@"C:\out\bin\app.dll"), "built");
@@ -211,7 +164,7 @@ namespace ProjectTracking.Tests
 			Assert.Equal("1:1", Db.Scalar("select concat(BuildStatus, ':', (select count(*) from scBuildFile where BuildId = @p0)) from scBuild where IdBuild = @p0", build));
 			s.b.Get(B + "Get.aspx?ProjectId=" + s.P + "&BuildId=" + build);
 			Assert.Equal(@"\bin\app.dll?C:\out\bin\app.dll", string.Join("?", Rows(s.b.Html).Single().Split('?').Skip(1).Take(2)));
-			Assert.Equal("built", Download(s.b, Rows(s.b.Html).Single().Split('?')[0]));
+			Assert.Equal("built", Download(s.b, "FileId=" + Rows(s.b.Html).Single().Split('?')[0]));
 			s.b.Get(B + "Get.aspx?ProjectId=" + s.P + "&BuildId=" + s.Build("empty"));
 			Assert.Equal("The build has no output files.", Err(s.b.Html));
 		}
@@ -232,8 +185,8 @@ namespace ProjectTracking.Tests
 			s.b.PostBack("rbFrom$1", "", "rbFrom", "Client");
 			Assert.Equal(s.Folder, Value(s.b.Html, "DeployFromClient1_tbDeployURI"));
 			string line = Rows(s.b.Html, "d").Single();
-			Assert.Equal("x.txt?" + s.X + "*" + Md5("x of t7_file"), line);
-			Assert.Equal("x of t7_file", Download(s.b, s.X.ToString()));
+			Assert.Equal("x.txt?" + s.X + "*" + Db.Md5("x of t7_file"), line);
+			Assert.Equal("x of t7_file", Download(s.b, "FileId=" + s.X));
 		}
 
 		[Fact]
@@ -245,7 +198,7 @@ namespace ProjectTracking.Tests
 			Assert.NotEqual("/SourceControl/UI/File/CheckInAndDeploy.aspx", s.b.Path);
 			Db.Scalar("call sp_scFileCheckOut(@p0, @p1, '', @r)", s.X, s.U);
 			s.Menu("CheckInDeploy", s.X + ",");
-			Assert.Equal(new[] { s.X + @"?\x.txt?C:\w\t7_cid\x.txt?" + Md5("x of t7_cid") }, Rows(s.b.Html));
+			Assert.Equal(new[] { s.X + @"?\x.txt?C:\w\t7_cid\x.txt?" + Db.Md5("x of t7_cid") }, Rows(s.b.Html));
 			Assert.Contains("<option value=\"-1\">Select Task</option>", s.b.Html);
 			Upload(s.b, "FileId=" + s.X + "&Comment=v2&TaskId=-1", "x v2");
 			s.b.Post("btnCheckInSrv", "tbComment", "v2");

@@ -1,10 +1,9 @@
 using System;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -24,29 +23,14 @@ namespace ProjectTracking.Tests
 			public Setup(string tag)
 			{
 				Tag = tag;
-				Db.Scalar("delete from ctProject where Name = @p0", tag);
-				P = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", tag));
+				P = Db.AddScProject(tag);
 				Root = Convert.ToInt32(Db.Scalar("select IdFolder from scFolder where ProjectId = @p0 and ParentId is null", P));
-				A = User("a");
-				B = User("b");
-			}
-			int User(string s)
-			{
-				int id = Db.AddUser(Tag + s);
-				Db.Scalar("insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p1, 1); insert into scUserProjectPath values(@p0, @p1, @p2)", id, P, Dir(s));
-				return id;
+				A = Db.AddDeveloper(Tag + "a", P, Dir("a"));
+				B = Db.AddDeveloper(Tag + "b", P, Dir("b"));
 			}
 			public string Dir(string s) => @"C:\w\" + Tag + s;
-			public Browser LogIn(string s)
-			{
-				var b = new Browser();
-				for (int i = 0; i < 3 && (i == 0 || b.Path != "/Default.aspx"); i++)
-				{
-					Db.FreeSeats(); // the trial seat; other test runs may take it meanwhile
-					b.LogIn(Tag + s, "pw");
-				}
-				return b;
-			}
+			/// <summary>Logs developer a or b in, which logs off whoever logged in before (the trial's one seat).</summary>
+			public Browser LogIn(string s) => Site.LogIn(Tag + s);
 			/// <summary>Adds a file as user a (Client/Upload.aspx with UserId and FullPath); returns its id.</summary>
 			public int Add(Browser b, string rel, string text)
 			{
@@ -57,31 +41,6 @@ namespace ProjectTracking.Tests
 				new Browser().Get(C + "GetFileList.aspx?UserId=" + user + "&ProjectId=" + P + "&Folder=" + Uri.EscapeDataString(folder) + "&Action=" + action);
 		}
 
-		static string Md5(string text) => BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "");
-
-		/// <summary>Uploads text as the control does: sizes and MD5 in the query, the raw deflate body.</summary>
-		static void Upload(Browser b, string query, string text, int wrongSize = 0)
-		{
-			byte[] d = Encoding.UTF8.GetBytes(text);
-			var ms = new MemoryStream();
-			using (var z = new DeflateStream(ms, CompressionMode.Compress, true)) z.Write(d, 0, d.Length);
-			b.Raw(C + "Upload.aspx?" + query + "&FileSize=" + d.Length + "&FileSizeCompressed=" + (ms.Length + wrongSize) + "&MD5=" + Md5(text), ms.ToArray());
-		}
-
-		/// <summary>Downloads as the control does: checks the 8-byte header and inflates; null when no file came.</summary>
-		static string Download(Browser b, string query)
-		{
-			byte[] r = b.Raw(C + "Download.aspx?" + query);
-			if (r.Length < 8) return null;
-			int size = BitConverter.ToInt32(r, 0);
-			Assert.Equal(r.Length - 8, BitConverter.ToInt32(r, 4));
-			var d = new byte[size];
-			using (var z = new DeflateStream(new MemoryStream(r, 8, r.Length - 8), CompressionMode.Decompress))
-				for (int n = 0, k; n < size && (k = z.Read(d, n, size - n)) > 0; n += k) { }
-			return Encoding.UTF8.GetString(d);
-		}
-
-		static string Err(string html) => Regex.Match(html, "id=\"lblError\"[^>]*>([^<]*)").Groups[1].Value.Trim();
 		/// <summary>The file ids of a page's grid rows (the inputs of class f).</summary>
 		static string Rows(string html) => string.Join(",", Regex.Matches(html, "class=\"f\" value=\"(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
 		/// <summary>Status code, owner and current revision of a file.</summary>
@@ -92,7 +51,11 @@ namespace ProjectTracking.Tests
 			using (var c = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3307;Database=ProjectTracking;Uid=pt;Pwd=pt"))
 			{
 				c.Open();
-				var r = new MySqlConnector.MySqlCommand("call sp_scGetFolderDetails(" + user + ", " + folder + ", '" + deleted + "')", c).ExecuteReader();
+				var cmd = new MySqlConnector.MySqlCommand("call sp_scGetFolderDetails(@p0, @p1, @p2)", c);
+				cmd.Parameters.AddWithValue("@p0", user);
+				cmd.Parameters.AddWithValue("@p1", folder);
+				cmd.Parameters.AddWithValue("@p2", deleted);
+				var r = cmd.ExecuteReader();
 				var names = new System.Collections.Generic.List<string>();
 				while (r.Read()) names.Add(r.GetString(3));
 				return string.Join(",", names);
@@ -106,11 +69,11 @@ namespace ProjectTracking.Tests
 			var s = new Setup("t5_list");
 			var a = s.LogIn("a");
 			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\src\y.txt", "y");
-			Assert.Equal(x + @"?\x.txt?" + s.Dir("a") + @"\x.txt?" + Md5("x") + "\n" + y + @"?\src\y.txt?" + s.Dir("a") + @"\src\y.txt?" + Md5("y") + "\n", s.List(s.A, "GET"));
+			Assert.Equal(x + @"?\x.txt?" + s.Dir("a") + @"\x.txt?" + Db.Md5("x") + "\n" + y + @"?\src\y.txt?" + s.Dir("a") + @"\src\y.txt?" + Db.Md5("y") + "\n", s.List(s.A, "GET"));
 			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "CO"));
 			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "DEL"));
 			Assert.Equal("", s.List(s.A, "CI") + s.List(s.A, "UCO") + s.List(s.A, "XX"));
-			Assert.Equal(y + @"?\src\y.txt?" + s.Dir("b") + @"\src\y.txt?" + Md5("y") + "\n",
+			Assert.Equal(y + @"?\src\y.txt?" + s.Dir("b") + @"\src\y.txt?" + Db.Md5("y") + "\n",
 				new Browser().Get(C + "GetFileList.aspx?UserId=" + s.B + "&Project=" + s.Tag + "&Folder=%5Csrc&Action=GET"));
 		}
 
@@ -260,17 +223,14 @@ namespace ProjectTracking.Tests
 			int x = s.Add(a, @"\x.txt", "v1");
 			CheckOut(x, s.A);
 			Upload(a, "FileId=" + x + "&Comment=two&TaskId=-1", "v2");
-			Db.FreeSeats();
 			a.Get(F + "History.aspx?FileId=" + x);
 			Assert.Contains("<span id=\"Label10\">\\x.txt</span>", a.Html);
 			Assert.Contains("id=\"tbDiffToolParams\" type=\"hidden\" value=\"&quot;%1&quot; &quot;%2&quot;\"", a.Html);
 			var rows = Regex.Matches(a.Html, "class=\"f\" value=\"\\d+\\?(x_v\\d\\.txt)\".*?Rollback=(\\d+)", RegexOptions.Singleline).Cast<Match>().ToArray();
 			Assert.Equal("x_v2.txt,x_v1.txt,x_v1.txt", string.Join(",", rows.Select(m => m.Groups[1].Value)));
-			Db.FreeSeats();
 			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=" + rows[2].Groups[2].Value);
 			Assert.Equal(F + "History.aspx?FileId=" + x, a.Path + a.Url.Query);
 			Assert.Equal("v1", Download(a, "FileId=" + x));
-			Db.FreeSeats();
 			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=999999");
 			Assert.Equal("An error occurred while rolling back.", Err(a.Html));
 		}
@@ -300,7 +260,6 @@ namespace ProjectTracking.Tests
 			int x = s.Add(a, @"\r\x.txt", "x"), y = s.Add(a, @"\r\y.txt", "y");
 			a.Get(F + "Remove.aspx?FileList=" + x + "," + y);
 			Assert.Equal(x + "," + y, Rows(a.Html));
-			Db.FreeSeats();
 			a.Post("btnOk", "hFileSelection", x.ToString());
 			Assert.NotEqual(F + "Remove.aspx", a.Path);
 			Assert.DoesNotContain(x + "?", s.List(s.A, "GET"));
@@ -309,7 +268,6 @@ namespace ProjectTracking.Tests
 			Assert.Equal("x.txt,y.txt", FolderFiles(s.A, folder, "1"));
 			a.Get(F + "Remove.aspx?FolderId=" + folder);
 			Assert.Equal(y.ToString(), Rows(a.Html));
-			Db.FreeSeats();
 			a.Post("btnOk", "hFileSelection", y.ToString(), "chkFromDB", "on");
 			Assert.Null(Db.Scalar("select IdFile from scFile where IdFile = @p0", y));
 		}
@@ -328,7 +286,6 @@ namespace ProjectTracking.Tests
 				Assert.Equal(x.ToString(), Rows(a.Html));
 			}
 			a.Get("/SourceControl/UI/scMainFull.aspx");
-			Db.FreeSeats();
 			a.Post("ucMain$btnMenu", "ucMain$hFileSel", x + ",", "ucMain$Menu$hMenuCommand", "History");
 			Assert.Equal(F + "History.aspx?FileId=" + x, a.Path + a.Url.Query);
 		}

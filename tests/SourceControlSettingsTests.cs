@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -25,11 +26,10 @@ namespace ProjectTracking.Tests
 			{
 				Name = name;
 				Db.Scalar(@"delete s, f from scSubscription s join ctUser u on u.IdUser = s.UserId left join scSubscriptionFile f on f.SubscriptionId = s.IdSubscription
-					where u.UserName = @p0; delete from ctEmailOutbox where Recipient = @p1; delete from ctProject where Name = @p0", name, Mail);
-				P = Convert.ToInt32(Db.Scalar("call sp_scProjectInsert(@p0, '', 1, '1', @r); select @r", name));
-				U = Db.AddUser(name);
-				Db.Scalar(@"update ctUser set Email = @p1, SendCredentials = 1 where IdUser = @p0; insert into atUserRole(UserId, ProjectId, RoleId) values(@p0, @p2, 1);
-					insert into scUserProjectPath values(@p0, @p2, @p3)", U, Mail, P, Dir);
+					where u.UserName = @p0; delete from ctEmailOutbox where Recipient = @p1", name, Mail);
+				P = Db.AddScProject(name);
+				U = Db.AddDeveloper(name, P, Dir);
+				Db.Scalar("update ctUser set Email = @p1, SendCredentials = 1 where IdUser = @p0", U, Mail);
 				A = File(@"\a.txt");
 				B = File(@"\s\b.txt");
 			}
@@ -45,27 +45,11 @@ namespace ProjectTracking.Tests
 				Db.Scalar("insert into scSubscriptionFile values(@p0, @p1)", id, A);
 				return id;
 			}
-			/// <summary>Logs in, again while another test holds the trial seat.</summary>
-			public Browser LogIn(string password = "pw")
-			{
-				var b = new Browser();
-				for (int i = 0; i < 5 && (i == 0 || b.Html.Contains("Maximum number of users reached.")); i++)
-				{
-					Db.FreeSeats();
-					b.LogIn(Name, password);
-				}
-				return b;
-			}
+			/// <summary>Logs the developer in, which logs off whoever logged in before (the trial's one seat).</summary>
+			public Browser LogIn(string password = "pw") => Site.LogIn(Name, password);
 			public string Row(string sql) => Convert.ToString(Db.Scalar(sql, U));
 			public string Mails => Row("select group_concat(Subject order by IdEmail) from ctEmailOutbox e join ctUser u on u.Email = e.Recipient where u.IdUser = @p0");
 		}
-
-		/// <summary>The __doPostBack target of the link named link in the grid row holding text.</summary>
-		static string Link(string html, string text, string link) =>
-			Regex.Matches(html, "<tr.*?</tr>", RegexOptions.Singleline).Cast<Match>().Where(tr => tr.Value.Contains(text))
-				.Select(tr => Regex.Match(tr.Value, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + link + "<").Groups[1].Value).First(v => v != "");
-
-		static string Err(string html) => Regex.Match(html, "id=\"lblError\"[^>]*>([^<]*)").Groups[1].Value.Trim();
 
 		/// <summary>Starts the scheduler on the control panel, waits for mail to the user (or 3 s), stops it.</summary>
 		static void RunScheduler(Browser b, Setup s, int mails)
@@ -75,7 +59,6 @@ namespace ProjectTracking.Tests
 			Assert.Contains("The scheduler is running.", b.Html);
 			for (int i = 0; i < 30 && s.Mails.Split(',').Count(m => m != "") < mails; i++) Thread.Sleep(100);
 			Thread.Sleep(500);
-			Db.FreeSeats();
 			b.Post("btnStop");
 			Assert.Contains("The scheduler is stopped.", b.Html);
 		}
@@ -99,7 +82,6 @@ namespace ProjectTracking.Tests
 			b.Get(UI + "scMainFull.aspx");
 			Assert.DoesNotContain("gone.txt", b.Html);
 			b.Get(UI + "Configure/Preferences.aspx");
-			Db.FreeSeats();
 			b.Post("btnOk", "chkShowDeletedFiles", "on", "tbDiffTool", @"C:\diff.exe", "tbDiffToolParams", "-a %1 %2");
 			Assert.Equal(UI + "scMainFull.aspx", b.Path);
 			Assert.Contains("gone.txt", b.Html);
@@ -152,7 +134,6 @@ namespace ProjectTracking.Tests
 			b.Post("btnCreate");
 			Assert.Contains(s.Mail, b.Html);
 			b.PostBack("ddlType", "", "ddlType", "W");
-			Db.FreeSeats();
 			b.Post("btnOk", "txbDescription", "weekly", "ddlWeekday", "3", "ddlHour", "14", "txbChangesMax", "2");
 			Assert.Equal(Sub + "Manage.aspx", b.Path);
 			Assert.Equal("W 3 14 2 0", s.Row("select concat_ws(' ', Type, Weekday, Hour, ChangesMax, ChangesCount) from scSubscription where UserId = @p0"));
@@ -162,7 +143,6 @@ namespace ProjectTracking.Tests
 			b.Post("btnUpdate");
 			Assert.Contains("<option selected=\"selected\" value=\"3\">Wednesday</option>", b.Html);
 			b.PostBack("ddlType", "", "ddlType", "D");
-			Db.FreeSeats();
 			b.Post("btnOk", "txbDescription", "daily", "ddlHour", "9", "txbChangesCount", "1");
 			Assert.Equal(Sub + "Manage.aspx", b.Path);
 			Assert.Equal("daily D 9 2 1", s.Row("select concat_ws(' ', Description, Type, Weekday, Hour, ChangesMax, ChangesCount) from scSubscription where UserId = @p0"));
@@ -213,7 +193,6 @@ namespace ProjectTracking.Tests
 			var mail = new Browser();
 			mail.Get(link);
 			Assert.EndsWith("/Authentication/Login.aspx", mail.Path);
-			Db.FreeSeats();
 			mail.LogIn(s.Name, "pw", link);
 			Assert.Contains("class=\"root\">" + s.Dir + "</span>", mail.Html);
 			Assert.Contains("class=\"f\" value=\"" + s.A + @"?\a.txt?" + s.Dir + @"\a.txt?", mail.Html);

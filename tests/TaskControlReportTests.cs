@@ -14,7 +14,6 @@ namespace ProjectTracking.Tests
 
 		public TaskControlReportTests()
 		{
-			Db.FreeSeats();
 			Db.Scalar(@"delete s, a from tmTask t left join tmTaskSheets s on s.TaskId = t.IdTask
 				left join tmTaskAssignment a on a.TaskId = t.IdTask where t.TaskName like 't9%';
 				delete from scRevision where Comment like 't9%'; delete f, d from scFolder d left join scFile f on f.FolderId = d.IdFolder where d.Name = 't9src';

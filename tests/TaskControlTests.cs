@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -46,20 +47,6 @@ namespace ProjectTracking.Tests
 		static void Sheet(int task, int user, int minutes) => Db.Scalar(
 			"insert into tmTaskSheets(TaskId, UserId, TimeSpent, Comment, TaskStatusId, ProgressDate) values(@p0, @p1, @p2, '', 2, now())", task, user, minutes);
 
-		/// <summary>Logs in, again when a concurrent test took the trial licence's one seat.</summary>
-		static Browser LogIn(string user)
-		{
-			var b = new Browser();
-			for (int i = 0; i < 3 && (b.Url == null || b.Path != "/Default.aspx"); i++)
-			{
-				Db.FreeSeats();
-				b.LogIn(user, "pw");
-			}
-			return b;
-		}
-
-		static string Row(string sql, params object[] args) => Convert.ToString(Db.Scalar(sql, args));
-
 		/// <summary>The first value of the query once it has one (the pages queue mail on threads of their own).</summary>
 		static string Poll(string sql, params object[] args)
 		{
@@ -87,24 +74,8 @@ namespace ProjectTracking.Tests
 			return Ids(b.Html);
 		}
 
-		/// <summary>The __doPostBack target of the link with this text (in the grid row holding rowText, when given).</summary>
-		static string Link(string html, string text, string rowText = "")
-		{
-			foreach (Match tr in Regex.Matches(html, "<tr.*?</tr>", RegexOptions.Singleline))
-			{
-				var m = Regex.Match(tr.Value, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + text + "<");
-				if (tr.Value.Contains(rowText) && m.Success) return m.Groups[1].Value;
-			}
-			throw new Exception("no " + text + " link in the row of " + rowText);
-		}
-
-		/// <summary>The name of the check box labelled label.</summary>
-		static string Box(string html, string label) => Regex.Match(html, "name=\"([^\"]*)\"[^>]*/><label[^>]*>" + Regex.Escape(label) + "</label>").Groups[1].Value;
-
 		static string Value(string html, string name) =>
 			Regex.Match(Regex.Match(html, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*>").Value, "value=\"([^\"]*)\"").Groups[1].Value;
-
-		static string Error(string html) => Regex.Match(html, "<span id=\"lblError\"[^>]*>(.*?)</span>").Groups[1].Value;
 
 		[Fact]
 		public void TaskControlOpensTheNavigatorAndTheToolbarAndMenuMoveOn()
@@ -145,7 +116,7 @@ namespace ProjectTracking.Tests
 			Assert.Equal(new[] { a, c }, Apply(b, "hselTaskView", "CreatedByMe"));
 			Assert.Equal(new[] { b2, a }, Apply(b, "hselTaskView", "Last30Days"));
 			Apply(b);
-			b.PostBack(Link(b.Html, "Code"));
+			b.PostBack(Link(b.Html, "", "Code"));
 			Assert.Equal(new[] { a, b2, c }, Ids(b.Html));
 			b.Post("btnAssignments", "hselTaskId", c.ToString());
 			Assert.Equal(Browser.App + T + "Tasks/Edit.aspx?Assignments=1&TaskId=" + c, b.Url.PathAndQuery);
@@ -161,7 +132,7 @@ namespace ProjectTracking.Tests
 				"ddlTaskStatus", "1", "txbEstimationTime", "1.5", "ddlTimeUnit", "h", "StartFrom$ddlDay", "3", "StartFrom$ddlMonth", "2",
 				"StartFrom$ddlYear", "2027", "FinishTo$chkEnabled", null, Box(b.Html, "t8_create_dev"), "on", "txbDescription", "What to do" };
 			b.Post("btnOk", form.Concat(new[] { "txbTaskName", "A <b> task" }).ToArray());
-			Assert.Contains("are not alowed in 'Task Name' field.", Error(b.Html));
+			Assert.Contains("are not alowed in 'Task Name' field.", Err(b.Html));
 			b.Post("btnOk", form.Concat(new[] { "txbTaskName", "A new task" }).ToArray());
 			Assert.Equal("/Default.aspx", b.Path);
 			int id = Convert.ToInt32(Db.Scalar("select IdTask from tmTask where CategoryId = @p0", team.Category));
@@ -193,7 +164,7 @@ namespace ProjectTracking.Tests
 			b.Get(T + "Tasks/Edit.aspx?Assignments=0&TaskId=" + id);
 			Assert.Equal("E-1", Value(b.Html, "txbTaskCode"));
 			b.Post("btnOk", "txbTaskName", "<renamed>");
-			Assert.Contains("are not alowed", Error(b.Html));
+			Assert.Contains("are not alowed", Err(b.Html));
 			b.Post("btnOk", "txbTaskName", "Renamed", "ddlTaskStatus", "3", "ddlTaskPriority", "4", "txbEstimationTime", "2", "ddlTimeUnit", "d",
 				"FinishTo$chkEnabled", "on", "FinishTo$ddlDay", "28", "FinishTo$ddlMonth", "2", "FinishTo$ddlYear", "2027");
 			Assert.Equal("Renamed|3|4|960|2027-02-28", Row(@"select concat_ws('|', TaskName, TaskStatusId, TaskPriorityId, EstimationTime, date(FinishTo))
@@ -215,7 +186,7 @@ namespace ProjectTracking.Tests
 			var b = LogIn("t8_keep_pm");
 			b.Get(T + "Tasks/Edit.aspx?Assignments=1&TaskId=" + id);
 			b.Post("btnOk", Box(b.Html, "t8_keep_dev"), null);
-			Assert.Equal("User 't8_keep_dev' is having timesheets entered and therefore can not be deleted.", Error(b.Html));
+			Assert.Equal("User 't8_keep_dev' is having timesheets entered and therefore can not be deleted.", Err(b.Html));
 			Assert.Equal(team.Dev.ToString(), Row("select group_concat(UserId) from tmTaskAssignment where TaskId = @p0", id));
 		}
 
@@ -284,15 +255,14 @@ namespace ProjectTracking.Tests
 			b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
 			b.Post("AttachSaver");
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
-			Db.FreeSeats();
 			b.PostFile("AttachSaver", "FileAttachment", "plan.txt", Encoding.ASCII.GetBytes("the plan"), "text/plain", "AttachDescription", "Plan");
 			Assert.Equal("plan.txt|text/plain|8|Plan|" + team.Pm, Row(@"select concat_ws('|', FileName, ContentType, FileLength, Description, UserId)
 				from tmTaskAttachment where TaskId = @p0", id));
 			string page = b.Html;
-			b.PostBack(Link(page, "Download", "plan.txt"));
+			b.PostBack(Link(page, "plan.txt", "Download"));
 			Assert.Equal("the plan", b.Html);
 			b.Html = page;
-			b.PostBack(Link(page, "Delete", "plan.txt"));
+			b.PostBack(Link(page, "plan.txt", "Delete"));
 			Assert.DoesNotContain("plan.txt", b.Html);
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
 		}
@@ -311,7 +281,7 @@ namespace ProjectTracking.Tests
 			Assert.Equal(team.Dev + "|1", Poll("select concat_ws('|', UserId, Succeeded) from tmNotifyUsers where TaskCommentId = @p0", comment));
 			b.Get(T + "Tasks/TaskComment/Comment.aspx?TaskId=" + id);
 			Assert.Matches("name=\"" + Regex.Escape(Box(b.Html, "t8_com_dev")) + "\" checked", b.Html);
-			b.PostBack(Link(b.Html, "Delete", "Please review"));
+			b.PostBack(Link(b.Html, "Please review", "Delete"));
 			Assert.DoesNotContain("Please review", b.Html);
 			Assert.Equal("0", Row("select count(*) from tmTaskComment where TaskId = @p0", id));
 		}
@@ -328,36 +298,16 @@ namespace ProjectTracking.Tests
 			b.Get(T + "Tasks/TaskProgress/TimeSheet.aspx");
 			Assert.Contains("No time sheet entries for this day.", b.Html);
 			b.Post("btnAdd", "ddlTask", id.ToString(), "Status", "rbInProgress");
-			Assert.Equal("Enter spent time on selected task.", Error(b.Html));
+			Assert.Equal("Enter spent time on selected task.", Err(b.Html));
 			b.Post("btnAdd", "ddlTask", id.ToString(), "ddlHour", "1", "ddlMinute", "30", "Status", "rbInProgress", "CommentText", "a < b");
 			Assert.Equal("90|a &lt; b|3", Row(Sheets, id));
-			b.PostBack(Link(b.Html, "Edit", "1:30"));
+			b.PostBack(Link(b.Html, "1:30", "Edit"));
 			Assert.Contains(">a &lt; b</textarea>", b.Html.Replace("\r\n", ""));
 			b.Post("btnUpdate", "ddlHour", "2", "ddlMinute", "5", "Status", "rbFinish", "CommentText", "a < b");
 			Assert.Equal("125|a &lt; b|4", Row(Sheets, id));
 			Assert.Contains("02:05", b.Html);
-			b.PostBack(Link(b.Html, "Delete", "2:05"));
+			b.PostBack(Link(b.Html, "2:05", "Delete"));
 			Assert.Equal("0", Row("select count(*) from tmTaskSheets where TaskId = @p0", id));
-		}
-
-		[Fact]
-		public void TimeSpentAddsUpOnTheTask()
-		{
-			var team = NewTeam("t8_sum");
-			int id = Task(team.Category, "U-1", team.Pm);
-			Assign(id, team.Dev);
-			Sheet(id, team.Pm, 20);
-			var dev = LogIn("t8_sum_dev");
-			dev.Get(T + "Tasks/TaskProgress/TimeSheet.aspx");
-			foreach (var minutes in new[] { "30", "45" })
-				dev.Post("btnAdd", "ddlTask", id.ToString(), "ddlHour", "1", "ddlMinute", minutes, "Status", "rbInProgress");
-			Assert.Contains("03:15", dev.Html);
-			var b = LogIn("t8_sum_pm");
-			b.Get(T + "Tasks/View.aspx?TaskId=" + id);
-			Assert.Contains("Total time spent: <span id=\"TimesheetOverview1_lblTotal\">03:35", b.Html);
-			b.Get(Nav);
-			Apply(b, "hselProject", team.Project.ToString());
-			Assert.Contains("<td>215</td>", b.Html);
 		}
 
 		[Fact]

@@ -63,18 +63,22 @@ namespace ProjectTracking.Tests
 			return Tuple.Create(p.ExitCode, output);
 		}
 
-		static object Sql(string sql, string database = "")
+		/// <summary>Runs sql in the database (none when ""), with args as @p0, @p1...; the first value.</summary>
+		static object Sql(string sql, string database = "", params object[] args)
 		{
 			using (var c = new MySqlConnection("Server=127.0.0.1;Port=3307;Uid=pt;Pwd=pt;Database=" + database))
 			{
 				c.Open();
-				return new MySqlCommand(sql, c).ExecuteScalar();
+				var cmd = new MySqlCommand(sql, c);
+				for (int i = 0; i < args.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, args[i]);
+				return cmd.ExecuteScalar();
 			}
 		}
 
 		string Property(string name, string group)
 		{
-			return (string)Sql("select PropertyValue from ctAppProperty where PropertyName = '" + name + "' and PropertyGroup = '" + group + "'", db);
+			return (string)Sql("select PropertyValue from ctAppProperty where PropertyName = @p0 and PropertyGroup = @p1", db, name, group);
 		}
 
 		Tuple<int, string> Install(params string[] more)
@@ -192,10 +196,10 @@ namespace ProjectTracking.Tests
 				"click tpEmail", "click btnCheckEmail", "set txtEmailTo nobody", "click btnSend", "set txtEmailTo " + to, "click btnSend", "print lblEmailInfo", "click btnCancel" }));
 			Assert.Contains("box: Must specify valid email address\nlblEmailInfo: Build notification passed!\nSubscription notification passed!\n"
 				+ "Task comment passed!\nTask assignment passed!\n", r.Item2);
-			Assert.Equal(4L, Sql("select count(*) from EmailOutbox where Recipient = '" + to + "'", "pubs"));
+			Assert.Equal(4L, Sql("select count(*) from EmailOutbox where Recipient = @p0", "pubs", to));
 			Assert.Equal("build@example.com bu bp smtp.example.com Testing email account Build notification!", Sql(
-				"select concat_ws(' ', Sender, UserName, Password, SmtpServer, Subject) from EmailOutbox where Recipient = '" + to + "' and UserName = 'bu'", "pubs"));
-			Sql("delete from EmailOutbox where Recipient = '" + to + "'", "pubs");
+				"select concat_ws(' ', Sender, UserName, Password, SmtpServer, Subject) from EmailOutbox where Recipient = @p0 and UserName = 'bu'", "pubs", to));
+			Sql("delete from EmailOutbox where Recipient = @p0", "pubs", to);
 		}
 
 		[Fact]
@@ -205,7 +209,7 @@ namespace ProjectTracking.Tests
 			Sql("create database " + db);
 			var r = Run(dir + " uninstall");
 			Assert.Equal(1, r.Item1);
-			Assert.Null(Sql("select name from master.sysdatabases where name = '" + db + "'"));
+			Assert.Null(Sql("select name from master.sysdatabases where name = @p0", "", db));
 		}
 
 		[Fact]
