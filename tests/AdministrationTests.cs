@@ -163,6 +163,10 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3 after");
 			Assert.Contains(">t3 after<", b.Html);
 			Assert.Equal("t3 after", Row("select Description from atRight where Name = @p0", "t3_described"));
+			string longest = Row("select Description from atRight order by char_length(Description) desc limit 1");
+			b.PostBack(Link(b.Html, ">" + longest + "<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"));
+			Assert.Equal(1, Convert.ToInt32(Db.Scalar("select count(*) from atRight where Description = @p0", longest)));
 		}
 
 		[Fact]
@@ -265,6 +269,34 @@ namespace ProjectTracking.Tests
 			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
 			b.Post("btnBack");
 			Assert.Equal("/Default.aspx", b.Path);
+		}
+
+		[Fact]
+		public void BackOnTheFirstPageOfASessionLeadsHome()
+		{
+			var b = new Browser();
+			b.LogIn("admin", "admin", A + "Project/ProjectList.aspx");
+			Assert.Equal(A + "Project/ProjectList.aspx", b.Path);
+			b.Post("btnBack");
+			Assert.Equal("/", b.Path);
+			Assert.Contains("Header1_lnkLogOff", b.Html);
+		}
+
+		[Fact]
+		public void AFailedSeatRefreshShowsTheErrorPage()
+		{
+			var b = Admin();
+			Db.Scalar("rename table ctActiveUsers to ctActiveUsersGone");
+			try
+			{
+				b.Get("/Default.aspx");
+			}
+			finally
+			{
+				Db.Scalar("rename table ctActiveUsersGone to ctActiveUsers");
+			}
+			Assert.Equal(A + "Common/Error.aspx", b.Path);
+			Assert.Contains("ctactiveusers' doesn't exist", b.Html);
 		}
 
 		[Fact]

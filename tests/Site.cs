@@ -130,6 +130,14 @@ namespace ProjectTracking.Tests
 		/// <summary>The browser that logged in last: the trial licence's one seat is his until he logs off.</summary>
 		static Browser loggedIn;
 
+		/// <summary>The browser that logged in last logs off when the run ends, so the next run finds the seat free.</summary>
+		static Browser()
+		{
+			EventHandler logOff = (sender, e) => loggedIn?.LogOff();
+			AppDomain.CurrentDomain.DomainUnload += logOff;
+			AppDomain.CurrentDomain.ProcessExit += logOff;
+		}
+
 		/// <summary>Logs in through the login page's form, after the browser that logged in last has logged off.</summary>
 		public string LogIn(string user, string password, string returnUrl = null)
 		{

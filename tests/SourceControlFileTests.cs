@@ -100,6 +100,10 @@ namespace ProjectTracking.Tests
 			Assert.Equal("", s.List(s.A, "GET"));
 			int x = s.Add(a, @"\lib\x.txt", "in");
 			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
+			var random = new byte[4500000];
+			new Random(5).NextBytes(random);
+			string big = Convert.ToBase64String(random);
+			Assert.Equal(big, Download(a, "FileId=" + s.Add(a, @"\big.txt", big)));
 			int build = Convert.ToInt32(Db.Scalar(@"call sp_scBuildInsert(@p0, 'b1', '', '', 'C:\\out', 0, @r); select @r", s.P));
 			string q = "UserId=" + s.A + "&BuildId=" + build + "&BuildFolder=" + Uri.EscapeDataString(@"C:\out");
 			Upload(a, q + "&FullPath=" + Uri.EscapeDataString(@"C:\out\bin\app.dll"), "binary");

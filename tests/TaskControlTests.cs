@@ -160,6 +160,7 @@ namespace ProjectTracking.Tests
 			var team = NewTeam("t8_edit");
 			int id = Task(team.Category, "E-1", team.Pm);
 			Assign(id, team.Pm);
+			Db.Scalar("update tmTask set Description = 'line one\nline two' where IdTask = @p0", id);
 			var b = LogIn("t8_edit_pm");
 			b.Get(T + "Tasks/Edit.aspx?Assignments=0&TaskId=" + id);
 			Assert.Equal("E-1", Value(b.Html, "txbTaskCode"));
@@ -167,8 +168,8 @@ namespace ProjectTracking.Tests
 			Assert.Contains("are not alowed", Err(b.Html));
 			b.Post("btnOk", "txbTaskName", "Renamed", "ddlTaskStatus", "3", "ddlTaskPriority", "4", "txbEstimationTime", "2", "ddlTimeUnit", "d",
 				"FinishTo$chkEnabled", "on", "FinishTo$ddlDay", "28", "FinishTo$ddlMonth", "2", "FinishTo$ddlYear", "2027");
-			Assert.Equal("Renamed|3|4|960|2027-02-28", Row(@"select concat_ws('|', TaskName, TaskStatusId, TaskPriorityId, EstimationTime, date(FinishTo))
-				from tmTask where IdTask = @p0", id));
+			Assert.Equal("Renamed|3|4|960|2027-02-28|line one\nline two", Row(@"select concat_ws('|', TaskName, TaskStatusId, TaskPriorityId, EstimationTime,
+				date(FinishTo), Description) from tmTask where IdTask = @p0", id));
 			b.Get(T + "Tasks/Edit.aspx?Assignments=1&TaskId=" + id);
 			Assert.DoesNotContain("txbTaskName", b.Html);
 			b.Post("btnOk", Box(b.Html, "t8_edit_pm"), null, Box(b.Html, "t8_edit_dev"), "on");

@@ -17,7 +17,7 @@ namespace ProjectTracking.Tests
 		const string Ok = "box: Installation of Project Tracking successfully completed";
 		static readonly string[] Fields = { "click rbTrial", "set txtAppAlias http://127.0.0.1:8080/", "set txtSmtp smtp.example.com",
 			"set txtBuildNotif build@example.com", "set txtSubsNotif subs@example.com", "set txtTaskComment comment@example.com", "set txtTaskNotif task@example.com" };
-		string db, dir;
+		string db, dir, stubs;
 
 		/// <summary>A scratch folder with the wizard and a Web.config for database name (dropped first).</summary>
 		void Folder(string name)
@@ -29,6 +29,7 @@ namespace ProjectTracking.Tests
 			string web = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(web, "web", "ProjectTrackingConfig.exe")))
 				web = Path.GetDirectoryName(web);
+			stubs = Path.Combine(web, "stubs");
 			web = Path.Combine(web, "web");
 			foreach (string f in Directory.GetFiles(web))
 				if (Regex.IsMatch(f, @"\.(exe|dll|exe\.config)$"))
@@ -55,6 +56,9 @@ namespace ProjectTracking.Tests
 			var start = new ProcessStartInfo(x ? "xvfb-run" : "timeout", (x ? "-a timeout " : "") + "150 mono WizardHost.exe " + args)
 				{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
 			start.EnvironmentVariables["HOME"] = dir;
+			// stubs/rundll32 on the PATH opens the site with the "browser" echo, which prints its address.
+			start.EnvironmentVariables["PATH"] = stubs + ":" + start.EnvironmentVariables["PATH"];
+			start.EnvironmentVariables["BROWSER"] = "echo";
 			var p = Process.Start(start);
 			p.StandardInput.Write(string.Join("\n", steps));
 			p.StandardInput.Close();
@@ -132,6 +136,8 @@ namespace ProjectTracking.Tests
 			Folder("pt_wizard_test3");
 			Assert.Contains(Ok, Install().Item2);
 			long roles = (long)Sql("select count(*) from atRole", db), rights = (long)Sql("select count(*) from atRight", db);
+			long developer = (long)Sql("select count(*) from atRoleRight where RoleId = 1", db);
+			Sql("update atRole set Description = 't_renamed' where IdRole = 1; delete from atRoleRight where RoleId = 1", db);
 			Sql("insert into ctUser(UserName) values('t_kept');"
 				+ "delete from atRole where IdRole in (3, 12); delete from atUserGlobalRole where RoleId = 12; delete from atRight limit 1;"
 				+ "update ctAppProperty set PropertyValue = 'kept.example.com' where PropertyName = 'SMTPServer'", db);
@@ -142,6 +148,28 @@ namespace ProjectTracking.Tests
 			Assert.Equal(roles, Sql("select count(*) from atRole", db));
 			Assert.Equal(rights, Sql("select count(*) from atRight", db));
 			Assert.Equal(1L, Sql("select count(*) from atUserGlobalRole g join ctUser u on u.IdUser = g.UserId where u.UserName = 'admin' and g.RoleId = 12", db));
+			Assert.Equal("Developer", Sql("select Description from atRole where IdRole = 1", db));
+			Assert.Equal(developer, Sql("select count(*) from atRoleRight where RoleId = 1", db));
+		}
+
+		[Fact]
+		public void RunTheApplicationOpensItsAddressInTheBrowser()
+		{
+			Folder("pt_wizard_test10");
+			var r = Install("set txtDatabase " + db, "click chkRunApp");
+			Assert.Contains(Ok, r.Item2);
+			Assert.Equal(1, r.Item1);
+			Assert.Contains("\nhttp://127.0.0.1:8080/\n", r.Item2.Replace("\r", ""));
+		}
+
+		[Fact]
+		public void WindowsAuthenticationConnectsAsThisMachinesAccount()
+		{
+			Folder("pt_wizard_test11");
+			var r = Run("", Join(Fields, new[] { "click rbWinAuth", "click btnFinish" }));
+			Assert.Contains(Ok, r.Item2);
+			Assert.Contains("uid=;pwd=;integrated security=SSPI", File.ReadAllText(Path.Combine(dir, "Web.config")));
+			Assert.Equal(1L, Sql("select count(*) from ctUser where UserName = 'admin'", db));
 		}
 
 		[Fact]
