@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
@@ -150,6 +151,10 @@ namespace ProjectTracking.Tests
 			Assert.Equal("3 day(s) late", Row("t9 late").Last());
 			Assert.Null(Row("t9 finished late"));
 			Assert.Null(Row("t9 not yet"));
+			b.PostBack(Link(b.Html, "", "Task"));
+			Task("t9 later late", finish: today.AddDays(-2));
+			b.Post("btnGenerate");
+			Assert.Equal("2 day(s) late", Row("t9 later late").Last());
 		}
 
 		[Fact]

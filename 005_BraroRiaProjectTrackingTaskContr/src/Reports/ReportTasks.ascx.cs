@@ -110,8 +110,8 @@ namespace BraroRia.ProjectTracking.TaskControl.Reports
 		}
 
         /// <summary>
-        /// Set ProjectList, DateFrom, DateTo and Type before calling this; Sorted is still false
-        /// here, so the first bind always queries the database.
+        /// Set ProjectList, DateFrom, DateTo and Type before calling this. Sorted is cleared, so a
+        /// Generate after a sort queries the database again instead of re-sorting the last rows.
         /// </summary>
         public void Generate()
         {

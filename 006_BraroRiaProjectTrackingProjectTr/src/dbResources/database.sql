@@ -918,8 +918,7 @@ CREATE TABLE IF NOT EXISTS scDeploy (
 GO
 -- Subscriptions: a user is told by mail about check-ins of the subscribed files.
 -- Type I (immediate, once ChangesCount reaches ChangesMax), D (daily at Hour), W (weekly on
--- Weekday at Hour). Weekday 0-6 from Sunday (.NET DayOfWeek; the engine takes 7 as Sunday
--- too); Hour 0-23. ChangesCount counts the check-ins since the last notification. URL: the host
+-- Weekday at Hour). Weekday 0-6 from Sunday (.NET DayOfWeek); Hour 0-23. ChangesCount counts the check-ins since the last notification. URL: the host
 -- for the link in the mail (empty: the Application_Alias property).
 CREATE TABLE IF NOT EXISTS scSubscription (
   IdSubscription INT AUTO_INCREMENT PRIMARY KEY,
