@@ -96,8 +96,8 @@ namespace System.Data.SqlClient
 		/// <summary>
 		/// SQL Server connection string -> MySqlConnector's: server or data source ("host" or
 		/// "host,port"), port, database or initial catalog, uid, user id or user, pwd or password,
-		/// pooling; integrated security (Windows authentication), or no user, connects as this process's account.
-		/// The other keys are dropped.
+		/// pooling. Integrated security (Windows authentication), or no user, connects as this
+		/// process's account. The other keys are dropped.
 		/// </summary>
 		private static string Translate( string sqlServerForm )
 		{
