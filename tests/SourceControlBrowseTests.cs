@@ -277,7 +277,10 @@ namespace ProjectTracking.Tests
 		public void TheActiveXProblemPageExplainsAndGoesBack()
 		{
 			var b = new Setup("t4_activex").Open();
-			b.Get(SC + "UI/ActiveXProblem.aspx");
+			b.Post(null, "ucMain$ibAdd.x", "1", "ucMain$ibAdd.y", "1");
+			Assert.Equal(SC + "UI/File/Add.aspx", b.Path);
+			b.Get(SC + "UI/File/Add.aspx?NoActiveX=1");
+			Assert.Equal(SC + "UI/ActiveXProblem.aspx", b.Path);
 			Assert.Equal("ActiveX Problem", Caption(b.Html));
 			Assert.Contains("Internet Explorer", b.Html);
 			b.Post("btnBack");

@@ -100,7 +100,7 @@ namespace ProjectTracking.Tests
 			Assert.Equal("", s.List(s.A, "GET"));
 			int x = s.Add(a, @"\lib\x.txt", "in");
 			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
-			var random = new byte[4500000];
+			var random = new byte[20000000];
 			new Random(5).NextBytes(random);
 			string big = Convert.ToBase64String(random);
 			Assert.Equal(big, Download(a, "FileId=" + s.Add(a, @"\big.txt", big)));

@@ -6,10 +6,11 @@
 	</tr>
 </table>
 <script type="text/javascript">
-	// A page that holds the client component (object scc) goes to its help page when the browser can't create it.
+	// A page that holds the client component (object scc) goes to its help page when the browser can't create it,
+	// through itself with NoActiveX (scHeader.ascx.cs), so that it leaves the page history.
 	function scCheckComponent() {
 		var scc = document.getElementById("scc");
-		if (scc && scc.object == null) location.href = "<%= ResolveUrl("~/SourceControl/UI/ActiveXProblem.aspx") %>";
+		if (scc && scc.object == null) location.replace(location.href.replace(/#.*$/, "") + (location.search ? "&" : "?") + "NoActiveX=1");
 	}
 	if (window.attachEvent) window.attachEvent("onload", scCheckComponent); else window.addEventListener("load", scCheckComponent, false);
 </script>

@@ -14,6 +14,12 @@ namespace BraroRia.ProjectTracking.SourceControl.Templates.UserControls {
 		protected System.Web.UI.WebControls.Label lblLastName;
 		
 		private void Page_Load(object sender, System.EventArgs e){
+			// The component check (scHeader.ascx) comes back with NoActiveX: the page leaves the history, as
+			// opened and as come back, so that the help page's Back goes to the page before it.
+			if( Request.QueryString["NoActiveX"] != null ){
+				BraroRia.ProjectTracking.PageNavigator.GetPreviousPage();
+				Response.Redirect( "~/SourceControl/UI/ActiveXProblem.aspx" );
+			}
 			// Set before the session read so the link carries a return address even when no user
 			// is logged on.
 			lnkLogOff.NavigateUrl = "~/Authentication/LogIn.aspx?ReturnUrl=" + HttpUtility.UrlEncode( Request.RawUrl );
