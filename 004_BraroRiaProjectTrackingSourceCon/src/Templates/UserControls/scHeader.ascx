@@ -10,7 +10,7 @@
 	// through itself with NoActiveX (scHeader.ascx.cs), so that it leaves the page history.
 	function scCheckComponent() {
 		var scc = document.getElementById("scc");
-		if (scc && scc.object == null) location.replace(location.href.replace(/#.*$/, "") + (location.search ? "&" : "?") + "NoActiveX=1");
+		if (scc && scc.object == null) location.replace(location.href + (location.search ? "&" : "?") + "NoActiveX=1");
 	}
 	if (window.attachEvent) window.attachEvent("onload", scCheckComponent); else window.addEventListener("load", scCheckComponent, false);
 </script>

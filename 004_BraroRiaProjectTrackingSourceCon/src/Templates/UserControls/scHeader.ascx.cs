@@ -17,7 +17,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Templates.UserControls {
 			// The component check (scHeader.ascx) comes back with NoActiveX: the page leaves the history, as
 			// opened and as come back, so that the help page's Back goes to the page before it.
 			if( Request.QueryString["NoActiveX"] != null ){
-				BraroRia.ProjectTracking.PageNavigator.GetPreviousPage();
+				BraroRia.ProjectTracking.Utility.GetPreviousPage();
 				Response.Redirect( "~/SourceControl/UI/ActiveXProblem.aspx" );
 			}
 			// Set before the session read so the link carries a return address even when no user
