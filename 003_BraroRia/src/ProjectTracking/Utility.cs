@@ -186,9 +186,8 @@ namespace BraroRia.ProjectTracking
             if (days > 0)
             {
                 result += days.ToString();
-                // Singular only when the last digit is 1, so 1 and 21 show "day" but 11 also shows
-                // "day".
-                if (days % 10 == 1)
+                // Singular only for one day.
+                if (days == 1)
                     result += " day ";
                 else
                     result += " days ";
