@@ -221,13 +221,39 @@ namespace ProjectTracking.Tests
 			Folder("pt_wizard_test8");
 			string to = "to" + DateTime.Now.Ticks + "@example.com";
 			var r = Run("", Join(Fields, new[] { "click cbAuthenticate", "set txtBuildMailUser bu", "set txtBuildMailPass bp",
-				"click tpEmail", "click btnCheckEmail", "set txtEmailTo nobody", "click btnSend", "set txtEmailTo " + to, "click btnSend", "print lblEmailInfo", "click btnCancel" }));
+				"click tpEmail", "click btnCheckEmail", "set txtEmailTo nobody", "click btnSend", "set txtEmailTo " + to, "click btnSend", "print lblEmailInfo",
+				"set txtSmtp", "click btnCheckEmail", "set txtEmailTo " + to, "click btnSend", "print lblEmailInfo", "click btnCancel" }));
 			Assert.Contains("box: Must specify valid email address\nlblEmailInfo: Build notification passed!\nSubscription notification passed!\n"
 				+ "Task comment passed!\nTask assignment passed!\n", r.Item2);
+			// Without an SMTP server the mail can't be sent, and each test says so.
+			Assert.Contains("box: The email could not be sent.\nlblEmailInfo: Build notification failed!\nSubscription notification failed!\n"
+				+ "Task comment failed!\nTask assignment failed!\n", r.Item2);
 			Assert.Equal(4L, Sql("select count(*) from EmailOutbox where Recipient = @p0", "pubs", to));
 			Assert.Equal("build@example.com bu bp smtp.example.com Testing email account Build notification!", Sql(
 				"select concat_ws(' ', Sender, UserName, Password, SmtpServer, Subject) from EmailOutbox where Recipient = @p0 and UserName = 'bu'", "pubs", to));
 			Sql("delete from EmailOutbox where Recipient = @p0", "pubs", to);
+		}
+
+		[Fact]
+		public void AFailedInstallationIsReportedAndTheWizardStaysOpen()
+		{
+			// A login that may not create databases: the creation fails.
+			Folder("pt_wizard_test12");
+			foreach (string host in new[] { "127.0.0.1", "localhost" })
+				Sql("create user if not exists 'pt_wizard_reader'@'" + host + "' identified by 'pw'; grant select on master.* to 'pt_wizard_reader'@'" + host + "'");
+			string[] finish = { "click btnNext", "click btnNext", "click btnNext", "click btnNext", "click btnFinish", "click btnCancel" };
+			var r = Run("http://127.0.0.1:8080/", Join(Fields, new[] { "set txtDatabase " + db, "set txtUserId pt_wizard_reader", "set txtPassword pw" }, finish));
+			Assert.Contains("box: Access denied for user 'pt_wizard_reader'", r.Item2);
+			Assert.DoesNotContain(Ok, r.Item2);
+			Assert.Equal(255, r.Item1);
+			// Web.config that has no settings to write: the database this run made is dropped again.
+			Folder("pt_wizard_test13");
+			File.WriteAllText(Path.Combine(dir, "Web.config"), "<configuration />");
+			r = Run("http://127.0.0.1:8080/", Join(Fields, new[] { "set txtDatabase " + db, "set txtDbServer 127.0.0.1,3307", "set txtUserId pt", "set txtPassword pt" }, finish));
+			Assert.Contains("box: Object reference not set to an instance of an object", r.Item2);
+			Assert.DoesNotContain(Ok, r.Item2);
+			Assert.Equal(255, r.Item1);
+			Assert.Null(Sql("select name from master.sysdatabases where name = @p0", "", db));
 		}
 
 		[Fact]

@@ -1539,20 +1539,24 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
                 // file and the defaults.
                 if (!_isInstalation)
                 {
+                    SqlConnection cn = null;
                     try
                     {
-                        SqlConnection cn = new SqlConnection(_configuredCnString);
+                        cn = new SqlConnection(_configuredCnString);
                         if (cn.State != ConnectionState.Open)
                             cn.Open();
                         SetDatabaseFields(cn);
-
-                        cn.Close();
                     }
                     catch (Exception ex)
                     {
                         // A failure to connect is ignored so the wizard still opens with the
                         // values taken from Web.config.
                         string s = ex.Message;
+                    }
+                    finally
+                    {
+                        if (cn != null)
+                            cn.Close();
                     }
                 }
                 txtDbServer.Focus();
@@ -1978,7 +1982,8 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
                                 "EXEC @hr = sp_OASetProperty @iMsg, 'Subject', @Subject  " +
                                 "EXEC @hr = sp_OASetProperty @iMsg, 'TextBody', @Body  " +
                                 "EXEC @hr = sp_OAMethod @iMsg, 'Send', NULL  " +
-                                "EXEC sp_OADestroy @iMsg ";
+                                "EXEC sp_OADestroy @iMsg " +
+                                "if (@hr <> 0) begin raiserror('The email could not be sent.', 16, 1) end ";
             return commandText;
         }
         /// <summary>
@@ -2474,7 +2479,7 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
 
             try
             {
-                _configuredCnString = "server=" + txtDbServer.Text.Trim() + ";database=" + txtDatabase.Text.Trim() + ";uid=" + txtUserId.Text.Trim() + ";pwd=" + txtPassword.Text.Trim() + ";";
+                _configuredCnString = "server=" + txtDbServer.Text.Trim() + ";database=" + txtDatabase.Text.Trim() + ";uid=" + txtUserId.Text.Trim() + ";pwd=" + txtPassword.Text.Trim() + ";" + (rbWinAuth.Checked ? "integrated security=SSPI;" : "");
                 string cnString = _configuredCnString.Replace("database=" + txtDatabase.Text, "database=master");
                 // The first connection goes to master, because the target database may not exist
                 // yet.
@@ -2553,6 +2558,9 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
                     }
                     UpdateDatabaseFields(cn, t);
                     t.Commit();
+                    // A committed transaction can't be rolled back: a failure writing Web.config
+                    // gets the cleanup of a run without one.
+                    t = null;
                     UpdateAppConfig();
                     AppendStatusText("Installation successful");
                     _installSuccesfull = true;
@@ -2564,12 +2572,12 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
             catch (Exception x)
             {
                 MessageBox.Show(this, x.Message, this.Text);
-                // Before the transaction starts, the only cleanup is dropping a database this run
-                // created. An existing database is never dropped here.
+                // Without a transaction, the only cleanup is dropping a database this run created,
+                // if its creation got that far. An existing database is never dropped here.
                 if (t == null)
                 {
                     AppendStatusText("Dropping database");
-                    if (dbCreated)
+                    if (dbCreated && IsDatabaseExist(cn))
                         DropDatabase(cn);
                 }
                 else

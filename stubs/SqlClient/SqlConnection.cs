@@ -96,8 +96,8 @@ namespace System.Data.SqlClient
 		/// <summary>
 		/// SQL Server connection string -> MySqlConnector's: server or data source ("host" or
 		/// "host,port"), port, database or initial catalog, uid, user id or user, pwd or password,
-		/// pooling. Integrated security (Windows authentication), or no user, connects as this
-		/// process's account. The other keys are dropped.
+		/// pooling. Integrated security (Windows authentication) connects as this process's account.
+		/// The other keys are dropped.
 		/// </summary>
 		private static string Translate( string sqlServerForm )
 		{
@@ -140,8 +140,7 @@ namespace System.Data.SqlClient
 					// persist security info, workstation id, packet size, ...: nothing to map.
 				}
 			}
-			// The wizard's own connections for Windows authentication carry only "uid=;pwd=;".
-			if ( integrated || target.UserID.Length == 0 )
+			if ( integrated )
 			{
 				target.UserID = Environment.UserName;
 				target.Password = "";

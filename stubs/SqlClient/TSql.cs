@@ -73,8 +73,9 @@ namespace System.Data.SqlClient
 		}
 
 		/// <summary>
-		/// A T-SQL batch of DECLARE @x type / EXEC [@r =] proc args [OUT] / IF (...) BEGIN ... END
-		/// -> BEGIN NOT ATOMIC SET @x = NULL; CALL proc(args[, @r]); IF (...) THEN ... END IF; END.
+		/// A T-SQL batch of DECLARE @x type / EXEC [@r =] proc args [OUT] / IF (...) BEGIN ... END /
+		/// RAISERROR('message', severity, state) -> BEGIN NOT ATOMIC SET @x = NULL; CALL proc(args[,
+		/// @r]); IF (...) THEN ... END IF; SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'message'; END.
 		/// The return status @r goes to the procedure's last OUT RETURN_VALUE parameter.
 		/// </summary>
 		private static string Batch( List<string> t )
@@ -117,6 +118,12 @@ namespace System.Data.SqlClient
 				}
 				else if ( w == "begin" )
 					b.Append( "THEN" );
+				else if ( w == "raiserror" )
+				{
+					int n = Next( t, Next( t, i ) );
+					b.Append( "SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = " + t[ n ] + ";" );
+					i = t.IndexOf( ")", n );
+				}
 				else if ( !skip && !( call && ( w == "out" || w == "output" ) ) )
 				{
 					b.Append( t[ i ] );

@@ -48,10 +48,15 @@ BEGIN
     REPLACE INTO pubs.OAProperty (Token, Name, Value) VALUES (objecttoken, propertyname, newvalue);
     SET RETURN_VALUE = 0;
 END$$
--- 'Send' records the message; other methods (Configuration.Fields.Update) do nothing.
+-- 'Send' records the message, or with no SMTP server set fails as CDO does, 0x80040213 (the
+-- transport failed to connect to the server); other methods (Configuration.Fields.Update) do nothing.
 CREATE OR REPLACE PROCEDURE pubs.sp_OAMethod(IN objecttoken INT, IN methodname VARCHAR(255), IN returnvalue VARCHAR(4000), OUT RETURN_VALUE INT)
 BEGIN
-    IF methodname = 'Send' THEN
+    SET RETURN_VALUE = 0;
+    IF methodname = 'Send' AND NOT EXISTS (SELECT 1 FROM pubs.OAProperty p
+            WHERE p.Token = objecttoken AND p.Name LIKE '%/smtpserver").Value' AND p.Value <> '') THEN
+        SET RETURN_VALUE = -2147220973;
+    ELSEIF methodname = 'Send' THEN
         INSERT INTO pubs.EmailOutbox (Sender, Recipient, Subject, Body, SmtpServer, UserName, Password, CreatedOn)
         SELECT MAX(IF(p.Name = 'From', p.Value, NULL)), MAX(IF(p.Name = 'To', p.Value, NULL)),
             MAX(IF(p.Name = 'Subject', p.Value, NULL)), MAX(IF(p.Name = 'TextBody', p.Value, NULL)),
@@ -60,7 +65,6 @@ BEGIN
             MAX(IF(p.Name LIKE '%/sendpassword").Value', p.Value, NULL)), NOW()
         FROM pubs.OAProperty p WHERE p.Token = objecttoken;
     END IF;
-    SET RETURN_VALUE = 0;
 END$$
 CREATE OR REPLACE PROCEDURE pubs.sp_OADestroy(IN objecttoken INT)
 BEGIN
