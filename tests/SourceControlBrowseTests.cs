@@ -267,6 +267,10 @@ namespace ProjectTracking.Tests
 			var c = new Browser();
 			Assert.Equal(s.U.ToString(), c.Get(SC + "Client/VerifyUserCredentials.aspx?UserName=t4_client&Password=pw"));
 			Assert.Equal("-1", c.Get(SC + "Client/VerifyUserCredentials.aspx?UserName=t4_client&Password=bad"));
+			// The working folder goes to the session's own user only.
+			Assert.Contains("name=\"LoginBtn\"", c.Get(SC + "Client/GetWorkingFolder.aspx?UserId=" + s.U + "&ProjectId=" + s.P));
+			c = s.Open();
+			Assert.Equal("", c.Get(SC + "Client/GetWorkingFolder.aspx?UserId=" + Db.AddDeveloper("t4_client2", s.P, @"C:\work\other") + "&ProjectId=" + s.P));
 			Assert.Equal(@"C:\work\client", c.Get(SC + "Client/GetWorkingFolder.aspx?UserId=" + s.U + "&ProjectId=" + s.P));
 			Assert.Equal(@"C:\work\client", c.Get(SC + "Client/GetWorkingFolder.aspx?UserId=" + s.U + "&Project=t4_client"));
 			Assert.Equal("", c.Get(SC + "Client/GetWorkingFolder.aspx?UserId=" + s.U + "&Project=t4_nowhere"));

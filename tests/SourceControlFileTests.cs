@@ -37,8 +37,9 @@ namespace ProjectTracking.Tests
 				Upload(b, "UserId=" + A + "&FullPath=" + Uri.EscapeDataString(Dir("a") + rel), text);
 				return Convert.ToInt32(Db.Scalar("select IdFile from scFile f join scFolder fo on fo.IdFolder = f.FolderId where fo.ProjectId = @p0 and concat(fo.RelativePath, f.Name) = @p1", P, rel));
 			}
-			public string List(int user, string action, string folder = "\\") =>
-				new Browser().Get(C + "GetFileList.aspx?UserId=" + user + "&ProjectId=" + P + "&Folder=" + Uri.EscapeDataString(folder) + "&Action=" + action);
+			/// <summary>The control's file list (Client/GetFileList.aspx) of user, asked in the session of browser b.</summary>
+			public string List(Browser b, int user, string action, string folder = "\\") =>
+				Encoding.UTF8.GetString(b.Raw(C + "GetFileList.aspx?UserId=" + user + "&ProjectId=" + P + "&Folder=" + Uri.EscapeDataString(folder) + "&Action=" + action));
 		}
 
 		/// <summary>The file ids of a page's grid rows (the inputs of class f).</summary>
@@ -62,6 +63,12 @@ namespace ProjectTracking.Tests
 			}
 		}
 		static void CheckOut(int file, int user) => Db.Scalar("call sp_scFileCheckOut(@p0, @p1, '', @r)", file, user);
+		/// <summary>The HTTP status that the control gets for an upload of body in the session of browser b.</summary>
+		static int UploadStatus(Browser b, string query, byte[] body)
+		{
+			using (var h = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = b.Cookies }))
+				return (int)h.PostAsync(Browser.Root + C + "Upload.aspx?" + query, new System.Net.Http.ByteArrayContent(body)).Result.StatusCode;
+		}
 
 		[Fact]
 		public void GetFileListListsTheFilesOfEachActionRecursively()
@@ -69,12 +76,16 @@ namespace ProjectTracking.Tests
 			var s = new Setup("t5_list");
 			var a = s.LogIn("a");
 			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\src\y.txt", "y");
-			Assert.Equal(x + @"?\x.txt?" + s.Dir("a") + @"\x.txt?" + Db.Md5("x") + "\n" + y + @"?\src\y.txt?" + s.Dir("a") + @"\src\y.txt?" + Db.Md5("y") + "\n", s.List(s.A, "GET"));
-			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "CO"));
-			Assert.Equal(s.List(s.A, "GET"), s.List(s.A, "DEL"));
-			Assert.Equal("", s.List(s.A, "CI") + s.List(s.A, "UCO") + s.List(s.A, "XX"));
+			Assert.Equal(x + @"?\x.txt?" + s.Dir("a") + @"\x.txt?" + Db.Md5("x") + "\n" + y + @"?\src\y.txt?" + s.Dir("a") + @"\src\y.txt?" + Db.Md5("y") + "\n", s.List(a, s.A, "GET"));
+			Assert.Equal(s.List(a, s.A, "GET"), s.List(a, s.A, "CO"));
+			Assert.Equal(s.List(a, s.A, "GET"), s.List(a, s.A, "DEL"));
+			Assert.Equal("", s.List(a, s.A, "CI") + s.List(a, s.A, "UCO") + s.List(a, s.A, "XX"));
+			// Only the session's own user gets a list: not another user's, and nothing without a log-in.
+			Assert.Equal("", s.List(a, s.B, "GET"));
+			Assert.Contains("name=\"LoginBtn\"", s.List(new Browser(), s.A, "GET"));
+			var b = s.LogIn("b");
 			Assert.Equal(y + @"?\src\y.txt?" + s.Dir("b") + @"\src\y.txt?" + Db.Md5("y") + "\n",
-				new Browser().Get(C + "GetFileList.aspx?UserId=" + s.B + "&Project=" + s.Tag + "&Folder=%5Csrc&Action=GET"));
+				b.Get(C + "GetFileList.aspx?UserId=" + s.B + "&Project=" + s.Tag + "&Folder=%5Csrc&Action=GET"));
 		}
 
 		[Fact]
@@ -97,7 +108,11 @@ namespace ProjectTracking.Tests
 			var a = s.LogIn("a");
 			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(@"D:\elsewhere\x.txt"), "outside");
 			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(s.Dir("a") + @"\bad.txt"), "size differs", 1);
-			Assert.Equal("", s.List(s.A, "GET"));
+			Assert.Equal(500, UploadStatus(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(s.Dir("a") + @"\bad.txt") + "&FileSize=3&FileSizeCompressed=4&MD5=" + Db.Md5("bad"), new byte[3]));
+			// A user id other than the session's stores nothing.
+			Upload(a, "UserId=" + s.B + "&FullPath=" + Uri.EscapeDataString(s.Dir("b") + @"\theirs.txt"), "theirs");
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from scFile f join scFolder fo on fo.IdFolder = f.FolderId where fo.ProjectId = @p0", s.P)));
+			Assert.Equal("", s.List(a, s.A, "GET"));
 			int x = s.Add(a, @"\lib\x.txt", "in");
 			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
 			var random = new byte[20000000];
@@ -109,7 +124,7 @@ namespace ProjectTracking.Tests
 			Upload(a, q + "&FullPath=" + Uri.EscapeDataString(@"C:\out\bin\app.dll"), "binary");
 			object rev = Db.Scalar(@"select RevisionId from scBuildFile where BuildId = @p0 and RelativePath = 'bin\\app.dll'", build);
 			Assert.Equal("binary", Download(a, "RevisionId=" + rev));
-			a.Raw(C + "Upload.aspx?" + q + "&Init=1", new byte[0]);
+			Assert.Equal(200, UploadStatus(a, q + "&Init=1", new byte[0]));
 			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from scBuildFile where BuildId = @p0", build)));
 		}
 
@@ -126,7 +141,7 @@ namespace ProjectTracking.Tests
 			a.Post("btnRemove");
 			Assert.Equal(new[] { one }, Regex.Matches(a.Html, "class=\"path\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value));
 			Upload(a, "UserId=" + s.A + "&FullPath=" + Uri.EscapeDataString(one), "1");
-			Assert.Contains(@"?\one.txt?" + one + "?", s.List(s.A, "GET"));
+			Assert.Contains(@"?\one.txt?" + one + "?", s.List(a, s.A, "GET"));
 			a.Get(F + "AddRecursive.aspx?FolderId=" + s.Root);
 			a.Post(null, "ihFileListRaw", one + "\r\n" + s.Dir("a") + @"\new\n.txt" + "\r\n" + @"D:\x\o.txt" + "\r\n");
 			Assert.Equal(s.Dir("a") + @"\new\n.txt", string.Join(",", Regex.Matches(a.Html, "class=\"path\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value)));
@@ -145,16 +160,20 @@ namespace ProjectTracking.Tests
 			Assert.Contains("class=\"root\">" + s.Dir("a") + "<", a.Html);
 			a.PostBack("btnCheckOutSrv", "", "hCheckedOut", x.ToString(), "tbComment", "mine");
 			Assert.StartsWith("OUT:" + s.A + ":", State(x));
-			Assert.StartsWith(x + "?", s.List(s.A, "CI"));
+			Assert.StartsWith(x + "?", s.List(a, s.A, "CI"));
 			var b = s.LogIn("b");
-			Assert.StartsWith(y + "?", s.List(s.B, "CO"));
-			Assert.DoesNotContain(x + "?", s.List(s.B, "CO"));
+			Assert.StartsWith(y + "?", s.List(b, s.B, "CO"));
+			Assert.DoesNotContain(x + "?", s.List(b, s.B, "CO"));
 			b.Get(F + "CheckOut.aspx?FileList=" + x + "," + y);
 			Assert.Equal(y.ToString(), Rows(b.Html));
 			b.PostBack("btnCheckOutSrv", "", "hCheckedOut", x + "," + y);
 			Assert.Contains("Some of the files couldn't be checked-out.", b.Html);
 			Assert.StartsWith("OUT:" + s.A + ":", State(x));
 			Assert.StartsWith("OUT:" + s.B + ":", State(y));
+			// Only the user who checked a file out checks it in or undoes the check-out.
+			Upload(b, "FileId=" + x + "&Comment=&TaskId=-1", "not mine");
+			Upload(b, "FileId=" + x + "&NotChanged=1", "");
+			Assert.StartsWith("OUT:" + s.A + ":", State(x));
 		}
 
 		[Fact]
@@ -266,7 +285,7 @@ namespace ProjectTracking.Tests
 			Assert.Equal(x + "," + y, Rows(a.Html));
 			a.Post("btnOk", "hFileSelection", x.ToString());
 			Assert.NotEqual(F + "Remove.aspx", a.Path);
-			Assert.DoesNotContain(x + "?", s.List(s.A, "GET"));
+			Assert.DoesNotContain(x + "?", s.List(a, s.A, "GET"));
 			int folder = Convert.ToInt32(Db.Scalar("select FolderId from scFile where IdFile = @p0", x));
 			Assert.Equal("y.txt", FolderFiles(s.A, folder, "0"));
 			Assert.Equal("x.txt,y.txt", FolderFiles(s.A, folder, "1"));

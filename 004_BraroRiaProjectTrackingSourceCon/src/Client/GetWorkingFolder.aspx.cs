@@ -23,10 +23,15 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			Utility.DontTrack();
+			// The client component calls with the browser's session: the folder goes to its user only
+			// (no session redirects to the login page, as Download does).
+			int SessionUserId = BraroRia.ProjectTrackingState.User.UserId;
 
 			try
 			{
 				int UserId = int.Parse (Request["UserId"]);
+				if (UserId != SessionUserId)
+					return;
 				string Project = (Request["Project"] == null) ? "" : Request["Project"];
 				int ProjectId = (Request["ProjectId"] == null) ? GetProjectId (Project) : int.Parse (Request["ProjectId"]);
 

@@ -28,6 +28,9 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 		{
 			BraroRia.ProjectTracking.Utility.DontTrack();
 			Response.Cache.SetCacheability(HttpCacheability.NoCache);
+			// The client component calls with the browser's session: files are stored for its user
+			// only (no session redirects to the login page, as Download does).
+			int iSessionUserId=BraroRia.ProjectTrackingState.User.UserId;
 			int iFileId = (Request["FileId"]==null)?-1:int.Parse(Request["FileId"]);
 			int iFileSize = (Request["FileSize"]==null)?0:int.Parse(Request["FileSize"]);
 			int iFileSizeCompressed = (Request["FileSizeCompressed"]==null)?0:int.Parse(Request["FileSizeCompressed"]);
@@ -49,28 +52,37 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 
             
 
+			// A failed upload answers 500, as a bad number in the query does, so the client does not
+			// take it for stored.
+			bool bStored=false;
 			try
 			{
-				if(iUserId!=-1 && iBuildId!=-1 && sBuildFolder!="")
+				if(iUserId!=-1 && iUserId!=iSessionUserId)
+				{
+					// another user's id: nothing is stored
+				}
+				else if(iUserId!=-1 && iBuildId!=-1 && sBuildFolder!="")
 				{
 					// we are uploading a build file
-				    AddBuildFile(iUserId,iBuildId,sBuildFolder,sNewFileName,iFileSize,iFileSizeCompressed,sMD5,bInit);
+				    bStored=AddBuildFile(iUserId,iBuildId,sBuildFolder,sNewFileName,iFileSize,iFileSizeCompressed,sMD5,bInit);
 				}
 				else if(iUserId!=-1 && sNewFileName!="")
 				{
 					// we are adding a new file
-					AddFile(iUserId,sNewFileName,iFileSize,iFileSizeCompressed,sMD5,iTaskId);
+					bStored=AddFile(iUserId,sNewFileName,iFileSize,iFileSizeCompressed,sMD5,iTaskId);
 				}
 				else if(bNotChanged)
 				{
 					// file wasn't changed, undo the checkout
-					UndoCheckOut(iFileId);
+					bStored=UndoCheckOut(iFileId,iSessionUserId);
 				}
 				else
 				{
 					// normal checkin
-					GetUploaded(iFileId,iFileSize,iFileSizeCompressed,Request["Comment"],sMD5,iTaskId);
+					bStored=GetUploaded(iFileId,iFileSize,iFileSizeCompressed,Request["Comment"],sMD5,iTaskId,iSessionUserId);
 				}
+				if(!bStored)
+					Response.StatusCode=500;
 			}
 			finally
 			{
@@ -204,14 +216,14 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 			return true;
 		}
 
-		protected bool UndoCheckOut(int iFileId)
+		protected bool UndoCheckOut(int iFileId,int iUserId)
 		{
 			try
 			{
 				dbc.Open();
 			
 				// Set up the parameters
-				cmdUndoCheckOut.Parameters["@UserId"].Value=null; // if userid if not set, username must be passed
+				cmdUndoCheckOut.Parameters["@UserId"].Value=iUserId; // only the owner may undo the checkout
 				cmdUndoCheckOut.Parameters["@FileId"].Value=iFileId;
 
 				cmdUndoCheckOut.ExecuteNonQuery(); 
@@ -236,7 +248,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 			return true;
 		}
 
-		protected bool GetUploaded(int iFileId, int iFileSize, int iFileSizeCompressed, string strComment, string strMD5Checksum, int iTaskId)
+		protected bool GetUploaded(int iFileId, int iFileSize, int iFileSizeCompressed, string strComment, string strMD5Checksum, int iTaskId, int iUserId)
 		{
 			// read the contents
 			byte [] full;
@@ -269,6 +281,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 				cmdCheckIn.Parameters["@Comment"].Value=strComment;
 				cmdCheckIn.Parameters["@FileContents"].Value=full;
 				cmdCheckIn.Parameters["@TaskId"].Value=(iTaskId>0)?iTaskId:(object)System.DBNull.Value;
+				cmdCheckIn.Parameters["@UserId"].Value=iUserId;
 
 				cmdCheckIn.ExecuteNonQuery(); 
 
@@ -325,6 +338,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 			this.cmdCheckIn.Parameters.Add(new System.Data.SqlClient.SqlParameter("@MD5Sum", System.Data.SqlDbType.Char, 32));
 			this.cmdCheckIn.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FileContents", System.Data.SqlDbType.Image, 0x7fffffff));
 			this.cmdCheckIn.Parameters.Add(new System.Data.SqlClient.SqlParameter("@TaskId", System.Data.SqlDbType.Int, 4));
+			this.cmdCheckIn.Parameters.Add(new System.Data.SqlClient.SqlParameter("@UserId", System.Data.SqlDbType.Int, 4));
 			this.dbc.ConnectionString = ((string)(configurationAppSettings.GetValue("ConnectionString", typeof(string))));
 			this.cmdUndoCheckOut.CommandText = "[sp_scFileUndoCheckOut]";
 			this.cmdUndoCheckOut.CommandType = System.Data.CommandType.StoredProcedure;

@@ -1957,7 +1957,8 @@ GO
 -- Check a file in (client Upload): a new revision by the user who has the file checked
 -- out, with comment, task and sizes; the file is checked in again (CI history row) and
 -- every subscription holding it counts one change. RETURN_VALUE = the new IdRevision,
--- -1 = refused (the file is not checked out, removed or unknown).
+-- -1 = refused (the file is not checked out, or by another user than UserId when given,
+-- removed or unknown).
 CREATE OR REPLACE PROCEDURE sp_scFileCheckIn(
   IN IdFile         INT,
   IN Comment        VARCHAR(300) CHARACTER SET utf8mb4,
@@ -1966,6 +1967,7 @@ CREATE OR REPLACE PROCEDURE sp_scFileCheckIn(
   IN MD5Sum         CHAR(32) CHARACTER SET utf8mb4,
   IN FileContents   LONGBLOB,
   IN TaskId         INT,
+  IN UserId         INT,
   OUT RETURN_VALUE  INT)
 BEGIN
   DECLARE vData    INT DEFAULT NULL;
@@ -1975,7 +1977,7 @@ BEGIN
   SELECT d.IdFile, d.CurrentOwner INTO vData, vOwner
   FROM scFile x JOIN scFile d ON d.IdFile = x.DataFileId
   WHERE x.IdFile = IdFile AND d.Deleted = 0;
-  IF vData IS NULL OR vOwner IS NULL THEN
+  IF vData IS NULL OR vOwner IS NULL OR (UserId IS NOT NULL AND vOwner <> UserId) THEN
     SET RETURN_VALUE = -1;
   ELSE
     SET vVersion = IFNULL((SELECT MAX(r.Version) FROM scRevision r WHERE r.FileId = vData), 0) + 1;
@@ -1998,8 +2000,8 @@ BEGIN
   END IF;
 END
 GO
--- Undo a check out (File/UndoCheckOut; client Upload with NotChanged=1, which sends no
--- UserId: then whoever has it checked out). History row UCO. RETURN_VALUE 0 = done,
+-- Undo a check out (File/UndoCheckOut; client Upload with NotChanged=1, which sends the
+-- session's user; no UserId: whoever has it checked out). History row UCO. RETURN_VALUE 0 = done,
 -- -1 = refused (not checked out, or by another user).
 CREATE OR REPLACE PROCEDURE sp_scFileUndoCheckOut(
   IN UserId INT,
