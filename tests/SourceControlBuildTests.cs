@@ -187,6 +187,12 @@ namespace ProjectTracking.Tests
 			string line = Rows(s.b.Html, "d").Single();
 			Assert.Equal("x.txt?" + s.X + "*" + Db.Md5("x of t7_file"), line);
 			Assert.Equal("x of t7_file", Download(s.b, "FileId=" + s.X));
+			// A user with no working folder in the project still gets both forms.
+			Db.Scalar("delete from scUserProjectPath where UserId = @p0", s.U);
+			s.Menu("Deploy", s.X + ",");
+			Assert.Equal(s.Folder, Value(s.b.Html, "DeployFromServer1_txtDeployURL"));
+			s.b.PostBack("rbFrom$1", "", "rbFrom", "Client");
+			Assert.Equal(s.Folder, Value(s.b.Html, "DeployFromClient1_tbDeployURI"));
 		}
 
 		[Fact]

@@ -264,7 +264,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File {
       daUserProjectPath.SelectCommand.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
       daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value = SourceControl.CurrentProject;
       daUserProjectPath.Fill(dsUserProjectPath);
-      lblLocalFolderSrv.Text = dsUserProjectPath.sp_scUserProjectPathGet[0].RootPath;
+      if (dsUserProjectPath.sp_scUserProjectPathGet.Count > 0)
+        lblLocalFolderSrv.Text = dsUserProjectPath.sp_scUserProjectPathGet[0].RootPath;
     }
     #endregion
 
