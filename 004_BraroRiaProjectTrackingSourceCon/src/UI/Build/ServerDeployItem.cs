@@ -143,10 +143,18 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 		private void OnDeploy(Object state)
 		{
 			// This runs on a thread-pool thread with no HttpContext, so it may only use the values
-			// copied into fields.
-			_strRet    = _scc.Deploy(_strSCUrl,_strDeployUrl,_SCBLDCRC, _StatusFile);
-			ReadStatus();
-			File.Delete(_StatusFile);
+			// copied into fields. An exception here would end the process and leave Executing set,
+			// so it becomes the run's error.
+			try
+			{
+				_strRet    = _scc.Deploy(_strSCUrl,_strDeployUrl,_SCBLDCRC, _StatusFile);
+				ReadStatus();
+				File.Delete(_StatusFile);
+			}
+			catch (Exception ex)
+			{
+				_strRet = ex.Message;
+			}
 			_StatusFile = "";
 
 			// Have to update the deploy status in the database
@@ -180,8 +188,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 				dbc.Close();
 				// Executing is cleared last, in finally, so a poller never sees the run finished
 				// while the result is still being written.
-				_Executing = false;
 				_Succeeded = (_strRet=="");
+				_Executing = false;
 			}
 		}
 		/// <summary>
@@ -205,12 +213,21 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 	
 		private void OnQuickDeploy(Object state)
 		{
-			_strRet = _scc.QuickDeploy(_strSCUrl,_strDeployUrl,_SCBLDCRC,_StatusFile);
-			ReadStatus();
-			File.Delete(_StatusFile);
+			try
+			{
+				_strRet = _scc.QuickDeploy(_strSCUrl,_strDeployUrl,_SCBLDCRC,_StatusFile);
+				ReadStatus();
+				File.Delete(_StatusFile);
+			}
+			catch (Exception ex)
+			{
+				_strRet = ex.Message;
+			}
 			_StatusFile = "";
-			_Executing = false;
+			// Succeeded is set before Executing is cleared, so a poller never sees the run
+			// finished while the result is still being written.
 			_Succeeded = (_strRet == "");
+			_Executing = false;
 		}
 		/// <summary>
 		/// Holds one deployment per user name in the session table that ServerDeployProgress reads.
