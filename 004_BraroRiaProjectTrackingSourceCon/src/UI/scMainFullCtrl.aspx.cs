@@ -267,7 +267,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 								// Intermediate folders are created with IdFolder -1. They get
 								// their real id when their own row is reached. If no row ever
 								// comes, they keep -1.
-								parentFld = parentFld.AddSubFolder(new FTFolder(-1, name, relPath+"\\"+name, false));
+								parentFld = parentFld.AddSubFolder(new FTFolder(-1, name, (parentFld==fld ? "" : parentFld.Value)+"\\"+name, false));
 							}
 							else
 							{
@@ -537,8 +537,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 			// 
 			// sqlConnection1
 			// 
-			this.sqlConnection1.ConnectionString = "workstation id=ws01.example;packet size=4096;user id=sa;data source=SERVER;persist securit" +
-				"y info=True;initial catalog=ProjectTracking;password=<password>";
+			this.sqlConnection1.ConnectionString = ((string)(configurationAppSettings.GetValue("ConnectionString", typeof(string))));
 			this.dgDetails.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.dgDetails_ItemDataBound);
 			this.ibAdd.Click += new System.Web.UI.ImageClickEventHandler(this.ibAdd_Click);
 			this.ibAddFolder.Click += new System.Web.UI.ImageClickEventHandler(this.ibAddFolder_Click);

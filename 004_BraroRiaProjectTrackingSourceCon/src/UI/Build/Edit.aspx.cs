@@ -593,8 +593,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 
     private void btnDone_Click( object sender, System.EventArgs e )
     {
-      if ( _BuildId != -1 )
-        Response.Redirect( "Build.aspx?ProjectId=" + ProjectId.ToString() + "&BuildId=" + _BuildId );
+      if ( BuildId != -1 )
+        Response.Redirect( "Build.aspx?ProjectId=" + ProjectId.ToString() + "&BuildId=" + BuildId );
       else
         NavigateBack();
     }

@@ -251,6 +251,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 		public override void DataBind()
 		{
 			daProject.SelectCommand.Parameters["@IdProject"].Value  = ProjectId;
+			daProject.SelectCommand.Parameters["@UserId"].Value = this.SourceControl.CurrentUser.UserId;
             daProject.Fill(dsProject);
 
 			base.DataBind();
