@@ -208,6 +208,13 @@ namespace ProjectTracking.Tests
 			b.PostBack("AttachmentOverview1$btnDownload", "", "AttachmentOverview1$hTaskAttachmentID", file.ToString(),
 				"AttachmentOverview1$hContentType", "text/plain", "AttachmentOverview1$hFileName", "notes.txt");
 			Assert.Equal("file body", b.Html);
+			var other = NewTeam("t8_view_other");
+			int hidden = Convert.ToInt32(Db.Scalar(@"insert into tmTaskAttachment(TaskId, UserId, FileContent, FileLength, ContentType, FileName, Description, AttachDate)
+				values(@p0, @p1, 'not yours', 9, 'text/plain', 'other.txt', 'Other', now()); select last_insert_id()", Task(other.Category, "V-2", other.Pm), other.Pm));
+			b.Get(T + "Tasks/View.aspx?TaskId=" + id);
+			b.PostBack("AttachmentOverview1$btnDownload", "", "AttachmentOverview1$hTaskAttachmentID", hidden.ToString(),
+				"AttachmentOverview1$hContentType", "text/plain", "AttachmentOverview1$hFileName", "other.txt");
+			Assert.Equal("/Authentication/Common/NotAllowed.aspx", b.Path);
 			b.Get(T + "Tasks/View.aspx?TaskId=" + id);
 			b.PostBack("btnEditComments");
 			Assert.Equal(Browser.App + T + "Tasks/TaskComment/Comment.aspx?TaskId=" + id, b.Url.PathAndQuery);

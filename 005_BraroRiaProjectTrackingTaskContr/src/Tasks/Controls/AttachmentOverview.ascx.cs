@@ -138,6 +138,16 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.Controls
 			{
 				sqlConnection.Open();
 				
+				// The attachment's own task decides: its project must grant the user ViewAttach,
+				// the right that shows the attachment list (View.aspx).
+				SqlCommand sqlProjectCommand = sqlConnection.CreateCommand();
+				sqlProjectCommand.CommandText = "select c.ProjectId from tmTaskAttachment a join tmTask t on t.IdTask = a.TaskId " +
+					"join tmCategory c on c.IdCategory = t.CategoryId where a.IdTaskAttachment = @TaskAttachmentId";
+				sqlProjectCommand.Parameters.Add("@TaskAttachmentId", int.Parse(hTaskAttachmentID.Value));
+				object projectId = sqlProjectCommand.ExecuteScalar();
+				if (projectId == null || !((PageBase)Page).CurrentUser.HasRight("ViewAttach", (int)projectId))
+					Response.Redirect("~/Authentication/Common/NotAllowed.aspx");
+
 				SqlCommand sqlSelectCommand1 = sqlConnection.CreateCommand();
 				sqlSelectCommand1.CommandText = "sp_tmTaskAttachmentSelectSingle";
 				sqlSelectCommand1.CommandType = CommandType.StoredProcedure;
@@ -145,8 +155,10 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.Controls
 
 				fileData = (byte[])sqlSelectCommand1.ExecuteScalar();
 			}
-			catch
+			catch(Exception ex)
 			{
+				this.lblError.Text = "Unexpected error occurred. Details: " + ex.Message;
+				this.lblError.Visible = true;
 				return;
 			}
 			finally
@@ -158,7 +170,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.Controls
 			{
 				Response.Clear();
 				Response.ContentType = hContentType.Value;
-				Response.AddHeader("content-disposition", "attachment;filename="+hFileName.Value);
+				Response.AddHeader("content-disposition", "attachment;filename=\""+hFileName.Value+"\"");
 				Response.BinaryWrite(fileData);
 				Response.End();
 			}
