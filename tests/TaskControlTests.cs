@@ -189,6 +189,15 @@ namespace ProjectTracking.Tests
 			b.Post("btnOk", Box(b.Html, "t8_keep_dev"), null);
 			Assert.Equal("User 't8_keep_dev' is having timesheets entered and therefore can not be deleted.", Err(b.Html));
 			Assert.Equal(team.Dev.ToString(), Row("select group_concat(UserId) from tmTaskAssignment where TaskId = @p0", id));
+			int creator = User("t8_keep_creator", team.Project, 2);
+			Assign(id, team.Pm);
+			var c = LogIn("t8_keep_creator");
+			c.Get(T + "Tasks/Edit.aspx?Assignments=1&TaskId=" + id);
+			c.Post("btnOk", Box(c.Html, "t8_keep_creator"), "on", Box(c.Html, "t8_keep_dev"), null);
+			Assert.Equal("Unexpected Error occurred. Details: You have no right to delete task user assignment.", Err(c.Html));
+			c.Post("btnOk");
+			Assert.Equal(string.Join(",", new[] { team.Dev, team.Pm, creator }.OrderBy(u => u)),
+				Row("select group_concat(UserId order by UserId) from tmTaskAssignment where TaskId = @p0", id));
 		}
 
 		[Fact]

@@ -499,6 +499,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 				SqlTransaction transaction = null;
 				bool has_error = false;
 				ArrayList deleteUsers = new ArrayList();
+				string lastAssignments = this.hLastAssignments.Value;
 				try
 				{
 					if (this.sqlConnection1.State != ConnectionState.Open) this.sqlConnection1.Open();
@@ -539,6 +540,9 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 				catch(Exception ee)
 				{
 					if (transaction != null) transaction.Rollback();
+					// The rollback undid every change, so the ids recorded before the save still
+					// match the database.
+					this.hLastAssignments.Value = lastAssignments;
 					has_error = true;
 					this.lblError.Text = "Unexpected Error occurred. Details: " + ee.Message;
 					this.lblError.Visible = true;
@@ -630,7 +634,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 
         /// <summary>
         /// Adds or removes only the users whose tick differs from the ids recorded in
-        /// hLastAssignments. It returns every changed user id so that user can be notified. It also
+        /// hLastAssignments. It returns every added or removed user id so that user can be notified. It also
         /// rebuilds hLastAssignments from the final ticks for the next postback.
         /// </summary>
         private ArrayList AssignmentsUpdate(SqlConnection conn, SqlTransaction transaction, int TaskId, ref ArrayList UndeletedUsers)
@@ -692,6 +696,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 						// reported.
 						if ((int)myCommand.Parameters["@RETURN_VALUE"].Value == 0)
 						{
+							notifyUsers.Remove(int.Parse(this.cblTaskAssignment.Items[i].Value));
 							this.cblTaskAssignment.Items[i].Selected = true;
 							UndeletedUsers.Add(this.cblTaskAssignment.Items[i].Text);
 						}
