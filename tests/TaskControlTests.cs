@@ -146,12 +146,25 @@ namespace ProjectTracking.Tests
 		public void TheNextTaskCodeFollowsTheLastOne()
 		{
 			var team = NewTeam("t8_code");
+			var none = NewTeam("t8_code_none");
+			Db.Scalar("delete from tmCategory where ProjectId = @p0; insert into atUserRole(UserId, ProjectId, RoleId) values(@p1, @p0, 3)", none.Project, team.Pm);
 			var b = LogIn("t8_code_pm");
 			b.Get(T + "Tasks/Create.aspx");
 			Assert.Equal("", Value(b.Html, "txbTaskCode"));
 			Task(team.Category, "REL-0099b", team.Pm);
 			b.Get(T + "Tasks/Create.aspx");
 			Assert.Equal("REL-0100b", Value(b.Html, "txbTaskCode"));
+			b.PostBack("ddlProject", "", "ddlProject", none.Project.ToString());
+			Assert.Equal("Current Project does not have Categories. Please create project categories or contact your administrator.", Err(b.Html));
+			Assert.Matches("name=\"btnOk\"[^>]*disabled", b.Html);
+			Assert.Equal("", Value(b.Html, "txbTaskCode"));
+			Assert.Equal("", Box(b.Html, "t8_code_dev"));
+			Assert.NotEqual("", Box(b.Html, "t8_code_none_dev"));
+			b.PostBack("ddlProject", "", "ddlProject", team.Project.ToString());
+			Assert.DoesNotMatch("name=\"btnOk\"[^>]*disabled", b.Html);
+			Assert.Equal("REL-0100b", Value(b.Html, "txbTaskCode"));
+			Assert.Equal("", Box(b.Html, "t8_code_none_dev"));
+			Assert.NotEqual("", Box(b.Html, "t8_code_dev"));
 		}
 
 		[Fact]

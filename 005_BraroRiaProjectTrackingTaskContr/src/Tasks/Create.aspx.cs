@@ -82,7 +82,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 			{
 				Header1.SetCaption("Create New Task");
 				BindDDL();
-				LoadAssignments();					
+				LoadAssignments(ProjectTrackingState.ProjectId);					
                 CheckUserRights(ProjectTrackingState.ProjectId);
                 if(ProjectTrackingState.ProjectId==-1)
                 {
@@ -275,7 +275,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 		}
 		#endregion
 
-		private void LoadAssignments()
+		private void LoadAssignments(int projectId)
 		{
 			try
 			{
@@ -283,7 +283,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 				cmdGetUsers.Connection = sqlConnection1;
 				cmdGetUsers.CommandType = CommandType.StoredProcedure;
 				cmdGetUsers.CommandText = "sp_tmUsersSelectUponProject";
-				cmdGetUsers.Parameters.Add("@ProjectId", ProjectTrackingState.ProjectId);
+				cmdGetUsers.Parameters.Add("@ProjectId", projectId);
 
 				SqlDataAdapter sda = new SqlDataAdapter(cmdGetUsers);
 				DataTable dtTaskUsers = new DataTable();
@@ -329,6 +329,8 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 			cmdGetData.Connection = sqlConnection1;
 			cmdGetData.CommandType = CommandType.StoredProcedure;
 			cmdGetData.CommandText = "sp_tmTaskCodeSelectLast";
+			// A project without a numbered last code gets no proposed code.
+			txbTaskCode.Text = "";
 
 			try
 			{
@@ -609,7 +611,9 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 				ddlTaskCategory.DataBind();
 				ddlTaskCategory.Items.Insert(0,new ListItem(" - Select - ", "-1"));
 				GetTaskCode(projectId);
+				LoadAssignments(projectId);
 				CheckUserRights(projectId);
+				btnOk.Enabled = true;
 				if(ddlTaskCategory.Items.Count<2)
 				{
 					lblError.Text="Current Project does not have Categories. Please create project categories or contact your administrator.";
