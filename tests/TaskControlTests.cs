@@ -282,7 +282,11 @@ namespace ProjectTracking.Tests
 			var team = NewTeam("t8_att");
 			int id = Task(team.Category, "A-1", team.Pm);
 			var b = LogIn("t8_att_pm");
-			b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			const string Connected = "select variable_value from information_schema.global_status where variable_name = 'THREADS_CONNECTED'";
+			int connected = Convert.ToInt32(Db.Scalar(Connected));
+			for (int i = 0; i < 10; i++)
+				b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			Assert.InRange(Convert.ToInt32(Db.Scalar(Connected)), 0, connected + 2);
 			b.Post("AttachSaver");
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
 			b.PostFile("AttachSaver", "FileAttachment", "plan.txt", Encoding.ASCII.GetBytes("the plan"), "text/plain", "AttachDescription", "Plan");
@@ -295,6 +299,15 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(page, "plan.txt", "Delete"));
 			Assert.DoesNotContain("plan.txt", b.Html);
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
+			for (int i = 1; i <= 11; i++)
+				Db.Scalar(@"insert into tmTaskAttachment(TaskId, UserId, FileContent, FileLength, ContentType, FileName, Description, AttachDate)
+					values(@p0, @p1, 'x', 1, 'text/plain', @p2, @p3, now())", id, team.Pm, "f" + i.ToString("00") + ".txt", "d" + (12 - i).ToString("00"));
+			b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			b.PostBack(Link(b.Html, "", "Description"));
+			Assert.Contains(">f11.txt<", b.Html);
+			b.PostBack(Link(b.Html, "", "&gt;"));
+			Assert.Contains(">f01.txt<", b.Html);
+			Assert.DoesNotContain(">f11.txt<", b.Html);
 		}
 
 		[Fact]

@@ -276,23 +276,30 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskAttachment
 
 			}
 
-			CreateAndOpenConnection();
-
-			PrepareSqlCommand(ref commTaskProject, "sp_tmTaskProjectSelect");
-			commTaskProject.Parameters.Add("@TaskId", taskId);
-
-			SqlDataReader reader = commTaskProject.ExecuteReader();
-			reader.Read();
-
-			int projectId = 0;
-			if(reader.HasRows)
+			try
 			{
-				projectId = (int)reader["ProjectId"];
+				CreateAndOpenConnection();
+
+				PrepareSqlCommand(ref commTaskProject, "sp_tmTaskProjectSelect");
+				commTaskProject.Parameters.Add("@TaskId", taskId);
+
+				SqlDataReader reader = commTaskProject.ExecuteReader();
+				reader.Read();
+
+				int projectId = 0;
+				if(reader.HasRows)
+				{
+					projectId = (int)reader["ProjectId"];
+				}
+
+				reader.Close();
+
+				return projectId;
 			}
-
-			reader.Close();
-
-			return projectId;
+			finally
+			{
+				CloseConnection();
+			}
 		}
 
 		#region Button event handlers
@@ -444,7 +451,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskAttachment
 
 			if(dsAtts.Tables[0].Rows.Count > 0)
 			{
-				dsAtts.Tables[0].DefaultView.Sort = sortField;
+				dsAtts.Tables[0].DefaultView.Sort = ViewState["sortField"] == null ? sortField : (string)ViewState["sortField"];
 				dgAtts.DataSource = dsAtts.Tables[0].DefaultView;
 			}
 		}
@@ -452,6 +459,8 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskAttachment
 		private void dgAtts_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
 			sortField = e.SortExpression;
+			// Kept in view state, so paging, deleting and attaching keep the chosen order.
+			ViewState["sortField"] = sortField;
 			dgAtts.DataBind();
 		}
 

@@ -573,20 +573,27 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskProgress
     private int ResolveProjectId(int taskId)
     {
       SqlCommand command = Utility.GetSqlConnection().CreateCommand();
-      command.Connection.Open();
-      command.CommandType = CommandType.StoredProcedure;
-      command.CommandText = "sp_tmTaskProjectSelect";
-      command.Parameters.Add("@TaskId", taskId);
-      SqlDataReader reader = command.ExecuteReader();
-      reader.Read();
-      int projectId = 0;
-      if (reader.HasRows)
+      try
       {
-        projectId = (int)reader["ProjectId"];
-      }
-      reader.Close();
+        command.Connection.Open();
+        command.CommandType = CommandType.StoredProcedure;
+        command.CommandText = "sp_tmTaskProjectSelect";
+        command.Parameters.Add("@TaskId", taskId);
+        SqlDataReader reader = command.ExecuteReader();
+        reader.Read();
+        int projectId = 0;
+        if (reader.HasRows)
+        {
+          projectId = (int)reader["ProjectId"];
+        }
+        reader.Close();
 
-      return projectId;
+        return projectId;
+      }
+      finally
+      {
+        command.Connection.Close();
+      }
     }
 
 
