@@ -60,7 +60,7 @@ namespace BraroRia.ProjectTracking.TaskControl
 
 			if(!CurrentUser.HasRight(right, projectId))
 			{
-				Response.Redirect(Request.ApplicationPath + "/TaskControl/Common/NotAllowed.aspx", true); 
+				Response.Redirect("~/TaskControl/Common/NotAllowed.aspx", true); 
 			}
 		}
 		protected int projectId = -1;
@@ -173,6 +173,7 @@ namespace BraroRia.ProjectTracking.TaskControl
 					c.Close();
 				}
 			}
+			base.OnPreRender(e);
 		}
 
 		#region Web Form Designer generated code

@@ -22,7 +22,7 @@ namespace BraroRia.ProjectTracking.TaskControl
 
 		public void RedirectToNotAllowed()
 		{
-			Response.Redirect( Request.ApplicationPath + "/TaskControl/Common/NotAllowed.aspx", true);
+			Response.Redirect( "~/TaskControl/Common/NotAllowed.aspx", true);
 		}
 
 		public void RefineBind( DataGrid dg )
@@ -66,7 +66,7 @@ namespace BraroRia.ProjectTracking.TaskControl
 
 		public void NotImplemented()
 		{
-			Response.Redirect( Path.Combine( Request.ApplicationPath, @"TaskControl/Utility/NotImplemented.aspx" ) );
+			Response.Redirect( "~/TaskControl/Utility/NotImplemented.aspx" );
 		}
 
 		public void InternalError()
@@ -76,7 +76,7 @@ namespace BraroRia.ProjectTracking.TaskControl
 
 		public void InternalError( string Description )
 		{
-			Response.Redirect( Path.Combine( Request.ApplicationPath, @"TaskControl/Utility/InternalError.aspx?Description=" + HttpUtility.UrlEncode( Description ) ) );
+			Response.Redirect( "~/TaskControl/Utility/InternalError.aspx?Description=" + HttpUtility.UrlEncode( Description ) );
 		}
 	
 		public string ConnectionString

@@ -31,8 +31,8 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskComment
 				recordNotifierCommand.CommandText = "sp_tmNotifyUsersInsert";
 				recordNotifierCommand.CommandType = System.Data.CommandType.StoredProcedure;
 				recordNotifierCommand.Parameters.Add("@TaskCommentId",TaskCommentId);
-				recordNotifierCommand.Parameters.Add("@UserId",System.Data.DbType.Int32);
-				recordNotifierCommand.Parameters.Add("@Succeeded",System.Data.DbType.Boolean);
+				recordNotifierCommand.Parameters.Add("@UserId",System.Data.SqlDbType.Int);
+				recordNotifierCommand.Parameters.Add("@Succeeded",System.Data.SqlDbType.Bit);
 
 				foreach (ListItem item in UserList)
 				{
