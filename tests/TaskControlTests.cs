@@ -146,12 +146,25 @@ namespace ProjectTracking.Tests
 		public void TheNextTaskCodeFollowsTheLastOne()
 		{
 			var team = NewTeam("t8_code");
+			var none = NewTeam("t8_code_none");
+			Db.Scalar("delete from tmCategory where ProjectId = @p0; insert into atUserRole(UserId, ProjectId, RoleId) values(@p1, @p0, 3)", none.Project, team.Pm);
 			var b = LogIn("t8_code_pm");
 			b.Get(T + "Tasks/Create.aspx");
 			Assert.Equal("", Value(b.Html, "txbTaskCode"));
 			Task(team.Category, "REL-0099b", team.Pm);
 			b.Get(T + "Tasks/Create.aspx");
 			Assert.Equal("REL-0100b", Value(b.Html, "txbTaskCode"));
+			b.PostBack("ddlProject", "", "ddlProject", none.Project.ToString());
+			Assert.Equal("Current Project does not have Categories. Please create project categories or contact your administrator.", Err(b.Html));
+			Assert.Matches("name=\"btnOk\"[^>]*disabled", b.Html);
+			Assert.Equal("", Value(b.Html, "txbTaskCode"));
+			Assert.Equal("", Box(b.Html, "t8_code_dev"));
+			Assert.NotEqual("", Box(b.Html, "t8_code_none_dev"));
+			b.PostBack("ddlProject", "", "ddlProject", team.Project.ToString());
+			Assert.DoesNotMatch("name=\"btnOk\"[^>]*disabled", b.Html);
+			Assert.Equal("REL-0100b", Value(b.Html, "txbTaskCode"));
+			Assert.Equal("", Box(b.Html, "t8_code_none_dev"));
+			Assert.NotEqual("", Box(b.Html, "t8_code_dev"));
 		}
 
 		[Fact]
@@ -189,6 +202,15 @@ namespace ProjectTracking.Tests
 			b.Post("btnOk", Box(b.Html, "t8_keep_dev"), null);
 			Assert.Equal("User 't8_keep_dev' is having timesheets entered and therefore can not be deleted.", Err(b.Html));
 			Assert.Equal(team.Dev.ToString(), Row("select group_concat(UserId) from tmTaskAssignment where TaskId = @p0", id));
+			int creator = User("t8_keep_creator", team.Project, 2);
+			Assign(id, team.Pm);
+			var c = LogIn("t8_keep_creator");
+			c.Get(T + "Tasks/Edit.aspx?Assignments=1&TaskId=" + id);
+			c.Post("btnOk", Box(c.Html, "t8_keep_creator"), "on", Box(c.Html, "t8_keep_dev"), null);
+			Assert.Equal("Unexpected Error occurred. Details: You have no right to delete task user assignment.", Err(c.Html));
+			c.Post("btnOk");
+			Assert.Equal(string.Join(",", new[] { team.Dev, team.Pm, creator }.OrderBy(u => u)),
+				Row("select group_concat(UserId order by UserId) from tmTaskAssignment where TaskId = @p0", id));
 		}
 
 		[Fact]
@@ -208,6 +230,13 @@ namespace ProjectTracking.Tests
 			b.PostBack("AttachmentOverview1$btnDownload", "", "AttachmentOverview1$hTaskAttachmentID", file.ToString(),
 				"AttachmentOverview1$hContentType", "text/plain", "AttachmentOverview1$hFileName", "notes.txt");
 			Assert.Equal("file body", b.Html);
+			var other = NewTeam("t8_view_other");
+			int hidden = Convert.ToInt32(Db.Scalar(@"insert into tmTaskAttachment(TaskId, UserId, FileContent, FileLength, ContentType, FileName, Description, AttachDate)
+				values(@p0, @p1, 'not yours', 9, 'text/plain', 'other.txt', 'Other', now()); select last_insert_id()", Task(other.Category, "V-2", other.Pm), other.Pm));
+			b.Get(T + "Tasks/View.aspx?TaskId=" + id);
+			b.PostBack("AttachmentOverview1$btnDownload", "", "AttachmentOverview1$hTaskAttachmentID", hidden.ToString(),
+				"AttachmentOverview1$hContentType", "text/plain", "AttachmentOverview1$hFileName", "other.txt");
+			Assert.Equal("/Authentication/Common/NotAllowed.aspx", b.Path);
 			b.Get(T + "Tasks/View.aspx?TaskId=" + id);
 			b.PostBack("btnEditComments");
 			Assert.Equal(Browser.App + T + "Tasks/TaskComment/Comment.aspx?TaskId=" + id, b.Url.PathAndQuery);
@@ -253,7 +282,11 @@ namespace ProjectTracking.Tests
 			var team = NewTeam("t8_att");
 			int id = Task(team.Category, "A-1", team.Pm);
 			var b = LogIn("t8_att_pm");
-			b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			const string Connected = "select variable_value from information_schema.global_status where variable_name = 'THREADS_CONNECTED'";
+			int connected = Convert.ToInt32(Db.Scalar(Connected));
+			for (int i = 0; i < 10; i++)
+				b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			Assert.InRange(Convert.ToInt32(Db.Scalar(Connected)), 0, connected + 2);
 			b.Post("AttachSaver");
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
 			b.PostFile("AttachSaver", "FileAttachment", "plan.txt", Encoding.ASCII.GetBytes("the plan"), "text/plain", "AttachDescription", "Plan");
@@ -266,6 +299,15 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(page, "plan.txt", "Delete"));
 			Assert.DoesNotContain("plan.txt", b.Html);
 			Assert.Equal("0", Row("select count(*) from tmTaskAttachment where TaskId = @p0", id));
+			for (int i = 1; i <= 11; i++)
+				Db.Scalar(@"insert into tmTaskAttachment(TaskId, UserId, FileContent, FileLength, ContentType, FileName, Description, AttachDate)
+					values(@p0, @p1, 'x', 1, 'text/plain', @p2, @p3, now())", id, team.Pm, "f" + i.ToString("00") + ".txt", "d" + (12 - i).ToString("00"));
+			b.Get(T + "Tasks/TaskAttachment/Attach.aspx?TaskId=" + id);
+			b.PostBack(Link(b.Html, "", "Description"));
+			Assert.Contains(">f11.txt<", b.Html);
+			b.PostBack(Link(b.Html, "", "&gt;"));
+			Assert.Contains(">f01.txt<", b.Html);
+			Assert.DoesNotContain(">f11.txt<", b.Html);
 		}
 
 		[Fact]
