@@ -79,6 +79,40 @@ namespace ProjectTracking.Tests
 		}
 
 		[Fact]
+		public void UserPagesRefuseAFormPostedAfterTheRoleIsTakenAway()
+		{
+			// A user management administrator opens the user pages; his global roles are taken away and he logs in
+			// again (the session's roles are read at log-in); the forms he then sends are refused as their first load is.
+			int target = Db.AddUser("t3_target"), former = Db.AddUser("t3_former");
+			Db.Scalar("delete from ctUser where UserName = 't3_made'");
+			Db.Scalar("insert into atUserGlobalRole(UserId, RoleId) values(@p0, 8), (@p0, 12)", former);
+			var u = LogIn("t3_former", "pw");
+			var forms = new[] { "User/ResetPassword.aspx?UserId=" + target, "User/Update.aspx?UserId=" + target, "User/Create.aspx", "User/Management.aspx" }
+				.Select(page =>
+				{
+					u.Get(A + page);
+					if (page == "User/Management.aspx") u.PostBack(Link(u.Html, ">t3_target<", "Select"));
+					return Tuple.Create(u.Html, u.Url);
+				}).ToArray();
+			Db.Scalar("delete from atUserGlobalRole where UserId = @p0", former);
+			u.LogIn("t3_former", "pw");
+			var posts = new[] {
+				new[] { "btnOk", "txbPassword1", "n3w", "txbPassword2", "n3w" },
+				new[] { "btnOk", "txbFirstname", "Changed" },
+				new[] { "btnOk", "txbUsername", "t3_made", "txbPassword1", "n3w", "txbPassword2", "n3w", "txbFirstname", "Ann", "txbLastname", "Lee" },
+				new[] { "btnActivation" } };
+			for (int i = 0; i < posts.Length; i++)
+			{
+				u.Html = forms[i].Item1;
+				u.Url = forms[i].Item2;
+				u.Post(posts[i][0], posts[i].Skip(1).ToArray());
+				Assert.Equal(A + "Common/NotAllowed.aspx", u.Path);
+			}
+			Assert.Equal(Db.Md5("pw") + "|Test|1", Row("select concat_ws('|', Password, FirstName, Active + 0) from ctUser where IdUser = @p0", target));
+			Assert.Equal("0", Row("select count(*) from ctUser where UserName = 't3_made'"));
+		}
+
+		[Fact]
 		public void ExpireAndDeactivateFromTheListAreEnforcedAtLogIn()
 		{
 			int id = Db.AddUser("t3_switched");

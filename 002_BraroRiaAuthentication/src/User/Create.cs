@@ -89,6 +89,8 @@ namespace BraroRia.Authentication.User
 		{
 			lblError.Visible = false;		// Clear error message
 
+			if (IsPostBack && !CurrentUser.HasRole(GlobalRole.UserManagement))
+				Response.Redirect("../Common/NotAllowed.aspx");
 			if (IsPostBack == false)
 			{		
 				if (CurrentUser.HasRole(GlobalRole.UserManagement))

@@ -107,6 +107,8 @@ namespace BraroRia.Authentication.User
 		{
 			lblError.Visible = false;						// Error message hide
 
+			if (IsPostBack && !CurrentUser.HasRole(GlobalRole.UserManagement))
+				Response.Redirect("../Common/NotAllowed.aspx");
 			if (IsPostBack == false)
 			{	
 				if (CurrentUser.HasRole(GlobalRole.UserManagement))

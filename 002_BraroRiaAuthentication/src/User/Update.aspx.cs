@@ -68,6 +68,8 @@ namespace BraroRia.Authentication.User
         private void Page_Load(object sender, System.EventArgs e)
         {
             lblError.Visible = false;
+            if (IsPostBack && !CurrentUser.HasRole(ProjectTracking.GlobalRole.Administrator))
+                Response.Redirect("../Common/NotAllowed.aspx");
             if (!IsPostBack)
             {
                 if (CurrentUser.HasRole(ProjectTracking.GlobalRole.Administrator))
