@@ -218,11 +218,12 @@ namespace ProjectTracking.Tests
 			var b = Admin();
 			b.Get(A + "Rights/Assignment.aspx");
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			b.Post("btnUpdate", Box(b.Html, "SourceControl page UI/Configure/Main.aspx"), "on");
+			// The list shows each right by its Name (its Description is edited on Rights/Management).
+			b.Post("btnUpdate", Box(b.Html, @"UI\Configure\Main.aspx"), "on");
 			Assert.DoesNotContain("Unexpected error", b.Html);
 			Assert.Equal(@"UI\Configure\Main.aspx", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			Assert.Matches("checked=\"checked\" */><label[^>]*>SourceControl page UI/Configure/Main.aspx<", b.Html);
+			Assert.Matches("checked=\"checked\" */><label[^>]*>" + Regex.Escape(@"UI\Configure\Main.aspx") + "<", b.Html);
 			// The admin's log-in logged u off: u logs in again.
 			u.LogIn("t3_righted", "pw");
 			u.Get(page);

@@ -79,9 +79,8 @@ namespace BraroRia.Authentication.Rights
 		#endregion
 
 		/// <summary>
-		/// Handler for cblRights.DataBinding; it sets the data source with Description text, but
-		/// BindData then runs its own fill with Name text and calls DataBind, which raises this
-		/// handler too.
+		/// Handler for cblRights.DataBinding; it sets the data source with Name text, as BindData
+		/// does before it calls DataBind, which raises this handler too.
 		/// </summary>
 		private void OnDataBinding(object sender, System.EventArgs e)
 		{
@@ -106,7 +105,7 @@ namespace BraroRia.Authentication.Rights
 
 				cblRights.DataSource = dsRights;
 				cblRights.DataValueField = "IdRight";
-				cblRights.DataTextField = "Description";
+				cblRights.DataTextField = "Name";
 
 			}
 			catch (Exception ex)
