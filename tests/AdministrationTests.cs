@@ -161,6 +161,16 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role3");
 			Assert.Equal("t3_role3", Db.Scalar("select Description from atRole where IdRole = 6"));
 			Db.Scalar("update atRole set Description = 'Tester' where IdRole = 6");
+			// The page sent in a new session (the admin logs in again after his session ended) reads the roles anew.
+			string page = b.Get(A + "Roles/Management.aspx");
+			Uri url = b.Url;
+			var c = Admin();
+			c.Html = page;
+			c.Url = url;
+			c.PostBack(Link(c.Html, ">Tester<", "Edit"));
+			c.PostBack(Link(c.Html, "txtDescription", "Update"), "", EditBox(c.Html), "t3_role4");
+			Assert.Equal("t3_role4", Db.Scalar("select Description from atRole where IdRole = 6"));
+			Db.Scalar("update atRole set Description = 'Tester' where IdRole = 6");
 		}
 
 		[Fact]

@@ -35,6 +35,8 @@ namespace BraroRia.Authentication.Roles
 			}
 			else
 			{
+				if (Session["Roles.ascx.dsRoles1"] == null)
+					FillDataSet();
 				dsRoles1 = (dsRoles)Session["Roles.ascx.dsRoles1"];
 			}
 		}
