@@ -211,6 +211,14 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, ">" + longest + "<", "Edit"));
 			b.PostBack(Link(b.Html, "txtDescription", "Update"));
 			Assert.Equal(1, Convert.ToInt32(Db.Scalar("select count(*) from atRight where Description = @p0", longest)));
+			// The edit sent in a new session (the admin logs in again after his session ended) is saved.
+			string page = b.PostBack(Link(b.Html, ">t3 after<", "Edit"));
+			Uri url = b.Url;
+			var c = Admin();
+			c.Html = page;
+			c.Url = url;
+			c.PostBack(Link(c.Html, "txtDescription", "Update"), "", EditBox(c.Html), "t3 again");
+			Assert.Equal("t3 again", Row("select Description from atRight where Name = @p0", "t3_described"));
 		}
 
 		[Fact]

@@ -44,6 +44,9 @@ namespace BraroRia.Authentication.Rights {
                 if ((Session["Roles.ascx.dsRights1"] == null))
                 {
                     Session["Roles.ascx.dsRights1"] = _dsRights1;
+                    // A postback whose session holds no rights (a new session) reads them again.
+                    if (IsPostBack)
+                        daRights.Fill(_dsRights1);
                 }
                 return ((BraroRia.Authentication.ds.dsRights)(Session["Roles.ascx.dsRights1"]));
             }
