@@ -143,6 +143,10 @@ namespace ProjectTracking.Tests
 			var b = Admin();
 			b.Get(A + "Roles/Management.aspx");
 			b.Post("Roles1$btnAdd");
+			b.PostBack(Link(b.Html, "txtDescription", "Delete"));
+			Assert.DoesNotContain("Unexpected error", b.Html);
+			Assert.DoesNotContain("txtDescription", b.Html);
+			b.Post("Roles1$btnAdd");
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role");
 			Assert.Contains(">t3_role<", b.Html);
 			b.PostBack(Link(b.Html, ">t3_role<", "Edit"));

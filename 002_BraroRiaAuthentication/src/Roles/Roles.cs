@@ -141,7 +141,8 @@ namespace BraroRia.Authentication.Roles
 				else
 				{
 					row.Delete();
-					row.AcceptChanges();
+					if (row.RowState != DataRowState.Detached)
+						row.AcceptChanges();
 					Session["Roles.ascx.dsRoles1"] = dsRoles1;
 
 					dgrGrid.DataBind();
