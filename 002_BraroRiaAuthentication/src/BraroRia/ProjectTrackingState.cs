@@ -131,7 +131,7 @@ namespace BraroRia
 					}
 					catch
 					{
-						return -1;
+						throw;
 					}
 					finally
 					{
