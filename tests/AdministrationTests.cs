@@ -146,6 +146,12 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, "txtDescription", "Delete"));
 			Assert.DoesNotContain("Unexpected error", b.Html);
 			Assert.DoesNotContain("txtDescription", b.Html);
+			// A new row left for another role's edit is not saved with that role.
+			string roles = Row("select count(*) from atRole");
+			b.Post("Roles1$btnAdd");
+			b.PostBack(Link(b.Html, ">Tester<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"));
+			Assert.Equal(roles, Row("select count(*) from atRole"));
 			b.Post("Roles1$btnAdd");
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role");
 			Assert.Contains(">t3_role<", b.Html);

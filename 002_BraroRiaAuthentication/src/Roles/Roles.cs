@@ -54,6 +54,7 @@ namespace BraroRia.Authentication.Roles
 		private void dgrUsers_EditCommand(object source, DataGridCommandEventArgs e)
 		{
 			dgrGrid.EditItemIndex = e.Item.ItemIndex;
+			dsRoles1.RejectChanges();
 			dgrGrid.DataBind();
 
 			btnAdd.Visible = false;
