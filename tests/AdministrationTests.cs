@@ -79,6 +79,40 @@ namespace ProjectTracking.Tests
 		}
 
 		[Fact]
+		public void UserPagesRefuseAFormPostedAfterTheRoleIsTakenAway()
+		{
+			// A user management administrator opens the user pages; his global roles are taken away and he logs in
+			// again (the session's roles are read at log-in); the forms he then sends are refused as their first load is.
+			int target = Db.AddUser("t3_target"), former = Db.AddUser("t3_former");
+			Db.Scalar("delete from ctUser where UserName = 't3_made'");
+			Db.Scalar("insert into atUserGlobalRole(UserId, RoleId) values(@p0, 8), (@p0, 12)", former);
+			var u = LogIn("t3_former", "pw");
+			var forms = new[] { "User/ResetPassword.aspx?UserId=" + target, "User/Update.aspx?UserId=" + target, "User/Create.aspx", "User/Management.aspx" }
+				.Select(page =>
+				{
+					u.Get(A + page);
+					if (page == "User/Management.aspx") u.PostBack(Link(u.Html, ">t3_target<", "Select"));
+					return Tuple.Create(u.Html, u.Url);
+				}).ToArray();
+			Db.Scalar("delete from atUserGlobalRole where UserId = @p0", former);
+			u.LogIn("t3_former", "pw");
+			var posts = new[] {
+				new[] { "btnOk", "txbPassword1", "n3w", "txbPassword2", "n3w" },
+				new[] { "btnOk", "txbFirstname", "Changed" },
+				new[] { "btnOk", "txbUsername", "t3_made", "txbPassword1", "n3w", "txbPassword2", "n3w", "txbFirstname", "Ann", "txbLastname", "Lee" },
+				new[] { "btnActivation" } };
+			for (int i = 0; i < posts.Length; i++)
+			{
+				u.Html = forms[i].Item1;
+				u.Url = forms[i].Item2;
+				u.Post(posts[i][0], posts[i].Skip(1).ToArray());
+				Assert.Equal(A + "Common/NotAllowed.aspx", u.Path);
+			}
+			Assert.Equal(Db.Md5("pw") + "|Test|1", Row("select concat_ws('|', Password, FirstName, Active + 0) from ctUser where IdUser = @p0", target));
+			Assert.Equal("0", Row("select count(*) from ctUser where UserName = 't3_made'"));
+		}
+
+		[Fact]
 		public void ExpireAndDeactivateFromTheListAreEnforcedAtLogIn()
 		{
 			int id = Db.AddUser("t3_switched");
@@ -109,6 +143,16 @@ namespace ProjectTracking.Tests
 			var b = Admin();
 			b.Get(A + "Roles/Management.aspx");
 			b.Post("Roles1$btnAdd");
+			b.PostBack(Link(b.Html, "txtDescription", "Delete"));
+			Assert.DoesNotContain("Unexpected error", b.Html);
+			Assert.DoesNotContain("txtDescription", b.Html);
+			// A new row left for another role's edit is not saved with that role.
+			string roles = Row("select count(*) from atRole");
+			b.Post("Roles1$btnAdd");
+			b.PostBack(Link(b.Html, ">Tester<", "Edit"));
+			b.PostBack(Link(b.Html, "txtDescription", "Update"));
+			Assert.Equal(roles, Row("select count(*) from atRole"));
+			b.Post("Roles1$btnAdd");
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role");
 			Assert.Contains(">t3_role<", b.Html);
 			b.PostBack(Link(b.Html, ">t3_role<", "Edit"));
@@ -126,6 +170,16 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, ">Tester<", "Edit"));
 			b.PostBack(Link(b.Html, "txtDescription", "Update"), "", EditBox(b.Html), "t3_role3");
 			Assert.Equal("t3_role3", Db.Scalar("select Description from atRole where IdRole = 6"));
+			Db.Scalar("update atRole set Description = 'Tester' where IdRole = 6");
+			// The page sent in a new session (the admin logs in again after his session ended) reads the roles anew.
+			string page = b.Get(A + "Roles/Management.aspx");
+			Uri url = b.Url;
+			var c = Admin();
+			c.Html = page;
+			c.Url = url;
+			c.PostBack(Link(c.Html, ">Tester<", "Edit"));
+			c.PostBack(Link(c.Html, "txtDescription", "Update"), "", EditBox(c.Html), "t3_role4");
+			Assert.Equal("t3_role4", Db.Scalar("select Description from atRole where IdRole = 6"));
 			Db.Scalar("update atRole set Description = 'Tester' where IdRole = 6");
 		}
 
@@ -167,6 +221,14 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, ">" + longest + "<", "Edit"));
 			b.PostBack(Link(b.Html, "txtDescription", "Update"));
 			Assert.Equal(1, Convert.ToInt32(Db.Scalar("select count(*) from atRight where Description = @p0", longest)));
+			// The edit sent in a new session (the admin logs in again after his session ended) is saved.
+			string page = b.PostBack(Link(b.Html, ">t3 after<", "Edit"));
+			Uri url = b.Url;
+			var c = Admin();
+			c.Html = page;
+			c.Url = url;
+			c.PostBack(Link(c.Html, "txtDescription", "Update"), "", EditBox(c.Html), "t3 again");
+			Assert.Equal("t3 again", Row("select Description from atRight where Name = @p0", "t3_described"));
 		}
 
 		[Fact]
@@ -184,11 +246,12 @@ namespace ProjectTracking.Tests
 			var b = Admin();
 			b.Get(A + "Rights/Assignment.aspx");
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			b.Post("btnUpdate", Box(b.Html, "SourceControl page UI/Configure/Main.aspx"), "on");
+			// The list shows each right by its Name (its Description is edited on Rights/Management).
+			b.Post("btnUpdate", Box(b.Html, @"UI\Configure\Main.aspx"), "on");
 			Assert.DoesNotContain("Unexpected error", b.Html);
 			Assert.Equal(@"UI\Configure\Main.aspx", Row("select group_concat(r.Name) from atRoleRight rr join atRight r on r.IdRight = rr.RightId where rr.RoleId = @p0", role));
 			b.PostBack("ddlRoles", "", "ddlRoles", role.ToString());
-			Assert.Matches("checked=\"checked\" */><label[^>]*>SourceControl page UI/Configure/Main.aspx<", b.Html);
+			Assert.Matches("checked=\"checked\" */><label[^>]*>" + Regex.Escape(@"UI\Configure\Main.aspx") + "<", b.Html);
 			// The admin's log-in logged u off: u logs in again.
 			u.LogIn("t3_righted", "pw");
 			u.Get(page);

@@ -35,6 +35,8 @@ namespace BraroRia.Authentication.Roles
 			}
 			else
 			{
+				if (Session["Roles.ascx.dsRoles1"] == null)
+					FillDataSet();
 				dsRoles1 = (dsRoles)Session["Roles.ascx.dsRoles1"];
 			}
 		}
@@ -52,6 +54,7 @@ namespace BraroRia.Authentication.Roles
 		private void dgrUsers_EditCommand(object source, DataGridCommandEventArgs e)
 		{
 			dgrGrid.EditItemIndex = e.Item.ItemIndex;
+			dsRoles1.RejectChanges();
 			dgrGrid.DataBind();
 
 			btnAdd.Visible = false;
@@ -139,7 +142,8 @@ namespace BraroRia.Authentication.Roles
 				else
 				{
 					row.Delete();
-					row.AcceptChanges();
+					if (row.RowState != DataRowState.Detached)
+						row.AcceptChanges();
 					Session["Roles.ascx.dsRoles1"] = dsRoles1;
 
 					dgrGrid.DataBind();
