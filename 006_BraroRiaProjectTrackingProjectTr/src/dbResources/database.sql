@@ -1566,6 +1566,42 @@ BEGIN
   END IF;
 END
 GO
+-- Move a folder with its sub-tree and their files under another folder of its project
+-- (Folder/Move): the folder keeps its name, its path and those of its sub-tree change.
+-- Raises an error, and moves nothing, for the root, an unknown folder, a destination in
+-- another project or inside the folder's own sub-tree, or where the destination holds a
+-- folder of that name.
+CREATE OR REPLACE PROCEDURE sp_scFolderMove(
+  IN IdFolder     INT,
+  IN DestFolderId INT)
+BEGIN
+  DECLARE vProject INT DEFAULT NULL;
+  DECLARE vParent  INT DEFAULT NULL;
+  DECLARE vName    VARCHAR(255) CHARACTER SET utf8mb4 DEFAULT NULL;
+  DECLARE vOld     VARCHAR(660) CHARACTER SET utf8mb4 DEFAULT NULL;
+  DECLARE vDest    VARCHAR(660) CHARACTER SET utf8mb4 DEFAULT NULL;
+  DECLARE vNew     VARCHAR(1000) CHARACTER SET utf8mb4 DEFAULT NULL;
+  SELECT fo.ProjectId, fo.ParentId, fo.Name, fo.RelativePath INTO vProject, vParent, vName, vOld
+  FROM scFolder fo WHERE fo.IdFolder = IdFolder;
+  SET vDest = (SELECT d.RelativePath FROM scFolder d
+               WHERE d.IdFolder = DestFolderId AND d.ProjectId = vProject);
+  SET vNew = CONCAT(vDest, vName, CHAR(92 USING utf8mb4));
+  IF vParent IS NULL OR vDest IS NULL OR LEFT(vDest, CHAR_LENGTH(vOld)) = vOld
+     OR CHAR_LENGTH(vNew) > 660
+     OR EXISTS (SELECT 1 FROM scFolder o
+                WHERE o.ProjectId = vProject AND o.RelativePath = vNew AND o.IdFolder <> IdFolder) THEN
+    SIGNAL SQLSTATE '45000'
+      SET MESSAGE_TEXT = 'The folder can''t be moved there: choose a folder outside it that has no folder of its name.';
+  END IF;
+  UPDATE scFolder d
+  SET d.RelativePath = CONCAT(vNew, SUBSTRING(d.RelativePath, CHAR_LENGTH(vOld) + 1))
+  WHERE d.ProjectId = vProject AND d.IdFolder <> IdFolder
+    AND LEFT(d.RelativePath, CHAR_LENGTH(vOld)) = vOld;
+  UPDATE scFolder fo
+  SET fo.ParentId = DestFolderId, fo.RelativePath = vNew
+  WHERE fo.IdFolder = IdFolder;
+END
+GO
 -- Delete a folder with its sub-tree and their files (Folder/Delete, Folder/Move); the root
 -- folder itself stays (only what is in it goes). Files go with their revisions, history
 -- and subscription entries, and so do the link rows that show them in shared folders.

@@ -135,6 +135,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 		private void btnOk_Click(object sender, System.EventArgs e) {
 			// This is the default text; the catch replaces it with the exception message.
 			lblError.Text="Can't move folder because unexpected error occurred.";
+			bool bMoved=true;
 			try {
 				dbc.Open();
 				SqlCommand cmd=new SqlCommand("sp_scGetFoldersForProject",dbc);
@@ -149,14 +150,14 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 				string sTemp2;
 				foreach(DataRow row in ds.Tables[0].Rows) {
 					sTemp2=row["RelativePath"].ToString();
-					// A row is removed when its relative path starts with the selected folder's
-					// path, so the folder and every folder below it go. The length test keeps
-					// Substring from throwing on shorter paths. When the selected path is "\",
-					// every folder in the project matches.
-					if ((sTemp2.Length>=sTemp.Length && sTemp2.Substring(0,sTemp.Length)==sTemp) || sTemp==@"\") {
-						SqlCommand cmd3=new SqlCommand("sp_scFolderDelete",dbc);
+					// The row of the selected folder is moved under the chosen destination folder;
+					// the folders and files below it move with it. The procedure refuses the root
+					// and a destination inside the folder.
+					if (sTemp2==sTemp) {
+						SqlCommand cmd3=new SqlCommand("sp_scFolderMove",dbc);
 						cmd3.CommandType=CommandType.StoredProcedure;
 						cmd3.Parameters.Add(new SqlParameter("@IdFolder",SqlDbType.Int)).Value=row["IdFolder"];
+						cmd3.Parameters.Add(new SqlParameter("@DestFolderId",SqlDbType.Int)).Value=int.Parse(ddlDestinationfolder.SelectedValue);
 						cmd3.ExecuteNonQuery();
 					}
 				}
@@ -164,12 +165,13 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 			catch(Exception ex){
 				lblError.Visible=true;
 				lblError.Text=ex.Message;
+				bMoved=false;
 			}
 			finally {
 				dbc.Close();
-				// This runs after both success and failure, once the connection is closed.
-				NavigateBack();
 			}
+			// A failure stays on the page with its message.
+			if (bMoved) NavigateBack();
 		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e) {
