@@ -52,7 +52,12 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 		public FTFolder[] SubFolders
 		{
 			get { return (FTFolder[])_SubFolders.ToArray( typeof(FTFolder) ); }
-			set { _SubFolders = new ArrayList( value ); }
+			set
+			{
+				_SubFolders = new ArrayList( value );
+				foreach( FTFolder folder in _SubFolders )
+					folder._ParentFolder = this;
+			}
 		}
 
 		public FTFolder this[ int Index ]
@@ -131,9 +136,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 				html += " style='background-color:" + SelectBack + "; color:" + SelectColor + ";'";
 
 			if( ParentFolder == null )
-				html += " onclick='ft_sel(" + id + ")' title='" + Name + "'>Root</span>";
+				html += " onclick='ft_sel(" + id + ")' title='" + HttpUtility.HtmlEncode( Name ) + "'>Root</span>";
 			else
-				html += " onclick='ft_sel(" + id + ")'> " + Name + " </span>";
+				html += " onclick='ft_sel(" + id + ")'> " + HttpUtility.HtmlEncode( Name ) + " </span>";
 
 			html += "</div>";
 

@@ -163,7 +163,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
             // server can replay the toggle on the next postback.
             string fnTgl = "function ft_tgl(IdFolder) {"+
                            "document.all[\"ftfe\"+IdFolder].expanded = document.all[\"ftfe\"+IdFolder].expanded ^ 1;"+  
-                           "document.all[\""+hTrack.ClientID+"\"].value += 't' + IdFolder + ',';"+
+                           "ft_fld(IdFolder,\"hTrack\").value += 't' + IdFolder + ',';"+
                            "if (document.all[\"ftfe\"+IdFolder].expanded == 1) {"+
                            "document.all[\"ftfe\"+IdFolder].src=\""+HttpContext.Current.Request.ApplicationPath+"/gfx/tree/m.gif\";" +
                            "document.all[\"ftff\"+IdFolder].src=\""+HttpContext.Current.Request.ApplicationPath+"/gfx/tree/fo.gif\";"+
@@ -176,20 +176,27 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
             // Clears the old highlight, stores the new id in the selection field, records "s<id>,"
             // and submits the form at once.
             string fnSel = "function ft_sel(IdFolder) {"+
-                           "if (document.all[\"ftft\" + document.all[\""+this.hSel.ClientID+"\"].value ] != null) {"+
-                           "document.all[\"ftft\" + document.all[\""+this.hSel.ClientID+"\"].value ].style.background = \"\";"+
-                           "document.all[\"ftft\" + document.all[\""+this.hSel.ClientID+"\"].value ].style.color = \"\";}"+
-                           "document.all[\""+this.hSel.ClientID+"\"].value = IdFolder;"+
-                           "document.all[\"ftft\" + document.all[\""+this.hSel.ClientID+"\"].value ].style.backgroundColor = \""+SelectBack+"\";"+
-                           "document.all[\"ftft\" + document.all[\""+this.hSel.ClientID+"\"].value ].style.color = \""+SelectColor+"\";"+
-                           "document.all[\""+this.hTrack.ClientID+"\"].value += 's' + IdFolder + ',';"+
+                           "if (document.all[\"ftft\" + ft_fld(IdFolder,\"hSel\").value ] != null) {"+
+                           "document.all[\"ftft\" + ft_fld(IdFolder,\"hSel\").value ].style.background = \"\";"+
+                           "document.all[\"ftft\" + ft_fld(IdFolder,\"hSel\").value ].style.color = \"\";}"+
+                           "ft_fld(IdFolder,\"hSel\").value = IdFolder;"+
+                           "document.all[\"ftft\" + ft_fld(IdFolder,\"hSel\").value ].style.backgroundColor = \""+SelectBack+"\";"+
+                           "document.all[\"ftft\" + ft_fld(IdFolder,\"hSel\").value ].style.color = \""+SelectColor+"\";"+
+                           "ft_fld(IdFolder,\"hTrack\").value += 's' + IdFolder + ',';"+
                            "document.forms[0].submit();}";
            
             
-            // Registered once per page even when several trees are present; the script reads each
-            // tree's hidden field ClientIDs, so the first tree's ids are the ones embedded.
+            // Finds the hidden field (id ending in Id) of the tree that holds the folder: a tree's
+            // fields come right before its first folder.
+            string fnFld = "function ft_fld(IdFolder, Id) {"+
+                           "for (var e = document.all[\"ftft\"+IdFolder]; e != null; e = e.parentNode)"+
+                           "for (var p = e.previousSibling; p != null; p = p.previousSibling)"+
+                           "if (p.id != null && p.id.substr(p.id.length - Id.length) == Id) return p;"+
+                           "return null;}";
+            // Registered once per page even when several trees are present; the script finds the
+            // hidden fields of the tree that was clicked, so each tree keeps its own.
             if(!this.Page.IsClientScriptBlockRegistered("FolderTree_JS"))
-                this.Page.RegisterClientScriptBlock("FolderTree_JS","\n<script language=javascript>\n<!--\n"+fnTgl+fnSel+"\n//-->\n</script>");
+                this.Page.RegisterClientScriptBlock("FolderTree_JS","\n<script language=javascript>\n<!--\n"+fnFld+fnTgl+fnSel+"\n//-->\n</script>");
 
         }
 
