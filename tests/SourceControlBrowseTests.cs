@@ -213,6 +213,10 @@ namespace ProjectTracking.Tests
 			b.Post("btnOk", "tbName", "Doc");
 			Assert.Equal(SC + "UI/Folder/Rename.aspx", b.Path);
 			Assert.Equal("Lib", Db.Scalar("select Name from scFolder where IdFolder = @p0", lib));
+			b.Get(Main);
+			Menu(b, "FolderCreate");
+			b.Post("btnOk", "tbName", "Tom & Jerry");
+			Assert.Contains("> Tom &amp; Jerry </span>", b.Html);
 		}
 
 		[Fact]
