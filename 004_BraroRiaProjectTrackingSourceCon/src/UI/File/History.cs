@@ -283,6 +283,14 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 
 		private void Rollback(int iIdRevision)
 		{
+			// This runs from Page_Load, before scPage's right check: only a user who holds the
+			// page's right rolls back, and only a revision of the file shown.
+			if(!BraroRia.ProjectTrackingState.User.HasRight(MapLocalURL(Request.Url.LocalPath).Replace("/","\\"), BraroRia.ProjectTrackingState.ProjectId)
+				|| dsFileHistory.sp_scFileHistoryGet.Select("IdRevision = " + iIdRevision).Length == 0) {
+				lblError.Text = "An error occurred while rolling back.";
+				lblError.Visible = true;
+				return;
+			}
 			try {
 				dbc.Open();
 				cmdRollback.Parameters["@RevisionId"].Value = iIdRevision;
