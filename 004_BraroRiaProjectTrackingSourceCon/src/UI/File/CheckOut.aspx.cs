@@ -260,9 +260,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 
 		private void dgFiles_ItemDataBound(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)
 		{
-			// Only ItemType Item matches, so alternating rows are skipped and keep the label
-			// empty.
-			if (e.Item.ItemType == ListItemType.Item)
+			// Data rows are Item and AlternatingItem rows; both get the label.
+			if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
 			{
 				this.daUserProjectPath.SelectCommand.Parameters["@UserId"].Value = this.SourceControl.CurrentUser.UserId;
 				this.daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value = this.SourceControl.CurrentProject;

@@ -191,7 +191,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 
 		private void uwgFiles_ItemDataBound(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)
 		{
-			if (e.Item.ItemType == ListItemType.Item)
+			if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
 			{
 				// Fill in Coming From Path
 				daFolderPath.SelectCommand.Parameters["@UserId"].Value=this.SourceControl.CurrentUser.UserId;

@@ -218,7 +218,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 
 		private void dgFiles_ItemDataBound(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)
 		{
-			if (e.Item.ItemType == ListItemType.Item)
+			if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
 			{
 				daUserProjectPath.SelectCommand.Parameters["@UserId"].Value=this.SourceControl.CurrentUser.UserId;
 				daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value=this.SourceControl.CurrentProject;
