@@ -142,7 +142,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
             this.cmdDeleteFileList.Connection = this.dbc;
             this.cmdDeleteFileList.Parameters.Add(new System.Data.SqlClient.SqlParameter("@RETURN_VALUE", System.Data.SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, ((System.Byte)(0)), ((System.Byte)(0)), "", System.Data.DataRowVersion.Current, null));
             this.cmdDeleteFileList.Parameters.Add(new System.Data.SqlClient.SqlParameter("@UserId", System.Data.SqlDbType.Int, 4));
-            this.cmdDeleteFileList.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FileList", System.Data.SqlDbType.NVarChar, 3000));
+            this.cmdDeleteFileList.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FileList", System.Data.SqlDbType.NVarChar, -1));
             this.cmdDeleteFileList.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDatabase", System.Data.SqlDbType.Bit, 1));
             this.cmdDeleteFile.CommandText = "[sp_scFileDelete]";
             this.cmdDeleteFile.CommandType = System.Data.CommandType.StoredProcedure;
