@@ -22,7 +22,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
                 _TaskId = int.Parse( cboTask.SelectedValue );
                 return _TaskId;
             }
-            set { _TaskId = value; }
+            set { _TaskId = value; cboTask.SelectedValue = value.ToString(); }
         }
 
         public bool SelectedDefault { 
