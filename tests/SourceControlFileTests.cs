@@ -131,6 +131,8 @@ namespace ProjectTracking.Tests
 			a.Post(null, "ihFileListRaw", one + "\r\n" + s.Dir("a") + @"\new\n.txt" + "\r\n" + @"D:\x\o.txt" + "\r\n");
 			Assert.Equal(s.Dir("a") + @"\new\n.txt", string.Join(",", Regex.Matches(a.Html, "class=\"path\">([^<]*)").Cast<Match>().Select(m => m.Groups[1].Value)));
 			Assert.Contains("id=\"btnOk\"", a.Html);
+			a.Post(null, "ihFileListRaw", s.Dir("a") + @"\new\n.txt" + "\r\n" + s.Dir("a") + @"\new\m.txt" + "\r\n");
+			Assert.Equal(2, Regex.Matches(a.Html, "lblFolder[^>]*>" + Regex.Escape(s.Dir("a"))).Count);
 			a.Post(null, "ihFileListRaw", one);
 			Assert.StartsWith("Length cannot be less than zero.", Err(a.Html));
 		}
@@ -141,6 +143,8 @@ namespace ProjectTracking.Tests
 			var s = new Setup("t5_co");
 			var a = s.LogIn("a");
 			int x = s.Add(a, @"\x.txt", "x"), y = s.Add(a, @"\y.txt", "y");
+			a.Get(F + "CheckOut.aspx?FileList=" + x + "," + y);
+			Assert.Equal(2, Regex.Matches(a.Html, Regex.Escape("class=\"root\">" + s.Dir("a") + "<")).Count);
 			a.Get(F + "CheckOut.aspx?FileList=" + x);
 			Assert.Contains("class=\"root\">" + s.Dir("a") + "<", a.Html);
 			a.PostBack("btnCheckOutSrv", "", "hCheckedOut", x.ToString(), "tbComment", "mine");
@@ -181,6 +185,11 @@ namespace ProjectTracking.Tests
 			Assert.Equal("IN::" + Db.Scalar("select max(IdRevision) from scRevision where FileId = @p0", x), State(x));
 			Assert.Equal("second:" + task, Db.Scalar("select concat(Comment, ':', TaskId) from scFileHistory where FileId = @p0 and ActionCode = 'CI'", x));
 			Assert.Equal("second", Db.Scalar("select Comment from tmTaskComment where TaskId = @p0 and CommentTypeCode = 'FILE'", task));
+			int y = s.Add(a, @"\y.txt", "y"), z = s.Add(a, @"\z.txt", "z");
+			CheckOut(y, s.A);
+			CheckOut(z, s.A);
+			a.Get(F + "CheckIn.aspx?FileList=" + y + "," + z);
+			Assert.Equal(2, Regex.Matches(a.Html, Regex.Escape("class=\"root\">" + s.Dir("a") + "<")).Count);
 		}
 
 		[Fact]
@@ -237,6 +246,16 @@ namespace ProjectTracking.Tests
 			Assert.Equal("v1", Download(a, "FileId=" + x));
 			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=999999");
 			Assert.Equal("An error occurred while rolling back.", Err(a.Html));
+			int y = s.Add(a, @"\y.txt", "y1");
+			CheckOut(y, s.A);
+			Upload(a, "FileId=" + y + "&Comment=two&TaskId=-1", "y2");
+			object y1 = Db.Scalar("select min(IdRevision) from scRevision where FileId = @p0", y);
+			a.Get(F + "History.aspx?FileId=" + x + "&Rollback=" + y1);
+			Assert.Equal("An error occurred while rolling back.", Err(a.Html));
+			Assert.Equal("y2", Download(a, "FileId=" + y));
+			Db.AddUser(s.Tag + "x");
+			Site.LogIn(s.Tag + "x").Get(F + "History.aspx?FileId=" + y + "&Rollback=" + y1);
+			Assert.Equal("y2", Download(s.LogIn("a"), "FileId=" + y));
 		}
 
 		[Fact]
@@ -274,6 +293,15 @@ namespace ProjectTracking.Tests
 			Assert.Equal(y.ToString(), Rows(a.Html));
 			a.Post("btnOk", "hFileSelection", y.ToString(), "chkFromDB", "on");
 			Assert.Null(Db.Scalar("select IdFile from scFile where IdFile = @p0", y));
+			int many = Convert.ToInt32(Db.Scalar("select FolderId from scFile where IdFile = @p0", s.Add(a, @"\many\m0.txt", "m")));
+			a.Get(F + "Remove.aspx?FolderId=" + many);
+			Db.Scalar(@"insert into scFile(FolderId, Name, FileStatusId, LatestRevisionId) select f.FolderId, concat('m', q.seq, '.txt'), f.FileStatusId, f.LatestRevisionId
+				from seq_1_to_800 q join scFile f on f.FolderId = @p0; update scFile set DataFileId = IdFile where FolderId = @p0", many);
+			string all = Row("select group_concat(IdFile) from scFile where FolderId = @p0", many);
+			Assert.True(all.Length > 3000);
+			a.Post("btnOk", "hFileSelection", all);
+			Assert.Equal(801, FolderFiles(s.A, many, "1").Split(',').Length);
+			Assert.Equal("", FolderFiles(s.A, many, "0"));
 		}
 
 		[Fact]
