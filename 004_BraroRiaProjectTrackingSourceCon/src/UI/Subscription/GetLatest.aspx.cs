@@ -188,10 +188,10 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
 			{
 				// block by block load the subscription data source
 				string fileList = "";
+				dsFileList.Clear();
 				while (SourceControl.SelectedFilesReadBlock(ref fileList))
 				{
 					// show the data grid presenting the data
-					dsFileList.Clear();
 					SqlCommand cmd = dbc.CreateCommand();
 					cmd.CommandType = System.Data.CommandType.StoredProcedure;
 					cmd.CommandText = "sp_scGetFileList";

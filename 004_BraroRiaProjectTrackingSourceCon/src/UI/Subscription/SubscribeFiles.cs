@@ -195,6 +195,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
             {
                 lblError.Text = "Unexpected error occurred. Details: " + e.Message;
                 lblError.Visible = true;
+                btnOk.Enabled = false;
             }
             finally
             {
@@ -240,9 +241,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
                     // Each block is queried separately, and the results are merged into
                     // dsFileList. Because the merge reuses one dataset, rows from every block
                     // build up.
+                    dsFileList.Clear();
                     while(SourceControl.SelectedFilesReadBlock(ref fileList))
                     {
-                        dsFileList.Clear();
                         SqlCommand cmd = dbc.CreateCommand();
                         cmd.CommandType = CommandType.StoredProcedure;
                         cmd.CommandText = "sp_scGetFileList";
@@ -299,14 +300,12 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
                         txbChangesMax.Text = dr["ChangesMax"].ToString();
                         txbChangesCount.Text = dr["ChangesCount"].ToString();
                         txbUrl.Text = dr["Url"].ToString();
-                        
-                        // The reader must be closed before the same connection runs the next
-                        // command. When there are no rows, the reader stays open and the fill
-                        // below fails.
-                        dr.Close();
                                                 
                         btnSelect.Enabled = btnRemove.Enabled = true;
                     }
+                    // The reader must be closed before the same connection runs the next
+                    // command, also when there are no rows.
+                    dr.Close();
                                         
                     cmd.CommandText = "sp_scSubscriptionFilesSelect";
                     cmd.Parameters.Clear();
