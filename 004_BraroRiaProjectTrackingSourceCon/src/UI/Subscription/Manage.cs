@@ -157,7 +157,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
 					sqlcmd.Parameters.Add("@IdSubscription", int.Parse(dgSubscriptions.SelectedItem.Cells[1].Text));
 					sqlcmd.ExecuteNonQuery();
 
-					// Binds again so the deleted row disappears from the grid.
+					// Binds again so the deleted row disappears from the grid, with no row selected.
+					dgSubscriptions.SelectedIndex = -1;
 					DataBind();
 				}
 				catch (Exception ex)
