@@ -215,6 +215,12 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
 			}
 
 
+			// The validators' check, also when the browser ran no script.
+			if (!IsValid)
+			{
+				return;
+			}
+
 			System.Data.SqlClient.SqlConnection conn2 = Utility.GetSqlConnection();
 			System.Data.SqlClient.SqlCommand cmd2;
 			try

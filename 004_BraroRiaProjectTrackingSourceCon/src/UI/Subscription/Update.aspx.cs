@@ -234,6 +234,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
 				dbc.Close();
 			}
 
+			// The validators' check, also when the browser ran no script.
+			if( !IsValid )
+				return;
 		SqlConnection	dbc1		= new SqlConnection( System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"] );			  
 				try
 				{
