@@ -150,6 +150,14 @@ namespace ProjectTracking.Tests
 			b.Post("btnDelete");
 			Assert.DoesNotContain(">daily<", b.Html);
 			Assert.Equal("0", s.Row("select count(*) from scSubscription where UserId = @p0"));
+			s.Subscription("first", "I", null, 1, 0);
+			s.Subscription("second", "I", null, 1, 0);
+			b.Get(Sub + "Manage.aspx");
+			b.PostBack(Link(b.Html, ">first<", "Select"));
+			b.Post("btnDelete");
+			b.Post("btnDelete");
+			Assert.Equal("Select subscription first.", Err(b.Html));
+			Assert.Equal("second", s.Row("select group_concat(Description) from scSubscription where UserId = @p0"));
 		}
 
 		[Fact]
@@ -176,6 +184,15 @@ namespace ProjectTracking.Tests
 			b.PostBack(Link(b.Html, @"\a.txt", "Remove"));
 			b.Post("btnOk");
 			Assert.Equal(s.B.ToString(), s.Row("select group_concat(f.FileId) from scSubscriptionFile f join scSubscription s on s.IdSubscription = f.SubscriptionId where s.UserId = @p0"));
+			Db.Scalar(@"insert into scFile(FolderId, Name, FileStatusId, LatestRevisionId) select f.FolderId, concat('m', q.seq, '.txt'), f.FileStatusId, f.LatestRevisionId
+				from seq_1_to_800 q join scFile f on f.IdFile = @p0; update scFile set DataFileId = IdFile where DataFileId is null;
+				insert into scSubscriptionFile select @p1, f.IdFile from scFile f join scFile a on a.FolderId = f.FolderId where a.IdFile = @p0 and f.Name like 'm%.txt'", s.A, id);
+			b.Get(Sub + "GetLatest.aspx?SubscriptionId=" + id);
+			Assert.Equal(801, Regex.Matches(b.Html, "class=\"f\" value=").Count);
+			string many = s.Row("select group_concat(f.IdFile) from scFile f join scFolder fo on fo.IdFolder = f.FolderId where fo.ProjectId = (select ProjectId from atUserRole where UserId = @p0) and f.Name like 'm%.txt'");
+			b.Get(UI + "scMainFull.aspx");
+			b.Post("ucMain$btnMenu", "ucMain$hFileSel", many + ",", "ucMain$Menu$hMenuCommand", "SubscriptionAddFiles");
+			Assert.Equal(800, Regex.Matches(b.Html, @"<td>\\m\d+\.txt</td>").Count);
 		}
 
 		[Fact]
