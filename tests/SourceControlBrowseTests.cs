@@ -236,6 +236,13 @@ namespace ProjectTracking.Tests
 			Assert.Equal("Root,SrcOld", Tree(b.Html));
 			Assert.Equal("SrcOld|Folder|||||\ntop.cs|File|1234|IN||01/02/2026 03:04:05|Checked out", string.Join("\n", Rows(b.Html)));
 			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from scFile where Name = 'deep.cs' and FolderId = @p0", lib)));
+			int rd = s.Folder(@"\R&D\");
+			b.Get(Main);
+			Select(b, rd);
+			Menu(b, "FolderDelete");
+			Assert.Contains(@">\R&amp;D\<", b.Html);
+			b.Post("btnOk");
+			Assert.Equal("Root,SrcOld", Tree(b.Html));
 		}
 
 		[Fact]

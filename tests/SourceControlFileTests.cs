@@ -159,6 +159,9 @@ namespace ProjectTracking.Tests
 			Assert.Contains("Some of the files couldn't be checked-out.", b.Html);
 			Assert.StartsWith("OUT:" + s.A + ":", State(x));
 			Assert.StartsWith("OUT:" + s.B + ":", State(y));
+			a = s.LogIn("a");
+			a.Get(F + "CheckOut.aspx?FileList=" + s.Add(a, @"\r&d.txt", "z"));
+			Assert.Contains(@">\r&amp;d.txt<input type=""hidden"" class=""f"" value=""", a.Html);
 		}
 
 		[Fact]

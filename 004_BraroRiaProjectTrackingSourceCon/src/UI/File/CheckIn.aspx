@@ -32,7 +32,7 @@
 					<ItemTemplate><nobr><asp:Label id="lblRoot" runat="server" CssClass="root" /></nobr></ItemTemplate>
 				</asp:TemplateColumn>
 				<asp:TemplateColumn HeaderText="File">
-					<ItemTemplate><%# Eval("Relative Path") %><input type="hidden" class="f" value="<%# Eval("IdFile") %>?<%# Eval("Relative Path") %>?<%# Eval("Full Path") %>?<%# Eval("MD5") %>" /></ItemTemplate>
+					<ItemTemplate><%# HttpUtility.HtmlEncode(Eval("Relative Path")) %><input type="hidden" class="f" value="<%# Eval("IdFile") %>?<%# HttpUtility.HtmlEncode(Eval("Relative Path")) %>?<%# HttpUtility.HtmlEncode(Eval("Full Path")) %>?<%# Eval("MD5") %>" /></ItemTemplate>
 				</asp:TemplateColumn>
 			</Columns>
 		</asp:DataGrid>

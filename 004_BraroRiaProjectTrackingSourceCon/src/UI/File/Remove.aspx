@@ -20,7 +20,7 @@
 			<Columns>
 				<asp:TemplateColumn>
 					<HeaderTemplate>Local folder: <asp:Label id="lblRoot" runat="server" /></HeaderTemplate>
-					<ItemTemplate><input type="checkbox" class="f" value="<%# Eval("IdFile") %>" checked="checked" /> <%# Eval("Relative Path") %></ItemTemplate>
+					<ItemTemplate><input type="checkbox" class="f" value="<%# Eval("IdFile") %>" checked="checked" /> <%# HttpUtility.HtmlEncode(Eval("Relative Path")) %></ItemTemplate>
 				</asp:TemplateColumn>
 			</Columns>
 		</asp:DataGrid>

@@ -28,7 +28,7 @@
 			<Columns>
 				<asp:TemplateColumn>
 					<HeaderTemplate>Local folder: <asp:Label id="lblRoot" runat="server" CssClass="root" /></HeaderTemplate>
-					<ItemTemplate><%# Eval("Relative Path") %><input type="hidden" class="f" value="<%# Eval("IdFile") %>?<%# Eval("Relative Path") %>?<%# Eval("Full Path") %>?<%# Eval("MD5") %>" /></ItemTemplate>
+					<ItemTemplate><%# HttpUtility.HtmlEncode(Eval("Relative Path")) %><input type="hidden" class="f" value="<%# Eval("IdFile") %>?<%# HttpUtility.HtmlEncode(Eval("Relative Path")) %>?<%# HttpUtility.HtmlEncode(Eval("Full Path")) %>?<%# Eval("MD5") %>" /></ItemTemplate>
 				</asp:TemplateColumn>
 			</Columns>
 		</asp:DataGrid>

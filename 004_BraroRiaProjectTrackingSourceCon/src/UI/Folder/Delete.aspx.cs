@@ -45,7 +45,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder
 					SqlCommand cmdGetPath = new SqlCommand("sp_scGetFolderRelativePath",dbc);
 					cmdGetPath.CommandType = CommandType.StoredProcedure;
 					cmdGetPath.Parameters.Add(new SqlParameter("@FolderId",SqlDbType.Int)).Value = this.SourceControl.CurrentFolder;
-					lblNameData.Text = cmdGetPath.ExecuteScalar().ToString();
+					lblNameData.Text = HttpUtility.HtmlEncode(cmdGetPath.ExecuteScalar().ToString());
 				} 
 				catch(Exception exc) 
 				{
@@ -114,7 +114,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder
 			
 				// The path shown on the page is used as the prefix; a root path "\" matches every
 				// folder in the project.
-				string strFolderDel = lblNameData.Text;
+				string strFolderDel = HttpUtility.HtmlDecode(lblNameData.Text);
 				foreach (DataRow row in ds.Tables[0].Rows) 
 				{
 					string strCurr = row["RelativePath"].ToString();

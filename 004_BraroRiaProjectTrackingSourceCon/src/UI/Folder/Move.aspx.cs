@@ -32,7 +32,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 					cmd.Parameters.Add(new SqlParameter("@FolderId",SqlDbType.Int)).Value=SourceControl.CurrentFolder;
 					// If the procedure returns no value, ToString throws here and the catch
 					// reports it.
-					lblFolderName.Text=cmd.ExecuteScalar().ToString();
+					lblFolderName.Text=System.Web.HttpUtility.HtmlEncode(cmd.ExecuteScalar().ToString());
 					SqlCommand cmd2=new SqlCommand("sp_scGetFoldersForProject",dbc);
 					cmd2.CommandType=CommandType.StoredProcedure;
 					cmd2.Parameters.Add(new SqlParameter("@ProjectId",SqlDbType.Int)).Value=SourceControl.CurrentProject;
@@ -146,7 +146,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 				da.Fill(ds);
 				// This is the path shown on the label, filled on first load and kept across the
 				// postback by view state.
-				string sTemp=lblFolderName.Text;
+				string sTemp=System.Web.HttpUtility.HtmlDecode(lblFolderName.Text);
 				string sTemp2;
 				foreach(DataRow row in ds.Tables[0].Rows) {
 					sTemp2=row["RelativePath"].ToString();
