@@ -32,7 +32,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 					cmd.Parameters.Add(new SqlParameter("@FolderId",SqlDbType.Int)).Value=SourceControl.CurrentFolder;
 					// If the procedure returns no value, ToString throws here and the catch
 					// reports it.
-					lblFolderName.Text=cmd.ExecuteScalar().ToString();
+					lblFolderName.Text=System.Web.HttpUtility.HtmlEncode(cmd.ExecuteScalar().ToString());
 					SqlCommand cmd2=new SqlCommand("sp_scGetFoldersForProject",dbc);
 					cmd2.CommandType=CommandType.StoredProcedure;
 					cmd2.Parameters.Add(new SqlParameter("@ProjectId",SqlDbType.Int)).Value=SourceControl.CurrentProject;
@@ -135,6 +135,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 		private void btnOk_Click(object sender, System.EventArgs e) {
 			// This is the default text; the catch replaces it with the exception message.
 			lblError.Text="Can't move folder because unexpected error occurred.";
+			bool bMoved=true;
 			try {
 				dbc.Open();
 				SqlCommand cmd=new SqlCommand("sp_scGetFoldersForProject",dbc);
@@ -145,18 +146,18 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 				da.Fill(ds);
 				// This is the path shown on the label, filled on first load and kept across the
 				// postback by view state.
-				string sTemp=lblFolderName.Text;
+				string sTemp=System.Web.HttpUtility.HtmlDecode(lblFolderName.Text);
 				string sTemp2;
 				foreach(DataRow row in ds.Tables[0].Rows) {
 					sTemp2=row["RelativePath"].ToString();
-					// A row is removed when its relative path starts with the selected folder's
-					// path, so the folder and every folder below it go. The length test keeps
-					// Substring from throwing on shorter paths. When the selected path is "\",
-					// every folder in the project matches.
-					if ((sTemp2.Length>=sTemp.Length && sTemp2.Substring(0,sTemp.Length)==sTemp) || sTemp==@"\") {
-						SqlCommand cmd3=new SqlCommand("sp_scFolderDelete",dbc);
+					// The row of the selected folder is moved under the chosen destination folder;
+					// the folders and files below it move with it. The procedure refuses the root
+					// and a destination inside the folder.
+					if (sTemp2==sTemp) {
+						SqlCommand cmd3=new SqlCommand("sp_scFolderMove",dbc);
 						cmd3.CommandType=CommandType.StoredProcedure;
 						cmd3.Parameters.Add(new SqlParameter("@IdFolder",SqlDbType.Int)).Value=row["IdFolder"];
+						cmd3.Parameters.Add(new SqlParameter("@DestFolderId",SqlDbType.Int)).Value=int.Parse(ddlDestinationfolder.SelectedValue);
 						cmd3.ExecuteNonQuery();
 					}
 				}
@@ -164,12 +165,13 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 			catch(Exception ex){
 				lblError.Visible=true;
 				lblError.Text=ex.Message;
+				bMoved=false;
 			}
 			finally {
 				dbc.Close();
-				// This runs after both success and failure, once the connection is closed.
-				NavigateBack();
 			}
+			// A failure stays on the page with its message.
+			if (bMoved) NavigateBack();
 		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e) {
