@@ -6,7 +6,7 @@ using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
-	/// <summary>Issue 3: the Authentication pages (users, roles, rights, projects) and the toolbar.</summary>
+	/// <summary>The Authentication pages (users, roles, rights, projects) and the toolbar.</summary>
 	public class AdministrationTests
 	{
 		const string A = "/Authentication/", Users = A + "User/Management.aspx";

@@ -8,7 +8,7 @@ using static ProjectTracking.Tests.Site;
 namespace ProjectTracking.Tests
 {
 	/// <summary>
-	/// Issue 4: the SourceControl main screen (folder tree, contents grid, toolbar and menu), the
+	/// The SourceControl main screen (folder tree, contents grid, toolbar and menu), the
 	/// project choice, the local working folder, the folder pages and the client endpoints.
 	/// </summary>
 	public class SourceControlBrowseTests

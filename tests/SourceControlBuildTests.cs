@@ -10,7 +10,7 @@ using static ProjectTracking.Tests.Site;
 namespace ProjectTracking.Tests
 {
 	/// <summary>
-	/// Issue 7: builds and deploy. Server deploys run the stand-in component inside the site; where a
+	/// Builds and deploy. Server deploys run the stand-in component inside the site; where a
 	/// page hands work to the browser's component, the test plays it over HTTP against Client/*.aspx.
 	/// </summary>
 	public class SourceControlBuildTests

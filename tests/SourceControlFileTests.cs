@@ -8,7 +8,7 @@ using static ProjectTracking.Tests.Site;
 namespace ProjectTracking.Tests
 {
 	/// <summary>
-	/// Issue 5: the file jobs of SourceControl. The tests play the ActiveX control over HTTP against
+	/// The file jobs of SourceControl. The tests play the ActiveX control over HTTP against
 	/// Client/*.aspx (bodies raw deflate) and post the pages back as their scripts would.
 	/// </summary>
 	public class SourceControlFileTests

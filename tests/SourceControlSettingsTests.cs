@@ -8,7 +8,7 @@ using static ProjectTracking.Tests.Site;
 namespace ProjectTracking.Tests
 {
 	/// <summary>
-	/// Issue 6: SourceControl preferences, file types, subscriptions and their scheduler, password.
+	/// SourceControl preferences, file types, subscriptions and their scheduler, password.
 	/// </summary>
 	public class SourceControlSettingsTests
 	{

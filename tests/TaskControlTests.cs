@@ -9,7 +9,7 @@ using static ProjectTracking.Tests.Site;
 
 namespace ProjectTracking.Tests
 {
-	/// <summary>Issue 8: the TaskControl pages (navigator, tasks, attachments, comments, time sheet).</summary>
+	/// <summary>The TaskControl pages (navigator, tasks, attachments, comments, time sheet).</summary>
 	public class TaskControlTests
 	{
 		const string T = "/TaskControl/", Nav = T + "Navigator/TaskNavigator.aspx";
