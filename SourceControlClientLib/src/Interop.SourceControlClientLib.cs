@@ -37,10 +37,10 @@ namespace SourceControlClientLib {
             // These sixteen bytes make up the interface ID that the container is searched for.
             // FindConnectionPoint needs an exact match, so changing any byte finds a different
             // connection point or none at all.
-            System.Guid g = new System.Guid(new byte[] {(byte)204, (byte)33, (byte)163, (byte)34, (byte)56, (byte)134, (byte)29, (byte)75, (byte)150, (byte)233, (byte)175, (byte)102, (byte)115, (byte)60, (byte)249, (byte)177});
+            System.Guid g = new System.Guid(new byte[] {204, 33, 163, 34, 56, 134, 29, 75, 150, 233, 175, 102, 115, 60, 249, 177});
             // The ID is passed by ref because the COM signature takes a pointer to it.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out tmp);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(tmp));
+            this.m_ConnectionPoint = tmp;
             // Init creates the sink-helper list, so the field stays null until Init has run.
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
