@@ -69,9 +69,9 @@ namespace BraroRia.ProjectTracking
 					// Here the whole Uri is compared, so scheme and host count too.
 					for ( int i = PageHistory.Count - 1; (PageHistory.Count > 0) && ( i >= 0 ); i-- )
 					{
-						Uri large = (Uri)PageHistory[ i ];
+						Uri hist = (Uri)PageHistory[ i ];
 
-						if ( Request.Url == large )
+						if ( Request.Url == hist )
 						{
 							PageHistory.RemoveRange( i + 1, PageHistory.Count - ( i + 1 ) );
 							return;
