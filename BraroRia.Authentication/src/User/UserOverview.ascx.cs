@@ -201,14 +201,14 @@ namespace BraroRia.Authentication.User
                     dbConnection.Open();
 
                     //this gets necessary details about the user
-                    SqlCommand cmdGetTask = new SqlCommand ();
-                    cmdGetTask.Connection = dbConnection;
-                    cmdGetTask.CommandType = CommandType.StoredProcedure;
-                    cmdGetTask.CommandText = "sp_scUserGet";
+                    SqlCommand cmdGetUser = new SqlCommand ();
+                    cmdGetUser.Connection = dbConnection;
+                    cmdGetUser.CommandType = CommandType.StoredProcedure;
+                    cmdGetUser.CommandText = "sp_scUserGet";
 
-                    cmdGetTask.Parameters.Add ("@IdUser", this._UserId);
+                    cmdGetUser.Parameters.Add ("@IdUser", this._UserId);
 
-                    SqlDataReader reader = cmdGetTask.ExecuteReader();
+                    SqlDataReader reader = cmdGetUser.ExecuteReader();
 
                     if (reader.HasRows)
                     {
