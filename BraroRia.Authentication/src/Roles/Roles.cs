@@ -51,7 +51,7 @@ namespace BraroRia.Authentication.Roles
 			Session["Roles.ascx.dsRoles1"] = dsRoles1;
 		}
 
-		private void dgrUsers_EditCommand(object source, DataGridCommandEventArgs e)
+		private void dgrGrid_EditCommand(object source, DataGridCommandEventArgs e)
 		{
 			dgrGrid.EditItemIndex = e.Item.ItemIndex;
 			dsRoles1.RejectChanges();
@@ -60,7 +60,7 @@ namespace BraroRia.Authentication.Roles
 			btnAdd.Visible = false;
 		}
 
-		private void dgrUsers_UpdateCommand(object source, DataGridCommandEventArgs e)
+		private void dgrGrid_UpdateCommand(object source, DataGridCommandEventArgs e)
 		{
 			int index = dgrGrid.EditItemIndex;
 			DataRow row = dsRoles1.Tables[0].Rows[index];
@@ -197,8 +197,8 @@ namespace BraroRia.Authentication.Roles
 			this.dsRoles1 = new BraroRia.Authentication.ds.dsRoles();
 			((System.ComponentModel.ISupportInitialize)(this.dsRoles1)).BeginInit();
 			this.dgrGrid.CancelCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrGrid_CancelCommand);
-			this.dgrGrid.EditCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrUsers_EditCommand);
-			this.dgrGrid.UpdateCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrUsers_UpdateCommand);
+			this.dgrGrid.EditCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrGrid_EditCommand);
+			this.dgrGrid.UpdateCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrGrid_UpdateCommand);
 			this.dgrGrid.DeleteCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.dgrGrid_DeleteCommand);
 			this.btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
 			this.btnBack.Click += new System.EventHandler(this.btnBack_Click);
