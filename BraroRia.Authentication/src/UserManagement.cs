@@ -51,8 +51,8 @@ namespace BraroRia.Authentication
 				UserManagement user = new UserManagement( usr, pwd, false, false );
 				if( user.UserId > 0 )
 				{
-					string iip = user.IPAddress == "" ? "0.0.0.0" : user.IPAddress;
-					if( iip == "0.0.0.0" || iip == page.Request.UserHostAddress )
+					string allowedIP = user.IPAddress == "" ? "0.0.0.0" : user.IPAddress;
+					if( allowedIP == "0.0.0.0" || allowedIP == page.Request.UserHostAddress )
 					{
 						page.Session.Add("CurrentUser", user );
 						return true;
