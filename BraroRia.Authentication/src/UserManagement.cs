@@ -396,8 +396,8 @@ namespace BraroRia.Authentication
 			try
 			{
 				cn.Open();
-				int ai = (int) cmd.ExecuteScalar();
-				return ai > 0;
+				int roleCount = (int) cmd.ExecuteScalar();
+				return roleCount > 0;
 
 			}
 			catch( Exception ex )
