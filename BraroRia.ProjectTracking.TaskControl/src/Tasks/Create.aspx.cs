@@ -342,26 +342,26 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 
 				if (obj != null && obj.ToString().Length>0)
 				{
-					string tmp = obj.ToString();
+					string lastTaskCode = obj.ToString();
 					string code_left = "";
 					string code_num = "";
 					string code_right = "";
 
 					bool IsNum = false;
-					for (int i=tmp.Length;i>0;i--)
+					for (int i=lastTaskCode.Length;i>0;i--)
 					{
-						if (IsInteger(tmp.Substring(i-1,1)))
+						if (IsInteger(lastTaskCode.Substring(i-1,1)))
 						{
-							code_num = tmp.Substring(i-1,1) + code_num;
+							code_num = lastTaskCode.Substring(i-1,1) + code_num;
 							IsNum = true;
 						}
 						else
 						{
 							if (!IsNum)
-								code_right = tmp.Substring(i-1,1) + code_right;
+								code_right = lastTaskCode.Substring(i-1,1) + code_right;
 							else
 							{
-								code_left = tmp.Substring(0,i);
+								code_left = lastTaskCode.Substring(0,i);
 								break;
 							}
 						}
