@@ -548,13 +548,13 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 				ddlTaskType.Items.Insert(0,select);
 				ddlProject.Items.Insert(0,select);
 				
-				string CurrectProjId = ProjectTrackingState.ProjectId.ToString();
+				string currentProjectId = ProjectTrackingState.ProjectId.ToString();
 				
 				foreach (ListItem li in ddlProject.Items)
 				{
-					if (li.Value == CurrectProjId)
+					if (li.Value == currentProjectId)
 					{
-						ddlProject.SelectedValue = CurrectProjId;
+						ddlProject.SelectedValue = currentProjectId;
 						break;
 					}
 				}
