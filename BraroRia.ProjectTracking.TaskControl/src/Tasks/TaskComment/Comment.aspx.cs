@@ -261,10 +261,10 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskComment
 				dgComms.DataBind();
 				CommentText.Text = string.Empty;
 
-				MailSender sender2 = new MailSender();
-				sender2.TaskCommentId = (int)commCommInsert.Parameters["@RETURN_VALUE"].Value;
-				sender2.UserList = cblTaskAssignment.Items;
-				System.Threading.Thread thread = new System.Threading.Thread(sender2.SendNotifications);
+				MailSender mailSender = new MailSender();
+				mailSender.TaskCommentId = (int)commCommInsert.Parameters["@RETURN_VALUE"].Value;
+				mailSender.UserList = cblTaskAssignment.Items;
+				System.Threading.Thread thread = new System.Threading.Thread(mailSender.SendNotifications);
 				thread.Start();
 
 				if (chkSavePreferences.Checked)
