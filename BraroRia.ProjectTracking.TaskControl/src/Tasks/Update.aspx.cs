@@ -352,8 +352,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 						est_time = System.Convert.ToInt32(dataReader["EstimationTime"]);
 
 			
-					string est_time_c = CheckTimeForDisplay(est_time);
-					this.txbEstimationTime.Text = est_time_c;
+					this.txbEstimationTime.Text = CheckTimeForDisplay(est_time);
 
 					// A missing date disables the selector and puts the current time in as a
 					// placeholder. TaskUpdate sends a date only while its selector is enabled, so
