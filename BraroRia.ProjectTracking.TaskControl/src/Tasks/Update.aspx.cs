@@ -325,8 +325,6 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks
 			LoadCommand.CommandType = CommandType.StoredProcedure;
 			LoadCommand.CommandText = "sp_tmTaskSelect";
 			
-			string taskId = Request.Params["TaskId"];
-
 			LoadCommand.Parameters.Add("@IdTask", Request.Params["TaskId"]);
 
 			try
