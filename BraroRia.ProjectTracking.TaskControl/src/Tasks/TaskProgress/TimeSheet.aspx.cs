@@ -171,8 +171,7 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskProgress
      int taskId = int.Parse(ddlTask.Value);
      if (taskId != -1)
      {
-       bool result = CurrentUser.HasRight(GetUserRightForAccess(), ResolveProjectId(taskId));
-       return result;
+       return CurrentUser.HasRight(GetUserRightForAccess(), ResolveProjectId(taskId));
      }
 
      return true;
