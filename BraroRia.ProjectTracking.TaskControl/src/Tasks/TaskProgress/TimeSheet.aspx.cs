@@ -81,15 +81,15 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskProgress
       get
       {
         if (rbPlanning.Checked)
-          return 1;
+          return (int)StatusTask.Planning;
         if (rbStarting.Checked)
-          return 2;
+          return (int)StatusTask.Starting;
         if (rbInProgress.Checked)
-          return 3;
+          return (int)StatusTask.InProcess;
         if (rbFinish.Checked)
-          return 4;
+          return (int)StatusTask.Finish;
         if (rbHasErrors.Checked)
-          return 5;
+          return (int)StatusTask.HasErrors;
 
         return -1;
       }
@@ -98,19 +98,19 @@ namespace BraroRia.ProjectTracking.TaskControl.Tasks.TaskProgress
       {
         switch (value)
         {
-          case 1:
+          case (int)StatusTask.Planning:
             rbPlanning.Checked = true;
             break;
-          case 2:
+          case (int)StatusTask.Starting:
             rbStarting.Checked = true;
             break;
-          case 3:
+          case (int)StatusTask.InProcess:
             rbInProgress.Checked = true;
             break;
-          case 4:
+          case (int)StatusTask.Finish:
             rbFinish.Checked = true;
             break;
-          case 5:
+          case (int)StatusTask.HasErrors:
             rbHasErrors.Checked = true;
             break;
           default:
