@@ -80,7 +80,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 		{    
 			System.Configuration.AppSettingsReader configurationAppSettings = new System.Configuration.AppSettingsReader();
 			this.dbc = new System.Data.SqlClient.SqlConnection();
-			this.dgFiles.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DataGrid1_ItemDataBound);
+			this.dgFiles.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.dgFiles_ItemDataBound);
 			this.btnAddSrv.Click += new System.EventHandler(this.btnAdd_Click);
 			this.btnRemove.Click += new System.EventHandler(this.btnRemove_Click);
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
@@ -214,7 +214,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 		/// Makes a click anywhere on a data row post back as that row's first-cell link, which
 		/// selects it for Remove.
 		/// </summary>
-		private void DataGrid1_ItemDataBound(object sender, DataGridItemEventArgs e)
+		private void dgFiles_ItemDataBound(object sender, DataGridItemEventArgs e)
 		{
 			ListItemType itype = e.Item.ItemType;
 			if (itype == ListItemType.Header || itype == ListItemType.Footer ||
