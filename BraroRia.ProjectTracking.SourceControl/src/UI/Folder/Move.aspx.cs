@@ -146,14 +146,14 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Folder {
 				da.Fill(ds);
 				// This is the path shown on the label, filled on first load and kept across the
 				// postback by view state.
-				string sTemp=System.Web.HttpUtility.HtmlDecode(lblFolderName.Text);
-				string sTemp2;
+				string sFolderPath=System.Web.HttpUtility.HtmlDecode(lblFolderName.Text);
+				string sRowPath;
 				foreach(DataRow row in ds.Tables[0].Rows) {
-					sTemp2=row["RelativePath"].ToString();
+					sRowPath=row["RelativePath"].ToString();
 					// The row of the selected folder is moved under the chosen destination folder;
 					// the folders and files below it move with it. The procedure refuses the root
 					// and a destination inside the folder.
-					if (sTemp2==sTemp) {
+					if (sRowPath==sFolderPath) {
 						SqlCommand cmd3=new SqlCommand("sp_scFolderMove",dbc);
 						cmd3.CommandType=CommandType.StoredProcedure;
 						cmd3.Parameters.Add(new SqlParameter("@IdFolder",SqlDbType.Int)).Value=row["IdFolder"];
