@@ -228,20 +228,20 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				}
 				else if (this.SourceControl.SelectedFilesReadInit())
 				{
-					string s = "";
+					string fileIdList = "";
 
 					this.dsFileList.Clear();
 
 
 					// Selected files are read in blocks, one query each, and every block's rows
 					// add to the same table.
-					while (this.SourceControl.SelectedFilesReadBlock(ref s))
+					while (this.SourceControl.SelectedFilesReadBlock(ref fileIdList))
 					{
 						SqlCommand cmd = this.dbc.CreateCommand();
 						cmd.CommandType = CommandType.StoredProcedure;
 						cmd.CommandText = "sp_scGetFileList";
 						cmd.Parameters.Add("@UserId",this.SourceControl.CurrentUser.UserId);
-						cmd.Parameters.Add("@FileList",s);
+						cmd.Parameters.Add("@FileList",fileIdList);
 						cmd.Parameters.Add("@Condition","FileStatusId IN (SELECT IdFileStatus FROM scFileStatus WHERE Code='IN') AND fld.MasterId is null" );
 
 						SqlDataAdapter da = new SqlDataAdapter(cmd);

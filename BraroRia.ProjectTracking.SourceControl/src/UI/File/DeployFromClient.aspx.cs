@@ -240,14 +240,14 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File {
     #region DataBind
     protected override void OnDataBinding(EventArgs e) {
       if (SourceControl.SelectedFilesReadInit()) {
-        string selectedFile = "";
+        string fileIdList = "";
         dsFileList.Clear();
-        while(SourceControl.SelectedFilesReadBlock(ref selectedFile)) {
+        while(SourceControl.SelectedFilesReadBlock(ref fileIdList)) {
           SqlCommand dbcCommand = dbc.CreateCommand();
           dbcCommand.CommandType = CommandType.StoredProcedure;
           dbcCommand.CommandText = "sp_scGetQuickDeployFiles";
           dbcCommand.Parameters.Add("@UserId", SourceControl.CurrentUser.UserId);
-          dbcCommand.Parameters.Add("@FileList", selectedFile);
+          dbcCommand.Parameters.Add("@FileList", fileIdList);
           dbcCommand.Parameters.Add("@RelativePath", 1);
           if (_HasCondition) {
             dbcCommand.Parameters.Add("@Condition", "FileStatusId IN (SELECT IdFileStatus FROM scFileStatus WHERE Code='OUT') AND (CurrentOwner="+SourceControl.CurrentUser.UserId+")");

@@ -222,17 +222,17 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 					else
 						if (SourceControl.SelectedFilesReadInit())
 						{
-							string p = "";
+							string fileIdList = "";
 							dsFileList.Clear();
 							// The selection is read in blocks, each fetched separately and
 							// appended into the same table.
-							while (SourceControl.SelectedFilesReadBlock(ref p))
+							while (SourceControl.SelectedFilesReadBlock(ref fileIdList))
 							{
 								SqlCommand cmd = dbc.CreateCommand();
 								cmd.CommandType = CommandType.StoredProcedure;
 								cmd.CommandText = "sp_scGetFileList";
 								cmd.Parameters.Add("@UserId", SourceControl.CurrentUser.UserId);
-								cmd.Parameters.Add("@FileList", p);
+								cmd.Parameters.Add("@FileList", fileIdList);
 								cmd.Parameters.Add("@Condition", "(CurrentOwner != " + SourceControl.CurrentUser.UserId + ") OR (CurrentOwner IS NULL)");
 								SqlDataAdapter da = new SqlDataAdapter(cmd);
 								da.Fill(dsFileList, "sp_scGetFileList");
