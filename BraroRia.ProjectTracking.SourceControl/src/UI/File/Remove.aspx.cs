@@ -194,7 +194,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 		{
 			if ( Request["FolderId"] != null )
 			{
-				daFileList.SelectCommand.Parameters["@UserId"].Value = (object)SourceControl.CurrentUser.UserId;
+				daFileList.SelectCommand.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
 				daFileList.SelectCommand.Parameters["@FolderId"].Value = Convert.ToInt32( Request["FolderId"] );
 				daFileList.Fill( dsFileList );
 			}
@@ -207,9 +207,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				cmd.CommandType = CommandType.StoredProcedure;
 				cmd.CommandText = "sp_scGetFileList";
 
-				cmd.Parameters.Add( "@UserId", (object)SourceControl.CurrentUser.UserId );
-				cmd.Parameters.Add( "@FileList", (object)Request["FileList"] );
-				cmd.Parameters.Add("@Condition", (object)"fld.MasterId is null");
+				cmd.Parameters.Add( "@UserId", SourceControl.CurrentUser.UserId );
+				cmd.Parameters.Add( "@FileList", Request["FileList"] );
+				cmd.Parameters.Add("@Condition", "fld.MasterId is null");
 
 				SqlDataAdapter da = new SqlDataAdapter( cmd );
 				da.Fill( dsFileList, "sp_scGetFileList" );
@@ -227,9 +227,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 					cmd.CommandType = CommandType.StoredProcedure;
 					cmd.CommandText = "sp_scGetFileList";
 
-					cmd.Parameters.Add( "@UserId", (object)SourceControl.CurrentUser.UserId );
-					cmd.Parameters.Add( "@FileList", (object)strFileIDs );
-					cmd.Parameters.Add("@Condition", (object)"fld.MasterId is null");
+					cmd.Parameters.Add( "@UserId", SourceControl.CurrentUser.UserId );
+					cmd.Parameters.Add( "@FileList", strFileIDs );
+					cmd.Parameters.Add("@Condition", "fld.MasterId is null");
 
 					da = new SqlDataAdapter( cmd );
 					da.Fill( dsFileList, "sp_scGetFileList" );
@@ -412,9 +412,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				if ( bOpenConn ==  false )
 					dbc.Open();
 								
-				cmdDeleteFile.Parameters["@UserId"].Value = (object)SourceControl.CurrentUser.UserId;
-				cmdDeleteFile.Parameters["@IdFile"].Value = (object)iIdFile;
-				cmdDeleteFile.Parameters["@FromDatabase"].Value = (object)chkFromDB.Checked;
+				cmdDeleteFile.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
+				cmdDeleteFile.Parameters["@IdFile"].Value = iIdFile;
+				cmdDeleteFile.Parameters["@FromDatabase"].Value = chkFromDB.Checked;
 
 				cmdDeleteFile.ExecuteNonQuery();
                 
@@ -446,9 +446,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				if ( bOpenConn ==  false )
 					dbc.Open();
 								
-				cmdDeleteFileList.Parameters["@UserId"].Value = (object)SourceControl.CurrentUser.UserId;
-				cmdDeleteFileList.Parameters["@FileList"].Value = (object)strFileList;
-				cmdDeleteFileList.Parameters["@FromDatabase"].Value = (object)chkFromDB.Checked;
+				cmdDeleteFileList.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
+				cmdDeleteFileList.Parameters["@FileList"].Value = strFileList;
+				cmdDeleteFileList.Parameters["@FromDatabase"].Value = chkFromDB.Checked;
 
 				cmdDeleteFileList.ExecuteNonQuery();
                 
@@ -476,7 +476,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 			{
 				if ( Request["FolderId"] != null )
 				{
-					daFolderPath.SelectCommand.Parameters["@UserId"].Value = (object)SourceControl.CurrentUser.UserId;
+					daFolderPath.SelectCommand.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
 					daFolderPath.SelectCommand.Parameters["@FolderId"].Value = Convert.ToInt32(Request["FolderId"]);
 					daFolderPath.Fill( dsFolderPath );
 					
@@ -486,8 +486,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				else
 				{
 					// Get project base path.
-					daUserProjectPath.SelectCommand.Parameters["@UserId"].Value = (object)SourceControl.CurrentUser.UserId;
-					daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value = (object)SourceControl.CurrentProject;
+					daUserProjectPath.SelectCommand.Parameters["@UserId"].Value = SourceControl.CurrentUser.UserId;
+					daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value = SourceControl.CurrentProject;
 					daUserProjectPath.Fill( dsUserProjectPath );
 
 					// Set projects base path in header.

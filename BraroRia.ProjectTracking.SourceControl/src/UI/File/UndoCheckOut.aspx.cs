@@ -260,7 +260,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.File
 				daUserProjectPath.SelectCommand.Parameters["@UserId"].Value = this.SourceControl.CurrentUser.UserId;
 				daUserProjectPath.SelectCommand.Parameters["@ProjectId"].Value = this.SourceControl.CurrentProject;
 				daUserProjectPath.Fill(this.dsUserProjectPath);
-				((Label)((TableRow)e.Item).Cells[0].Controls[1]).Text = dsUserProjectPath.sp_scUserProjectPathGet[0].RootPath;
+				((Label)e.Item.Cells[0].Controls[1]).Text = dsUserProjectPath.sp_scUserProjectPathGet[0].RootPath;
 			}
 		}
 
