@@ -2758,12 +2758,12 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
             AppendStatusText("Dropping database " + txtDatabase.Text);
             try
             {
-                string sqlCreateDb = String.Format("drop database {0}", txtDatabase.Text);
+                string sqlDropDb = String.Format("drop database {0}", txtDatabase.Text);
                 if (cn.State != ConnectionState.Open)
                     cn.Open();
                 cn.ChangeDatabase("master");
-                SqlCommand createDb = new SqlCommand(sqlCreateDb, cn);
-                createDb.ExecuteNonQuery();
+                SqlCommand dropDb = new SqlCommand(sqlDropDb, cn);
+                dropDb.ExecuteNonQuery();
                 AppendStatusSuccess();
                 return true;
             }
