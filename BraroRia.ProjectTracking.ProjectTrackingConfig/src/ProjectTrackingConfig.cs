@@ -1498,8 +1498,7 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
                 else
                 {
                     // used on deinstall
-                    bool d = DropDatabaseOnUninstall(arg[0]);
-                    if (d)
+                    if (DropDatabaseOnUninstall(arg[0]))
                         Environment.Exit(EXIT_CODE_RUNAPP); // exit code 1 run ProjectTracking.NET, db dropped successfully
                     else
                         Environment.Exit(EXIT_CODE_FAILURE); // exit code -1 db not dropped! 
@@ -2488,11 +2487,9 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
 
                 if (! _createDatabase)
                 {
-                    MessageBoxButtons buttons = MessageBoxButtons.YesNoCancel;
-                    MessageBoxButtons buttons1 = MessageBoxButtons.OKCancel;
                     if (!IsDatabaseExist(cn))
                     {
-                        DialogResult d = MessageBox.Show("Database " + txtDatabase.Text.Trim() + " does not exist! Do you want to create new empty ProjectTracking.NET database?", this.Text, buttons1);
+                        DialogResult d = MessageBox.Show("Database " + txtDatabase.Text.Trim() + " does not exist! Do you want to create new empty ProjectTracking.NET database?", this.Text, MessageBoxButtons.OKCancel);
                         if (d == DialogResult.OK)
                         {
                             dbCreated = true;
@@ -2509,7 +2506,7 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
                         string _msgD = "Database " + txtDatabase.Text.Trim() +
                             " already exist! Do you want to repair it?\n- 'Yes' if you want to refresh database script and set default roles and rights values.\n- 'No' if you just want to update database properties with new values.\n- 'Cancel' to quit'";
 
-                        DialogResult d = MessageBox.Show(_msgD, this.Text, buttons);
+                        DialogResult d = MessageBox.Show(_msgD, this.Text, MessageBoxButtons.YesNoCancel);
                         if (d == DialogResult.Yes)
                         {
                             createDatabase = true;
@@ -3025,8 +3022,7 @@ namespace BraroRia.ProjectTracking.ProjectTrackingConfig
         /// </summary>
         protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, System.Windows.Forms.Keys keyData)
         {
-            Keys keyEvent = keyData;
-            switch (keyEvent)
+            switch (keyData)
             {
 				case Keys.Enter:
 					if (btnNext.Visible)
