@@ -196,11 +196,11 @@ namespace BraroRia.ProjectTracking.TaskControl.Reports
         {
             switch (TaskPriorityId)
             { 
-				case 1 : return "blocker";
-				case 2 : return "critical";
-				case 3 : return "major";
-				case 4 : return "minor";
-				case 5 : return "trivial";
+				case (int)PriorityTask.Blocker : return "blocker";
+				case (int)PriorityTask.Critical : return "critical";
+				case (int)PriorityTask.Major : return "major";
+				case (int)PriorityTask.Minor : return "minor";
+				case (int)PriorityTask.Trivial : return "trivial";
 				default: return "";
             }
         }
