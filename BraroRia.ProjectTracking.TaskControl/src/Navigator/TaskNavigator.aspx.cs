@@ -767,19 +767,19 @@ namespace BraroRia.ProjectTracking.TaskControl.Navigator
 				// Each priority box sends its own id (1 to 5) when checked and 0 when clear, so
 				// the procedure gets five separate slots rather than a list. Example: only Blocker
 				// and Minor checked sends 1, 0, 0, 4, 0.
-				parameters["@IdTaskPriority1"].Value = cbBlocker.Checked ? 1 : 0;
-				parameters["@IdTaskPriority2"].Value = cbCritical.Checked ? 2 : 0;
-				parameters["@IdTaskPriority3"].Value = cbMajor.Checked ? 3 : 0;
-				parameters["@IdTaskPriority4"].Value = cbMinor.Checked ? 4 : 0;
-				parameters["@IdTaskPriority5"].Value = cbTrivial.Checked ? 5 : 0;
+				parameters["@IdTaskPriority1"].Value = cbBlocker.Checked ? (int)PriorityTask.Blocker : 0;
+				parameters["@IdTaskPriority2"].Value = cbCritical.Checked ? (int)PriorityTask.Critical : 0;
+				parameters["@IdTaskPriority3"].Value = cbMajor.Checked ? (int)PriorityTask.Major : 0;
+				parameters["@IdTaskPriority4"].Value = cbMinor.Checked ? (int)PriorityTask.Minor : 0;
+				parameters["@IdTaskPriority5"].Value = cbTrivial.Checked ? (int)PriorityTask.Trivial : 0;
 				
 				// Status boxes use the same scheme as priorities: ids 1 to 5 in the order
 				// Planning, Starting, InProgress, Finish, HasErrors, and 0 for an unchecked box.
-				parameters["@IdTaskStatus1"].Value = cbPlanning.Checked ? 1 : 0;
-				parameters["@IdTaskStatus2"].Value = cbStarting.Checked ? 2 : 0;
-				parameters["@IdTaskStatus3"].Value = cbInProcess.Checked ? 3 : 0;
-				parameters["@IdTaskStatus4"].Value = cbFinish.Checked ? 4 : 0;
-				parameters["@IdTaskStatus5"].Value = cbHasErrors.Checked ? 5 : 0;
+				parameters["@IdTaskStatus1"].Value = cbPlanning.Checked ? (int)StatusTask.Planning : 0;
+				parameters["@IdTaskStatus2"].Value = cbStarting.Checked ? (int)StatusTask.Starting : 0;
+				parameters["@IdTaskStatus3"].Value = cbInProcess.Checked ? (int)StatusTask.InProcess : 0;
+				parameters["@IdTaskStatus4"].Value = cbFinish.Checked ? (int)StatusTask.Finish : 0;
+				parameters["@IdTaskStatus5"].Value = cbHasErrors.Checked ? (int)StatusTask.HasErrors : 0;
 				
 				// This exact timestamp is treated as "no date filter" and is sent as DBNull; any
 				// other DateFrom is passed on as the lower task date.
