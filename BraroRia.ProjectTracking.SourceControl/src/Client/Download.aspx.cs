@@ -72,7 +72,7 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 	
 		private bool OutputFile (int iRevisionId) 
 		{
-			bool Kluzap = false;
+			bool written = false;
 			try 
 			{
 				dbc.Open () ;
@@ -107,13 +107,13 @@ namespace BraroRia.ProjectTracking.SourceControl.Client
 				Response.BinaryWrite ((byte[])dr["FileContents"]);
 				Response.End () ;
 			
-				Kluzap = true;
+				written = true;
 			}
 			finally 
 			{
 				dbc.Close ();
 			}
-			return Kluzap;
+			return written;
 
 		}
 
