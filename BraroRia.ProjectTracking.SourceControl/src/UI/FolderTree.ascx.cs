@@ -222,9 +222,9 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
             int descrEnd = 0;
             while((descrEnd = hTrack.Value.IndexOf(',')) != -1)
             {
-                char ltooltyle = hTrack.Value[0];
+                char action = hTrack.Value[0];
                 int folderId = int.Parse(hTrack.Value.Substring(1,descrEnd-1));
-                switch(ltooltyle)
+                switch(action)
                 {
                     case 's':
                         Root.Select(folderId);
