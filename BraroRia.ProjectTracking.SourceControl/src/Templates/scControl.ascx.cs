@@ -15,17 +15,17 @@ namespace BraroRia.ProjectTracking.SourceControl.Templates {
 		/// that case and returns whether a user was found.
 		/// </summary>
 		public bool CheckUser(){
-			bool blnRedirect = false;
+			bool blnUserFound = false;
 
 			try{
 				string username = SourceControl.CurrentUser.UserName;
-				blnRedirect = true; }
+				blnUserFound = true; }
 			catch{}
 			
-			if( !blnRedirect )
+			if( !blnUserFound )
 				Response.Redirect("../Login.aspx");
 
-			return blnRedirect;
+			return blnUserFound;
 		}
 
 		#region Web Form Designer generated code
