@@ -339,8 +339,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Build
 
 			// Assumes cell 1 holds a LinkButton as its first control; changing the grid columns
 			// breaks this cast.
-			LinkButton editButton = (LinkButton)e.Item.Cells[1].Controls[0];
-			e.Item.Attributes["onclick"] = this.Page.GetPostBackClientHyperlink(editButton,"");
+			LinkButton selectButton = (LinkButton)e.Item.Cells[1].Controls[0];
+			e.Item.Attributes["onclick"] = this.Page.GetPostBackClientHyperlink(selectButton,"");
 		}
 
 		private void btnEdit_Click(object sender, System.EventArgs e)

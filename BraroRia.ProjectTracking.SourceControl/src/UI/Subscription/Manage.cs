@@ -201,10 +201,10 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
                     break;
                 default:
                     {
-                        LinkButton deleteButton =
+                        LinkButton selectButton =
                             ((LinkButton)((TableRow)e.Item).Cells[0].Controls[0]);
                         e.Item.Attributes["onclick"] =
-                            Page.GetPostBackClientHyperlink(deleteButton, "");
+                            Page.GetPostBackClientHyperlink(selectButton, "");
                         break;
                     }
             }
