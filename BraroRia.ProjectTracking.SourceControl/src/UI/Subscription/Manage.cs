@@ -202,7 +202,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.Subscription
                 default:
                     {
                         LinkButton selectButton =
-                            ((LinkButton)((TableRow)e.Item).Cells[0].Controls[0]);
+                            (LinkButton)e.Item.Cells[0].Controls[0];
                         e.Item.Attributes["onclick"] =
                             Page.GetPostBackClientHyperlink(selectButton, "");
                         break;
