@@ -136,8 +136,8 @@ namespace BraroRia.ProjectTracking.SourceControl.UI.User
 
 				cmdUserUpdate.ExecuteNonQuery();
 
-				if( ( int )cmdUserUpdate.Parameters["@RETURN_VALUE"].Value == (int)0 )
-					if( BraroRia.Authentication.UserManagement.Relogin( (string)newpassword ) )
+				if( ( int )cmdUserUpdate.Parameters["@RETURN_VALUE"].Value == 0 )
+					if( BraroRia.Authentication.UserManagement.Relogin( newpassword ) )
 						NavigateBack();
 
 				lblError.Text		= "Unexpected error occurred.";
