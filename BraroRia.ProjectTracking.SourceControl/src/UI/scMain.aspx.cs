@@ -18,7 +18,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			// A style of 0 selects the full view; any other value goes to the simple view.
-			if(SourceControl.MainPageStyle == 0)
+			if(SourceControl.MainPageStyle == (int)Common.sc.UIStyle.Full)
 			    Response.Redirect("scMainFull.aspx");
 			else
 			    Response.Redirect("scMainSimple.aspx");				

@@ -1141,7 +1141,7 @@ namespace BraroRia.ProjectTracking.SourceControl.UI
 
 		private void ibChangeMode_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
-			SourceControl.MainPageStyle=1;
+			SourceControl.MainPageStyle=(int)Common.sc.UIStyle.Simple;
 			Response.Redirect("scMain.aspx");
 		}
 
