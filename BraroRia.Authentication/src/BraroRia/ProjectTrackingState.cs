@@ -47,7 +47,7 @@ namespace BraroRia
 			// Save preferences
 			if( PreferencesChanged )
 			{
-				DateTime e = System.DateTime.Now;
+				DateTime now = System.DateTime.Now;
 				HttpCookie cookie = new HttpCookie("SourceControlPreferences");
 				cookie.Values.Add( "MainPageStyle", MainSCPageStyle.ToString() );
 				cookie.Values.Add( "ShowDeletedFiles", ShowDeletedFiles.ToString() );
@@ -56,7 +56,7 @@ namespace BraroRia
 				cookie.Values.Add( "DiffTool", DiffTool );
 				cookie.Values.Add( "DiffToolParams", DiffToolParams );
 				
-				cookie.Expires = e.AddYears(10);
+				cookie.Expires = now.AddYears(10);
 
 				// Set the cookie to the User
 				HttpContext.Current.Response.Cookies.Add(cookie);
