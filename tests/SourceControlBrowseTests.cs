@@ -176,6 +176,12 @@ namespace ProjectTracking.Tests
 			b.Get(Main);
 			Menu(b, "FolderCreate");
 			Assert.Equal(SC + "UI/Folder/Create.aspx?FolderId=" + s.Root, b.Path + b.Url.Query);
+			b.Get(Main);
+			Assert.Equal(1, Convert.ToInt32(Db.Scalar("select count(*) from ctActiveUsers where UserId = @p0", s.U)));
+			Menu(b, "LogOff");
+			Assert.Equal(SC + "Login.aspx", b.Path);
+			Assert.Contains("name=\"LoginBtn\"", b.Html);
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from ctActiveUsers where UserId = @p0", s.U)));
 		}
 
 		[Fact]

@@ -1,1 +1,1 @@
-../../002_BraroRiaAuthentication/src/Login.aspx
+../../BraroRia.Authentication/src/Login.aspx

@@ -1,1 +1,1 @@
-../../../002_BraroRiaAuthentication/src/Common/NotAllowed.aspx
+../../../BraroRia.Authentication/src/Common/NotAllowed.aspx
